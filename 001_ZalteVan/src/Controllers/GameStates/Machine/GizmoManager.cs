@@ -1,0 +1,7 @@
+/*
+ * Declares an empty class with no members or behavior.
+ */
+namespace ZalteVan.Controllers.GameStates.Machine {
+  public class GizmoManager {
+  }
+}

@@ -1,0 +1,6 @@
+namespace ZalteVan.Controllers.Network {
+    public class NetCommands {
+        public const string OpenScenario = "OpenScenario";
+        public const string StartNetworkGame = "StartNetworkGame";
+    }
+}

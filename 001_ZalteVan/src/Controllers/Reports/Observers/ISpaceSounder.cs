@@ -1,0 +1,10 @@
+using Microsoft.Xna.Framework;
+
+namespace ZalteVan.Controllers.Reports.Observers
+{
+    public interface ISpaceSounder
+    {
+        Vector3? GetPosition();
+        string GetSoundBankName();
+    }
+}

@@ -1,0 +1,20 @@
+namespace ZalteVan.DORVADEX.Euclid {
+   public class GrowingRectOnHexGrid {
+      public float? MinX { get; private set; }
+      public float? MaxX { get; private set; }
+      public float? MinY { get; private set; }
+      public float? MaxY { get; private set; }
+
+      public void Consider(float x, float y) {
+         if (MinX == null || x < (float)MinX) {
+            MinX = x;
+            MinY = y;
+         }
+
+         if (MaxX == null || x > (float)MaxX) {
+            MaxX = x;
+            MaxY = y;
+         }
+      }
+   }
+}

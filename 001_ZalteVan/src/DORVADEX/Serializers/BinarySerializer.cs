@@ -1,0 +1,32 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace ZalteVan.DORVADEX.Serializers
+{
+    internal class BinarySerializer<T> where T : class
+    {
+        public void Write(string filename, object obj)
+        {
+            Stream stream = File.Open(filename, FileMode.Create);
+            var formatter = new BinaryFormatter();
+            formatter.Serialize(stream, obj);
+            stream.Close();
+        }
+
+        public T Read(string filename)
+        {
+            try
+            {
+                Stream stream = File.Open(filename, FileMode.Open);
+                var formatter = new BinaryFormatter();
+                var container = formatter.Deserialize(stream) as T;
+                stream.Close();
+                return container;
+            }
+            catch( FileNotFoundException )
+            {
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZalteVan.ModelSpace.AI.Scripts
+{
+    public enum ActionCategory
+    {
+        DontUse,
+        Fire,
+        Rally,
+        Move,
+        Victory
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZalteVan.ModelSpace.AI.Scripts
+{
+    public enum ScriptTypes
+    {
+        Squad, Vehicle,
+        Gun, Mortar,
+    }
+}

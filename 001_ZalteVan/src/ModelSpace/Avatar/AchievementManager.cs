@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ZalteVan.ModelSpace.Avatar
+{
+    public class AchievementManager
+    {
+        List<Achievement> AchievementList = new List<Achievement>();
+    }
+}

@@ -1,0 +1,16 @@
+using Microsoft.Xna.Framework.Graphics;
+using ZalteVan.ModelSpace.Flavor;
+using ZalteVan.ModelSpace.Pieces;
+using ZalteVan.ViewSpace.Views;
+
+namespace ZalteVan.ModelSpace.Command
+{
+    public class BuildShadowMap_Command : ICommand
+    {
+        public BuildShadowMap_Command()
+        {
+            ICommand.Context.GameScene.ZalteVan.Services.GetService(typeof(GraphicsDevice));
+            Executor = () => { return; };
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using ZalteVan.ModelSpace.ContextSpace.Machine;
+
+namespace ZalteVan.ModelSpace.Command
+{
+  [Serializable]
+  internal class DualAttack_Post_Command : ICommand
+  {
+    public DualAttack_Post_Command()
+    {
+      Executor = () =>
+                   {
+                   };
+    }
+  }
+}

@@ -1,0 +1,4 @@
+namespace ZalteVan.ModelSpace.Command
+{
+    public delegate void Invoker();
+}

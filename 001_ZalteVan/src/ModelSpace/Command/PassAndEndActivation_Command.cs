@@ -1,0 +1,18 @@
+using System;
+using ZalteVan.BaseSpace;
+
+namespace ZalteVan.ModelSpace.Command
+{
+	[Serializable]
+	public class PassAndEndActivation_Command : ICommand
+	{
+		public PassAndEndActivation_Command()
+		{
+			Executor = new Invoker(() =>
+			{
+				new EndMove_Command().Execute();
+			});
+		}
+
+	}
+}

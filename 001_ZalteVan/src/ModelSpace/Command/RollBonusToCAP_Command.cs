@@ -1,0 +1,30 @@
+using System;
+
+namespace ZalteVan.ModelSpace.Command
+{
+	[Serializable]
+	public class RollBonusToCAP_Command : ICommand
+	{
+		private static Permitter aml;
+
+		public RollBonusToCAP_Command(int amt)
+		{
+			CanDo = new Permitter(
+				() =>
+				{
+					if (Context.NextRollBonus <= 0)
+						return false;
+					return true;
+				});
+
+			Executor = new Invoker(() =>
+				{
+					amt = Math.Min(amt, Context.NextRollBonus);
+					Context.Caps += amt;
+					Context.SisterCaps += amt;
+					Context.NextRollBonus -= amt;
+				}
+				);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace ZalteVan.ModelSpace.GameOptions
+{
+    public interface IOptionStringStorageSpot
+    {
+        string OptionString { get; set; }
+    }
+}

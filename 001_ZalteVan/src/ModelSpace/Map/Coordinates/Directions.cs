@@ -1,0 +1,7 @@
+namespace ZalteVan.ModelSpace.Map.Coordinates
+{
+    public enum Directions
+    {
+        n, ne, se, s, sw, nw, endOf
+    };
+}

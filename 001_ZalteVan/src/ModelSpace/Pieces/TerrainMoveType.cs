@@ -1,0 +1,7 @@
+namespace ZalteVan.ModelSpace.Pieces
+{
+    public enum TerrainMoveType
+    {
+        InfantryTerrain, WheelTerrain, TankTerrain
+    };
+}

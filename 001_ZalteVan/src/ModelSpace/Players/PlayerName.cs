@@ -1,0 +1,7 @@
+namespace ZalteVan.ModelSpace.Players
+{
+    public enum PlayerName
+    {
+        Germans, Russians,NoPlayer = -1
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZalteVan.ModelSpace.Players
+{
+    public enum TeamName
+    {
+        Axis, Allies
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZalteVan.ViewSpace.Instancing
+{
+    public enum InstancingTechnique
+    {
+        HardwareInstancing,
+        ShaderInstancing,
+        NoInstancing,
+        NoInstancingOrStateBatching,
+    }
+}
