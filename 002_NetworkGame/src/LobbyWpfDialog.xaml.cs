@@ -28,7 +28,7 @@ using NetworkGame.Interfaces;
 using NetworkGame.LobbyAndForum;
 using NetworkGame.LoginDialogs;
 
-using NetworkFacade;
+using Game = NetworkGame.NetworkFacade.Game;
 using NetworkGame.Packets;
 
 namespace NetworkGame
@@ -453,15 +453,15 @@ namespace NetworkGame
                         this.ClientWpfDialog = new ClientWpfDialog(joinGameWindow,
                                                                    corj.AddressAndPortOfGame,
                                                                    corj.SuidOfHost,
-                                                                   usesPeerReview: true,
-                                                                   peerToPeerAddressPort: corj.AddressAndPortOfGame,
-                                                                   guySuid: myGuy.Suid,
-                                                                   usesUserAccount: true, 
-                                                                   isTcp: true, 
-                                                                   guyName: LobbyUi.GetMyGuy().Name, 
-                                                                   armies: new List<string> { "Germans", "Russians" },
-                                                                   gameFilenameJoined: joiningGameName,
-                                                                   isVersionMisMatch: isJoinerVersionMisMatch);
+                                                                   true,
+                                                                   corj.AddressAndPortOfGame,
+                                                                   myGuy.Suid,
+                                                                   true, 
+                                                                   true, 
+                                                                   LobbyUi.GetMyGuy().Name, 
+                                                                   new List<string> { "Germans", "Russians" },
+                                                                   joiningGameName,
+                                                                   isJoinerVersionMisMatch);
                         joinGameWindow.Content = ClientWpfDialog;
                         // Lets the modeless WPF window receive keyboard input when the message
                         // loop is run by Windows Forms.
@@ -784,12 +784,12 @@ namespace NetworkGame
 
                 ServerWpfDialog = new ServerWpfDialog(thisGuy.AddressAndPort.Address, setupWindow, Launcher, LobbyUi.UsingRoutingServer, thisGuy.Suid, 
                     myServerAddressAndPort, gameNameSelected, gameFilenameSelected, 
-                    tournamentPort:                 1500,
-                    usingPeerReview:                true,
-                    guyName:                        LobbyUi.GetMyGuy().Name, 
-                    armies:                         new List<string> { "Germans", "Russians" }, 
-                    saveGamePath:                   this.SaveGamePath,
-                    lobbyUi:                        LobbyUi);
+                    1500,
+                    true,
+                    LobbyUi.GetMyGuy().Name, 
+                    new List<string> { "Germans", "Russians" }, 
+                    this.SaveGamePath,
+                    LobbyUi);
                 setupWindow.Content = ServerWpfDialog;
                 System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(setupWindow);
                 setupWindow.Show();

@@ -18,7 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using System.Windows.Threading;
-using NetworkFacade;
+using Game = NetworkGame.NetworkFacade.Game;
 using NetworkGame.Gamers;
 using NetworkGame.Interfaces;
 using NetworkGame.LobbyAndForum;

@@ -7,9 +7,9 @@ using System.Windows;
 using System.Windows.Forms;
 using ZalteVan.Editor;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
-using ZalteVan.WCS;
-using ZalteVan.WCS.FTP;
-using ZalteVan.WCS.XML;
+using ZalteVan.DORVADEX;
+using ZalteVan.DORVADEX.FTP;
+using ZalteVan.DORVADEX.XML;
 using Lib;
 using Microsoft.Xna.Framework;
 

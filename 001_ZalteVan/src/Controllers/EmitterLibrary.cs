@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.ModelSpace;
 using ZalteVan.ViewSpace.Particles;
 

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 using ZalteVan.ModelSpace;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ViewSpace.Particles;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 
 namespace ZalteVan.Controllers
 {

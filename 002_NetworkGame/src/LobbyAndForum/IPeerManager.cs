@@ -1,7 +1,7 @@
 using System;
 using NetworkGame.DataObjects;
 using NetworkGame.Packets;
-using NetworkFacade.Game;
+using static NetworkGame.NetworkFacade.Game;
 
 namespace NetworkGame.LobbyAndForum
 {

@@ -12,7 +12,7 @@ using NetworkGame.Packets;
 using NetworkGame.Sessions;
 using NetworkGame.Utility;
 using NetworkGame.DataObjects;
-using NetworkFacade.Game;
+using static NetworkGame.NetworkFacade.Game;
 
 namespace NetworkGame.LobbyAndForum
 {

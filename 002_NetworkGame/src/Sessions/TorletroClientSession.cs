@@ -11,7 +11,6 @@ using System.Net;
 using System.Net.Sockets;
 using NetworkGame.Packets;
 using NetworkGame.DataObjects;
-using NetworkGame.Newstuff;
 
 namespace NetworkGame.Sessions
 {

@@ -33,9 +33,9 @@ using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Drawers;
 using ZalteVan.ViewSpace.Lighting;
 using ZalteVan.ViewSpace.Models3d;
-using ZalteVan.WCS.Buttons;
-using ZalteVan.WCS.Fonts;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.Buttons;
+using ZalteVan.DORVADEX.Fonts;
+using ZalteVan.DORVADEX.RandomNumbers;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;

@@ -7,10 +7,10 @@ using Microsoft.Xna.Framework.Input;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.WCS.Buttons;
+using ZalteVan.DORVADEX.Buttons;
 using ZalteVan.Application;
 using ZalteVan.Properties;
-using ZalteVan.WCS.SoundEffectStuff;
+using ZalteVan.DORVADEX.SoundEffectStuff;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.ViewSpace.States;
@@ -19,7 +19,7 @@ using ZalteVan.ModelSpace.ViewCommands;
 using ZalteVan.ViewSpace.MapScenery;
 using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.Scenery;
-using ZalteVan.WCS.XNA;
+using ZalteVan.DORVADEX.XNA;
 using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers.GameStates.InputHelpers;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
@@ -536,13 +536,13 @@ namespace ZalteVan.Controllers.GameStates
         }
       }
       KeyboardManager.Clear();
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction( Keys.OemPeriod, true, false, new ChangeTerrainHeight_Command(50)));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.OemComma, true, false, new ChangeTerrainHeight_Command(-50)));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.PrintScreen, new SaveNextRenderToDisk_Command(this.GameScene)));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.O, false, true, new OpenMap_Command(this.GameScene)));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.O, true, true, new OpenScenario_Command(this.GameScene, true)));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction( Keys.OemPeriod, true, false, new ChangeTerrainHeight_Command(50)));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.OemComma, true, false, new ChangeTerrainHeight_Command(-50)));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.PrintScreen, new SaveNextRenderToDisk_Command(this.GameScene)));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.O, false, true, new OpenMap_Command(this.GameScene)));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.O, true, true, new OpenScenario_Command(this.GameScene, true)));
       KeyboardManager.Add(
-        new ZalteVan.WCS.Keyboards.PressAction(
+        new ZalteVan.DORVADEX.Keyboards.PressAction(
           Keys.Delete,
           false,
           false,
@@ -550,97 +550,97 @@ namespace ZalteVan.Controllers.GameStates
             new DeleteUnitUnderMouse_Command(),
             new DeleteBillboardUnderMouse_Command(),
             new DeleteSceneryUnderMouse_Command())));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.Delete, true, false, new DeleteUnitUnderMouse_Command()));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.Delete, false, true, new DeleteBillboardUnderMouse_Command()));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.Delete, true, true, new DeleteSceneryUnderMouse_Command()));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.PageDown, false, false, new RotateSceneryUnderMouse_Command((float)((Math.PI / 180.0) * 10.0))));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.PageUp, false, false, new RotateSceneryUnderMouse_Command((float)((Math.PI / 180.0) * -10.0))));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.N, true, true, new SetMapLimitBottomLeftAtMouse_Command()));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.M, true, true, new SetMapLimitUpperRightAtMouse_Command()));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.E, false, false, new OpenAiEditor_Command(AIScriptFilenamesAssignedToFunctionKeysManager)));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.L, false, false, new TestLOS_Command()));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.Delete, true, false, new DeleteUnitUnderMouse_Command()));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.Delete, false, true, new DeleteBillboardUnderMouse_Command()));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.Delete, true, true, new DeleteSceneryUnderMouse_Command()));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.PageDown, false, false, new RotateSceneryUnderMouse_Command((float)((Math.PI / 180.0) * 10.0))));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.PageUp, false, false, new RotateSceneryUnderMouse_Command((float)((Math.PI / 180.0) * -10.0))));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.N, true, true, new SetMapLimitBottomLeftAtMouse_Command()));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.M, true, true, new SetMapLimitUpperRightAtMouse_Command()));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.E, false, false, new OpenAiEditor_Command(AIScriptFilenamesAssignedToFunctionKeysManager)));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.L, false, false, new TestLOS_Command()));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.NumPad7,
                   false,
                   false,
                   new            ChangeFaceUnitUnderMouse_Command(Directions.nw)));
       KeyboardManager.Add(
-        new ZalteVan.WCS.Keyboards.PressAction(
+        new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.NumPad8,
                   false,
                   false,
                   new            ChangeFaceUnitUnderMouse_Command(Directions.n)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.NumPad9,
                   false,
                   false,
                   new            ChangeFaceUnitUnderMouse_Command(Directions.ne)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.NumPad4,
                   false,
                   false,
                   new            ChangeFaceUnitUnderMouse_Command(Directions.sw)));
       KeyboardManager.Add(
-        new ZalteVan.WCS.Keyboards.PressAction(
+        new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.NumPad5,
                   false,
                   false,
                   new            ChangeFaceUnitUnderMouse_Command(Directions.s)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.NumPad6,
                   false,
                   false,
                   new            ChangeFaceUnitUnderMouse_Command(Directions.se)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.D1,
                   false,
                   false,
                   new            ChangeExperienceForPieceUnderMouse_Command(PieceExperience.Green)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.D2,
                   false,
                   false,
                   new ChangeExperienceForPieceUnderMouse_Command(PieceExperience.Trained)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.D3,
                   false,
                   false,
                   new ChangeExperienceForPieceUnderMouse_Command(PieceExperience.Regular)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.D4,
                   false,
                   false,
                   new ChangeExperienceForPieceUnderMouse_Command(PieceExperience.Experienced)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.D5,
                   false,
                   false,
                   new ChangeExperienceForPieceUnderMouse_Command(PieceExperience.Veteran)));
       KeyboardManager.Add(
-              new ZalteVan.WCS.Keyboards.PressAction(
+              new ZalteVan.DORVADEX.Keyboards.PressAction(
                   Keys.D6,
                   false,
                   false,
                   new ChangeExperienceForPieceUnderMouse_Command(PieceExperience.Elite)));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.Z, false, false, new AnimatePieceUnderMouse_Command()));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction( Keys.B, new ZalteVan.WCS.Keyboards.PressAction.DelegateCommand( delegate { Controllers.EditorForms.ShrubMaker.AddAllShrubs(GameScene, GameScene.GameWorld.BillboardManagerManager); } ) ));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction( Keys.C, new ZalteVan.WCS.Keyboards.PressAction.DelegateCommand( delegate { GameScene.GameWorld.DecalManager.AddPersistentDecal("CliffFace_01", new ViewSpace.Decals.DecalObject(GameScene.Terrain.PointerWorldPos, 4.2f), GameScene.GameWorld.PersistentDecals); } ) ));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.H, new ZalteVan.WCS.Keyboards.PressAction.DelegateCommand( delegate { new CreateDeathScorch_Command(this.GameScene.GameWorld.PersistentDecals, this.GameScene.GameWorld.BillboardManagerManager, null, this.GameScene, (MapCoord)GameScene.Terrain.PointerWorldPos ).Execute(); }  )));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction( Keys.P, new ZalteVan.WCS.Keyboards.PressAction.DelegateCommand( 
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.Z, false, false, new AnimatePieceUnderMouse_Command()));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction( Keys.B, new ZalteVan.DORVADEX.Keyboards.PressAction.DelegateCommand( delegate { Controllers.EditorForms.ShrubMaker.AddAllShrubs(GameScene, GameScene.GameWorld.BillboardManagerManager); } ) ));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction( Keys.C, new ZalteVan.DORVADEX.Keyboards.PressAction.DelegateCommand( delegate { GameScene.GameWorld.DecalManager.AddPersistentDecal("CliffFace_01", new ViewSpace.Decals.DecalObject(GameScene.Terrain.PointerWorldPos, 4.2f), GameScene.GameWorld.PersistentDecals); } ) ));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.H, new ZalteVan.DORVADEX.Keyboards.PressAction.DelegateCommand( delegate { new CreateDeathScorch_Command(this.GameScene.GameWorld.PersistentDecals, this.GameScene.GameWorld.BillboardManagerManager, null, this.GameScene, (MapCoord)GameScene.Terrain.PointerWorldPos ).Execute(); }  )));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction( Keys.P, new ZalteVan.DORVADEX.Keyboards.PressAction.DelegateCommand( 
         delegate 
         {
           Context.GameScene.ZalteVan.SuspendUpdate = true;
           string s = GameScene.Terrain.GetWaterHeight().ToString();
-          WCS.Forms.InputBox.Show(Resources.GameSceneEditState_Refresh_Set_Alpha_Cutout_For_Instanced_Objects, Resources.GameSceneEditState_Refresh_Enter_0_255_, ref s );
+          DORVADEX.Forms.InputBox.Show(Resources.GameSceneEditState_Refresh_Set_Alpha_Cutout_For_Instanced_Objects, Resources.GameSceneEditState_Refresh_Enter_0_255_, ref s );
           try
           {
             int number = Convert.ToInt32(s);
@@ -659,7 +659,7 @@ namespace ZalteVan.Controllers.GameStates
         } ) ));
 
       // Test emitter library
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction( Keys.R, new ZalteVan.WCS.Keyboards.PressAction.DelegateCommand( 
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction( Keys.R, new ZalteVan.DORVADEX.Keyboards.PressAction.DelegateCommand( 
         delegate 
         {
           GameScene.GameWorld.SceneEmitterRefresh.OpenSettings();
@@ -693,10 +693,10 @@ namespace ZalteVan.Controllers.GameStates
           this.GameScene.GameWorld.SceneEmitterRefresh.Restore();
           
         } ) ));
-      KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(Keys.F, false, false, new InstancedTreesByGameScene_Command(this.GameScene, 6.0f)));
+      KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(Keys.F, false, false, new InstancedTreesByGameScene_Command(this.GameScene, 6.0f)));
 
       for (int i = 0; i < 12; i++)
-        KeyboardManager.Add(new ZalteVan.WCS.Keyboards.PressAction(AIScriptFilenamesAssignedToFunctionKeysManager.GetKey(i), false, false,
+        KeyboardManager.Add(new ZalteVan.DORVADEX.Keyboards.PressAction(AIScriptFilenamesAssignedToFunctionKeysManager.GetKey(i), false, false,
           new SetAiScriptListNameForPieceUnderMouse_Command(AIScriptFilenamesAssignedToFunctionKeysManager, i)));
 
       // This must be after map has been completely loaded or the grid map values will be incorrect
@@ -925,7 +925,7 @@ namespace ZalteVan.Controllers.GameStates
               this.GameScene.PieceManager.MakeUnitNamesUniqueWithPieceList( this.GameScene.Scenario.ReinforcementList.Cast<INamed>().ToList() );
               foreach ( Piece piece in this.GameScene.PieceManager )
               {
-                piece.PieceDecalWearer.RandomInitialize(Convert.ToString(piece.PlayerName), piece.UnitName, WCS.RandomNumbers.FluffyRandGen.Next(1000000), device);
+                piece.PieceDecalWearer.RandomInitialize(Convert.ToString(piece.PlayerName), piece.UnitName, DORVADEX.RandomNumbers.FluffyRandGen.Next(1000000), device);
               }
               this.MakeAllPiecesHumanVisible();
               this.GameScene.Controller.Clear();
@@ -985,20 +985,20 @@ namespace ZalteVan.Controllers.GameStates
       if ( this.GameScene.Scenario != null && this.GameScene.Scenario.Name != null )
       {
         text = Resources.GameSceneEditState_Refresh_Scenario + ": " + this.GameScene.Scenario.Name;
-        spriteBatch.DrawString( WCS.Fonts.FontManager.DefaultFont, text, new Vector2( 0, 5 ), Color.White );
+        spriteBatch.DrawString( DORVADEX.Fonts.FontManager.DefaultFont, text, new Vector2( 0, 5 ), Color.White );
       }
       if ( this.GameScene.Scenario != null && this.GameScene.Scenario.MapFilename != null )
       {
         text = Resources.GameSceneEditState_Draw_Map + ": " + this.GameScene.Scenario.MapFilename;
-        spriteBatch.DrawString( WCS.Fonts.FontManager.DefaultFont, text, new Vector2( 300, 5 ), Color.White );
+        spriteBatch.DrawString( DORVADEX.Fonts.FontManager.DefaultFont, text, new Vector2( 300, 5 ), Color.White );
       }
       text = Resources.GameSceneEditState_Draw_Map_Coord + ": " + this.GameScene.Terrain.PointerMapCoord;
-      spriteBatch.DrawString( WCS.Fonts.FontManager.DefaultFont, text, new Vector2( 0, 30 ), Color.White );
+      spriteBatch.DrawString( DORVADEX.Fonts.FontManager.DefaultFont, text, new Vector2( 0, 30 ), Color.White );
       text = Resources.GameSceneEditState_Draw_World_Coord + ": " + this.GameScene.Terrain.PointerWorldPos.ToString();
-      spriteBatch.DrawString( WCS.Fonts.FontManager.DefaultFont, text, new Vector2( 300, 30 ), Color.White );
+      spriteBatch.DrawString( DORVADEX.Fonts.FontManager.DefaultFont, text, new Vector2( 300, 30 ), Color.White );
       if ( SculptMode )
       {
-        spriteBatch.DrawString( WCS.Fonts.FontManager.DefaultFont, "Sculpt Terrain", new Vector2( 750, 30 ), Color.White );
+        spriteBatch.DrawString( DORVADEX.Fonts.FontManager.DefaultFont, "Sculpt Terrain", new Vector2( 750, 30 ), Color.White );
       }      
       spriteBatch.End();
       this.GameScene.GameObserverManager.Draw(gameTime);

@@ -5,15 +5,15 @@ using Microsoft.Xna.Framework.Input;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.WCS.Fonts;
-using ZalteVan.WCS.RectangleSpace.Rectangles;
-using ZalteVan.WCS.XNA;
+using ZalteVan.DORVADEX.Fonts;
+using ZalteVan.DORVADEX.RectangleSpace.Rectangles;
+using ZalteVan.DORVADEX.XNA;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.Drawing.Visualization.Shapes.ShapeFeature;
 using ZalteVan.ViewSpace.Drawing.VisualSpecSpace;
 using ZalteVan.Controllers.GameStates.KeyboardSpace;
-using ZalteVan.WCS.Audio;
+using ZalteVan.DORVADEX.Audio;
 
 namespace ZalteVan.Controllers.GameStates
 {

@@ -15,16 +15,16 @@ using ZalteVan.Properties;
 using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.GUI;
-using ZalteVan.WCS;
-using ZalteVan.WCS.Buttons;
-using ZalteVan.WCS.Fonts;
-using ZalteVan.WCS.Keyboards;
+using ZalteVan.DORVADEX;
+using ZalteVan.DORVADEX.Buttons;
+using ZalteVan.DORVADEX.Fonts;
+using ZalteVan.DORVADEX.Keyboards;
 using System.IO;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Campaign;
-using ZalteVan.WCS.Serializers;
-using ZalteVan.WCS.XNA;
+using ZalteVan.DORVADEX.Serializers;
+using ZalteVan.DORVADEX.XNA;
 
 namespace ZalteVan.Controllers.GameStates
 {

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.WCS.XNA;
+using ZalteVan.DORVADEX.XNA;
 
 namespace ZalteVan.Controllers.GameStates
 {

@@ -22,16 +22,16 @@ using ZalteVan.Properties;
 using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Models3d;
-using ZalteVan.WCS.Buttons;
-using ZalteVan.WCS.Fonts;
-using ZalteVan.WCS.RandomNumbers;
-using ZalteVan.WCS.XNA;
+using ZalteVan.DORVADEX.Buttons;
+using ZalteVan.DORVADEX.Fonts;
+using ZalteVan.DORVADEX.RandomNumbers;
+using ZalteVan.DORVADEX.XNA;
 using Lib.LogFile;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using ZalteVan.WCS.StringStuff;
-using ZalteVan.WCS;
+using ZalteVan.DORVADEX.StringStuff;
+using ZalteVan.DORVADEX;
 
 namespace ZalteVan.Controllers.GameStates
 {
@@ -76,7 +76,7 @@ namespace ZalteVan.Controllers.GameStates
             CurrentRnf = null;
             LastReinforcement = null;
             KeyboardManager.Clear();
-            KeyboardManager.Add(new WCS.Keyboards.PressAction(Keys.PrintScreen, new SaveNextRenderToDisk_Command(GameScene)));
+            KeyboardManager.Add(new DORVADEX.Keyboards.PressAction(Keys.PrintScreen, new SaveNextRenderToDisk_Command(GameScene)));
             ReinforcementPlanList.Clear();
             LoadAIReinforcementPlan();
             UndoStack.Clear();

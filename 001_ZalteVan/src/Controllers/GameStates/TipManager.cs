@@ -10,10 +10,10 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.Properties;
-using ZalteVan.WCS;
-using ZalteVan.WCS.Fonts;
-using ZalteVan.WCS.RandomNumbers;
-using ZalteVan.WCS.XNA.Printing;
+using ZalteVan.DORVADEX;
+using ZalteVan.DORVADEX.Fonts;
+using ZalteVan.DORVADEX.RandomNumbers;
+using ZalteVan.DORVADEX.XNA.Printing;
 
 namespace ZalteVan.Controllers.GameStates
 {

@@ -8,8 +8,8 @@ using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.WCS;
-using ZalteVan.WCS.Maths;
+using ZalteVan.DORVADEX;
+using ZalteVan.DORVADEX.Maths;
 using Microsoft.Xna.Framework;
 
 #endregion

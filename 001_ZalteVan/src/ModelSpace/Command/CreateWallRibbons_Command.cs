@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.WCS._3DConstruction;
+using ZalteVan.DORVADEX._3DConstruction;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 

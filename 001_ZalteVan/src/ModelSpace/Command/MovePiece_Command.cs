@@ -6,9 +6,9 @@ using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Map;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.ModelSpace.Replay;
-using ZalteVan.WCS.StringStuff;
+using ZalteVan.DORVADEX.StringStuff;
 using ZalteVan.Properties;
 
 namespace ZalteVan.ModelSpace.Command

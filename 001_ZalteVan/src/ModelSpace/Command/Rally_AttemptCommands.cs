@@ -3,7 +3,7 @@ using System.Linq;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.ModelSpace.Map;

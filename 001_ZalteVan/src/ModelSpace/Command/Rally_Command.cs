@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.WCS.StringStuff;
+using ZalteVan.DORVADEX.StringStuff;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.Controllers;

@@ -5,7 +5,7 @@ using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.Properties;
 using ZalteVan.UtilitiesSpace;
-using ZalteVan.WCS.Validation;
+using ZalteVan.DORVADEX.Validation;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes{
 	[Serializable]public class ArtilleryScenarioData : IValidate, IEquatable<ArtilleryScenarioData>{

@@ -21,10 +21,10 @@ using ZalteVan.ViewSpace.GUI;
 
 using ZalteVan.Controllers;
 using ZalteVan.Controllers.Reports;
-using ZalteVan.WCS.StringStuff;
+using ZalteVan.DORVADEX.StringStuff;
 using Microsoft.Xna.Framework.Graphics;
 using NetworkGame;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 	[Serializable]

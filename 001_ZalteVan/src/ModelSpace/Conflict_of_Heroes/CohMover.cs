@@ -11,7 +11,7 @@ using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.Properties;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.ViewSpace.Decals;
 using Microsoft.Xna.Framework;
 using ZalteVan.ModelSpace.Map.TerrainStuff;

@@ -5,7 +5,7 @@ using ZalteVan.ModelSpace.Players;
 using ZalteVan.Controllers.Reports;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.AI;
-using ZalteVan.WCS;
+using ZalteVan.DORVADEX;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes
 {

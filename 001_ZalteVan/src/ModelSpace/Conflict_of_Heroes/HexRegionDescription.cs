@@ -10,9 +10,9 @@ using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
 using ZalteVan.Properties;
-using ZalteVan.WCS.Base;
-using ZalteVan.WCS.Collections;
-using ZalteVan.WCS.Script;
+using ZalteVan.DORVADEX.Base;
+using ZalteVan.DORVADEX.Collections;
+using ZalteVan.DORVADEX.Script;
 using Microsoft.Xna.Framework.Graphics;
 
 #endregion

@@ -18,7 +18,7 @@ using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
-using ZalteVan.WCS.PublisherAndSubscriber;
+using ZalteVan.DORVADEX.PublisherAndSubscriber;
 using Microsoft.Xna.Framework;
 
 namespace ZalteVan.ModelSpace.ContextSpace

@@ -9,7 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
-using ZalteVan.WCS.Serializers;
+using ZalteVan.DORVADEX.Serializers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

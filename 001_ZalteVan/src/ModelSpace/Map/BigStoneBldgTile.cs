@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.Properties;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

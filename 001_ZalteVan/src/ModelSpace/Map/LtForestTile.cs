@@ -8,7 +8,7 @@ using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.Properties;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 
 #endregion
 

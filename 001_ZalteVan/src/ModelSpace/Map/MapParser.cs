@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.Controllers.Reports;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
-using ZalteVan.WCS.Euclid;
+using ZalteVan.DORVADEX.Euclid;
 using Color=Microsoft.Xna.Framework.Graphics.Color;
 using ZalteVan.Properties;
 

@@ -7,7 +7,7 @@ using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.Properties;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -7,8 +7,8 @@ namespace ZalteVan.ModelSpace.Map
     using ZalteVan.ModelSpace.Map.Coordinates;
     using ZalteVan.ModelSpace.Pieces;
     using ZalteVan.Properties;
-    using ZalteVan.WCS;
-    using ZalteVan.WCS.RandomNumbers;
+    using ZalteVan.DORVADEX;
+    using ZalteVan.DORVADEX.RandomNumbers;
     using ZalteVan.ModelSpace.GameOptions;
 
     using Microsoft.Xna.Framework.Graphics;

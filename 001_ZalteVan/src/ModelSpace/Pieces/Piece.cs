@@ -20,9 +20,9 @@ using global::ZalteVan.ModelSpace.Map;
 using global::ZalteVan.ModelSpace.Map.Coordinates;
 using global::ZalteVan.ModelSpace.Map.TerrainStuff;
 using global::ZalteVan.ModelSpace.Players;
-using global::ZalteVan.WCS.Patterns.IPrototype;
+using global::ZalteVan.DORVADEX.Patterns.IPrototype;
 using global::ZalteVan.Controllers.Reports.Observers;
-using global::ZalteVan.WCS.PublisherAndSubscriber;
+using global::ZalteVan.DORVADEX.PublisherAndSubscriber;
 
 
 

@@ -5,8 +5,8 @@ namespace ZalteVan.ModelSpace.Pieces
     using System.Linq;
 
     using ZalteVan.Application;
-    using ZalteVan.WCS;
-    using ZalteVan.WCS.RandomNumbers;
+    using ZalteVan.DORVADEX;
+    using ZalteVan.DORVADEX.RandomNumbers;
 
     using Microsoft.Xna.Framework.Content;
     using Microsoft.Xna.Framework.Graphics;

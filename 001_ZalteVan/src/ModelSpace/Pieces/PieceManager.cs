@@ -22,7 +22,7 @@ using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using System.Globalization;
 using ZalteVan.ModelSpace.History;
-using ZalteVan.WCS.Fonts;
+using ZalteVan.DORVADEX.Fonts;
 using ZalteVan.ViewSpace.IO;
 using ZalteVan.Application.Startup;
 using ZalteVan.Properties;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.WCS.XNA.Printing;
+using ZalteVan.DORVADEX.XNA.Printing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

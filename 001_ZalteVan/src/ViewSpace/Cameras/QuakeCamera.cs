@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
-using ZalteVan.WCS.Euclid;
+using ZalteVan.DORVADEX.Euclid;
 
 namespace ZalteVan.ViewSpace.Cameras {
     [Serializable]

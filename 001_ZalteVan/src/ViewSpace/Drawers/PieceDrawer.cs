@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using ZalteVan.ViewSpace.Lighting;
-using ZalteVan.WCS.Euclid;
+using ZalteVan.DORVADEX.Euclid;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

@@ -10,11 +10,11 @@ using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Lighting;
 using ZalteVan.ViewSpace.Map;
 using ZalteVan.ViewSpace.Models3d;
-using ZalteVan.WCS.Extensions;
+using ZalteVan.DORVADEX.Extensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PipelineSharedClasses;
-using ZalteVan.WCS.Patterns.IPrototype;
+using ZalteVan.DORVADEX.Patterns.IPrototype;
 using Lib;
 
 #endregion // Using Directives

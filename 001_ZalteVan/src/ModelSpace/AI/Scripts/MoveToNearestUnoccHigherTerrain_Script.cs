@@ -4,8 +4,8 @@ using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using TrianglePipeline;
 using ZalteVan.ModelSpace.Command;
-using ZalteVan.WCS.RandomNumbers;
-using ZalteVan.WCS;
+using ZalteVan.DORVADEX.RandomNumbers;
+using ZalteVan.DORVADEX;
 
 namespace ZalteVan.ModelSpace.AI.Scripts
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.WCS;
+using ZalteVan.DORVADEX;
 
 namespace ZalteVan.ModelSpace.AI.Scripts
 {

@@ -1,6 +1,6 @@
 using System;
 using En_MultiplayerGame;
-using ZalteVan.WCS;
+using ZalteVan.DORVADEX;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

@@ -2,8 +2,8 @@ namespace ZalteVan.ViewSpace.Models3d.Animators
 {
     using System.Collections.Generic;
     using ZalteVan.ModelSpace.Pieces;
-    using ZalteVan.WCS;
-    using ZalteVan.WCS.RandomNumbers;
+    using ZalteVan.DORVADEX;
+    using ZalteVan.DORVADEX.RandomNumbers;
     using XNAnimation;
 
     public class CohCrewAssistantModelAnimator : CohCrewModelAnimator

@@ -6,8 +6,8 @@ namespace ZalteVan.ViewSpace.Models3d.Animators
     using System.Collections.Generic;
     using ZalteVan.ModelSpace.ContextSpace;
     using ZalteVan.ModelSpace.Pieces;
-    using ZalteVan.WCS;
-    using ZalteVan.WCS.RandomNumbers;
+    using ZalteVan.DORVADEX;
+    using ZalteVan.DORVADEX.RandomNumbers;
     using Microsoft.Xna.Framework;
     using XNAnimation;
     using XNAnimation.Controllers;

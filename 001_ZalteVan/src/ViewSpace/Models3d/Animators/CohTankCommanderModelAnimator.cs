@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ZalteVan.WCS;
-using ZalteVan.WCS.RandomNumbers;
+using ZalteVan.DORVADEX;
+using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.ModelSpace.Pieces;
 using XNAnimation;
 using XNAnimation.Controllers;

@@ -4,8 +4,8 @@ namespace ZalteVan.ViewSpace.Models3d.Animators
     using System.Collections.Generic;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
-    using WCS;
-    using WCS.RandomNumbers;
+    using DORVADEX;
+    using DORVADEX.RandomNumbers;
     using XNAnimation;
     using XNAnimation.Controllers;
     using ModelSpace.ContextSpace;
