@@ -239,6 +239,8 @@ namespace NetworkGame
 			public static IAsyncResult MakeUsTheServer(int port, string gamerName, string scenarioName, UpdateNetworkMessage updateNetworkMessage, PacketPopping packetPopping)
 			{
 				_gameSession = new ServerSession(scenarioName);
+				_gameSession.PacketPoppingHandler += Parse;
+				_suidOfOpponent = Suid.Zero; // a direct session has one peer; its target id is not used
 				SubscribeToGame(updateNetworkMessage, packetPopping);
 				IAsyncResult result = _gameSession.OpenServerSocket(port);
 				_GamerManager.OurGamerName = gamerName;
@@ -258,6 +260,8 @@ namespace NetworkGame
 			public static IAsyncResult MakeUsAClient(string address, int port, string gamerName, UpdateNetworkMessage updateNetworkMessage, PacketPopping packetPopping)
 			{
 				_gameSession = new ClientSession();
+				_gameSession.PacketPoppingHandler += Parse;
+				_suidOfOpponent = Suid.Zero;
 				SubscribeToGame(updateNetworkMessage, packetPopping);
 				IAsyncResult result = _gameSession.OpenClientSocket(address, port);
 				_GamerManager.OurGamerName = gamerName;

@@ -218,7 +218,7 @@ namespace ZalteVan.Application
                 WindowStyle = WindowStyle.None,
                 ResizeMode = ResizeMode.NoResize,
                 WindowStartupLocation = WindowStartupLocation.CenterScreen,
-                WindowState = WindowState.Maximized
+                WindowState = System.Windows.WindowState.Maximized
             };
 
 

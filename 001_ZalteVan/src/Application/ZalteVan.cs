@@ -9,10 +9,10 @@ using ZalteVan.Controllers;
 using ZalteVan.Controllers.CursorStuff;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates;
-using ZalteVan.Controllers.Logging;
+using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers.Network;
 using ZalteVan.Controllers.Reports.Observers;
-using ZalteVan.Lib;
+using Lib;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
@@ -92,7 +92,7 @@ namespace ZalteVan.Application
 
         public void StartMainMenu()
         {
-            GameScene.GameSceneStateMachine.SwitchCommand(SceneChange.Command.StartScreen).Execute();
+            GameScene.GameSceneStateMachine.SwitchCommand((int)CohMachineFactory.States.NicePictureState).Execute();
             CursorManager.Instance.ClearNSEW();
             Menu.Start();
             GameScene.Clear();

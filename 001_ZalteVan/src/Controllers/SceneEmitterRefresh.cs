@@ -1,6 +1,5 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
-using ZalteVan.Exceptions;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;

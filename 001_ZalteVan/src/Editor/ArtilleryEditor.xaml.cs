@@ -9,7 +9,6 @@ using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Scenarios;
 using ZalteVan.ModelSpace.Players;
 using System.ComponentModel;
-using ZalteVan.Utility;
 
 namespace ZalteVan.Editor
 {

@@ -20,7 +20,7 @@ using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.ModelSpace.Scenarios;
 using Microsoft.Xna.Framework;
-using Color = Microsoft.Xna.Framework.Color;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 namespace ZalteVan.Editor
 {

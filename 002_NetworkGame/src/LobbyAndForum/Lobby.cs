@@ -166,6 +166,7 @@ namespace NetworkGame.LobbyAndForum
                 EndSplash();
                 return false;
             }
+            Password = password;
             if (SettingsPath != null )
             {
                 var ld = new LoginData(login, password, UsingLobbyPort, OurSerial);

@@ -17,6 +17,9 @@ namespace NetworkGame.LobbyAndForum
         private const string ForumUrlBase = "http://www.gameportal.example/forum/ingame/coh_pc/";
         private const string ForumOtherUrlBase = "http://www.gameportal.example/forum/ingame/coh_pc/";
         private const string ForumAuthenticationUrlBase = "http://www.gameportal.example/forum/ingame/coh_pc/";
+        private const string PortalHost = "http://www.gameportal.example";
+        // Points the portal requests at another host, e.g. GAME_PORTAL_URL=http://127.0.0.1:8088
+        private const string PortalSetting = "GAME_PORTAL_URL";
 
         private static readonly CookieContainer _CookieJar = new CookieContainer();
         private static readonly List<AddressAndPort> _GameServers = new List<AddressAndPort>();
@@ -64,6 +67,8 @@ namespace NetworkGame.LobbyAndForum
         {
             var sb = new StringBuilder();
             var buffer = new byte[8192];
+            var portal = Environment.GetEnvironmentVariable(PortalSetting);
+            if (!String.IsNullOrEmpty(portal)) address = address.Replace(PortalHost, portal.TrimEnd('/'));
             // ReSharper disable once PossibleNullReferenceException
             var request = (HttpWebRequest) WebRequest.Create(address);
             request.CookieContainer = _CookieJar;
@@ -100,6 +105,7 @@ namespace NetworkGame.LobbyAndForum
             if (stream == null)
             {
                 StatusMessageLine("Error: No response from server.");
+                response.Close();
                 return new[] {"-1"};
             }
 
@@ -113,6 +119,7 @@ namespace NetworkGame.LobbyAndForum
                 catch (WebException e)
                 {
                     StatusMessageLine("Web Exception: " + e.Message);
+                    response.Close();
                     return new[] { "-1" };
                 }
                 if (nBytesRead != 0)
@@ -121,6 +128,7 @@ namespace NetworkGame.LobbyAndForum
                     sb.Append(text);
                 }
             } while (nBytesRead > 0);
+            response.Close();
 
             String returnValue = sb.ToString();
             returnValue = returnValue.Replace("\r", "");

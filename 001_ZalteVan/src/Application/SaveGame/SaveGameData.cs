@@ -9,10 +9,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ZalteVan.Application.Logging;
 using ZalteVan.Controllers.Reports;
 using ZalteVan.ModelSpace.AI.Scripts;
-using ZalteVan.ModelSpace.AI.TriggerHappySetFunctions;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.History;
@@ -25,15 +23,11 @@ using ZalteVan.ModelSpace.Scenarios;
 using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.Decals;
 using ZalteVan.ViewSpace.Scenery;
-using ZalteVan.DORVADEX.Controllers.GameScene;
-using ZalteVan.DORVADEX.Utility;
 using ZalteVan.DORVADEX.XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using NetworkGame.GameServer.Server.Structures.Map;
-using VideoTestBedApp;
-using Color = Microsoft.Xna.Framework.Color;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 using MapCoord = ZalteVan.ModelSpace.Map.Coordinates.MapCoord;
 

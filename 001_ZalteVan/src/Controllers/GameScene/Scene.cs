@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalteVan.DORVADEX.Controllers.GameScene;
 using ZalteVan.DORVADEX.XNA;
 using Microsoft.Xna.Framework;
 

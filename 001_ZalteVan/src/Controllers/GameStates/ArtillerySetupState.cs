@@ -6,7 +6,6 @@ using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map;
-using ZalteVan.ModelSpace.Map.AiStore;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.ViewSpace.Cameras;
@@ -44,7 +43,7 @@ namespace ZalteVan.Controllers.GameStates
         {
             RefreshButtons();
             
-            Context.RebuildLOS();
+            Context.RebuildLOS(null);
             Context.ActivePlayer = GameScene.PlayerManager[0];
 
             PlanIndex = -1;

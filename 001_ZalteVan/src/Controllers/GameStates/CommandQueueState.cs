@@ -33,7 +33,7 @@ namespace ZalteVan.Controllers.GameStates
         {
             RefreshButtons();
             KeyboardManager.Clear();
-            Context.RebuildLOS();
+            Context.RebuildLOS(null);
         }
 
         public void Enqueue(ICommand com)

@@ -19,12 +19,8 @@ using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.GUI;
 using ZalteVan.DORVADEX.Buttons;
-using ZalteVan.DORVADEX.ControlPanels;
 using ZalteVan.DORVADEX.Fonts;
-using ZalteVan.DORVADEX.Graphics;
 using ZalteVan.DORVADEX.Keyboards;
-using ZalteVan.DORVADEX.TextOutput.GameMessages;
-using ZalteVan.DORVADEX.Video;
 using ZalteVan.DORVADEX.XNA;
 using ZalteVan.DORVADEX.XNA.Printing;
 using Microsoft.Xna.Framework;
@@ -54,7 +50,7 @@ namespace ZalteVan.Controllers.GameStates
 
 		public string VideoName { get; set; }
 
-		public GameSetupState(GameScene gameScene, Context context, GameSceneStateMachine machine,
+		public GameSetupState(GameScene.GameScene gameScene, Context context, GameSceneStateMachine machine,
 			int nextState)
 			: base(gameScene, context, machine, nextState)
 		{
@@ -153,7 +149,7 @@ namespace ZalteVan.Controllers.GameStates
 				piece.Animator.MakeTurretForward();
 			}
 
-			Machine.SwitchCommand(StateMachine.StateId.Playing).Execute();
+			Machine.SwitchCommand((int)CohMachineFactory.States.TurnSetup).Execute();
 			AITester.StartTrials();
 		}
 
@@ -346,7 +342,7 @@ namespace ZalteVan.Controllers.GameStates
 				AITester.IncTrial();
 				if (AITester.Running)
 				{
-					Machine.SwitchCommand(StateMachine.StateId.Playing).Execute();
+					Machine.SwitchCommand((int)CohMachineFactory.States.TurnSetup).Execute();
 				}
 			}
 			base.Update(gameTime, input);

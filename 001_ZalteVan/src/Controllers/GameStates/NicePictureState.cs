@@ -6,14 +6,9 @@ using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.DORVADEX.Fonts;
-using ZalteVan.DORVADEX.RectangleSpace.Rectangles;
 using ZalteVan.DORVADEX.XNA;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Billboards;
-using ZalteVan.ViewSpace.Drawing.Visualization.Shapes.ShapeFeature;
-using ZalteVan.ViewSpace.Drawing.VisualSpecSpace;
-using ZalteVan.Controllers.GameStates.KeyboardSpace;
-using ZalteVan.DORVADEX.Audio;
 
 namespace ZalteVan.Controllers.GameStates
 {

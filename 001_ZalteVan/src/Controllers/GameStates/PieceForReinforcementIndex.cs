@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.Players.Generals;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 

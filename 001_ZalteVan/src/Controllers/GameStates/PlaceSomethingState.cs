@@ -14,7 +14,6 @@ using ZalteVan.ModelSpace.Players;
 using ZalteVan.Properties;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.GUI;
-using ZalteVan.ViewSpace.Tooltip;
 using ZalteVan.DORVADEX.Buttons;
 using ZalteVan.DORVADEX.Fonts;
 using ZalteVan.DORVADEX.Keyboards;

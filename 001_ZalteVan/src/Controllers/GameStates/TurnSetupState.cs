@@ -19,10 +19,8 @@ namespace ZalteVan.Controllers.GameStates
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using ZalteVan.Controllers.GameStates.Machine;
-    using DragonFrame;
     using ZalteVan.ModelSpace.Command;
-    using ZalteVan.ModelSpace.Sensor;
-    using Lib.LogFile;
+    using static Lib.LogFile;
     using ZalteVan.ModelSpace.Replay;
 
     public class TurnSetupState : GameSceneState
@@ -544,11 +542,11 @@ namespace ZalteVan.Controllers.GameStates
             this.InitializedStateAlready = false;
             if (this.Context.TurnNumber == 1)
             {
-                Context.Machine.SwitchCommand(Switchables.TerrainAdvantageEstimation).Execute();
+                Context.Machine.SwitchCommand((int)CohMachineFactory.States.PointBuySetupState).Execute();
             }
             else
             {
-                Context.Machine.SwitchCommand(Switchables.PrimeSelectionState).Execute();
+                Context.Machine.SwitchCommand((int)CohMachineFactory.States.ArtillerySetup).Execute();
             }
 
             // Notify any state change subscribers

@@ -103,7 +103,7 @@ namespace ZalteVan.Controllers.GameStates
             KeyboardManager.Clear();
             KeyboardManager.Add(new PressAction(Keys.PrintScreen, new SaveNextRenderToDisk_Command(GameScene)));
 
-            Context.RebuildLOS();
+            Context.RebuildLOS(null);
 
             if (GodMode.Editor)
             {
@@ -265,7 +265,7 @@ namespace ZalteVan.Controllers.GameStates
 
             GameScene.Button4Manager.Clear();
             Rectangle displayRect = new Rectangle(0, yOffset, device.Viewport.Width, device.Viewport.Height);
-            var button = GameScene.Button4Manager.MakeButton("Buttons\\MenuButton", new Vector2(0.0f, 0.0f));
+            var button = GameScene.Button4Manager.MakeButton("Buttons\\MenuButton", new Vector2(0.0f, 0.0f), 1.0f);
             ButtonMargin = 10.0f;
             var pos = new ButtonPos(button, 1.0f, 
                 new Vector2(ButtonMargin, yOffset), ButtonPos.LayoutType.Horizontal, displayRect);
@@ -352,7 +352,7 @@ namespace ZalteVan.Controllers.GameStates
             if (state != States.Replay)
             {
                 Rectangle scoreHistoryRect = new Rectangle(0, 60, device.Viewport.Width, device.Viewport.Height);
-                var but = GameScene.Button4Manager.MakeButton("Buttons\\PlayerInput\\OpenHistory", new Vector2(0.0f, 0.0f));
+                var but = GameScene.Button4Manager.MakeButton("Buttons\\PlayerInput\\OpenHistory", new Vector2(0.0f, 0.0f), 1.0f);
                 pos = new ButtonPos(but, 1.0f,
                 new Vector2(0.0f, 60f), ButtonPos.LayoutType.Vertical, scoreHistoryRect);
 

@@ -3,13 +3,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZalteVan.Controllers.AI;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.DORVADEX;
-using ZalteVan.DORVADEX.Maths;
 using Microsoft.Xna.Framework;
 
 #endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ZalteVan.Application.SoundSubSystem;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map.Coordinates;
@@ -9,8 +8,6 @@ using ZalteVan.ModelSpace.Replay;
 using ZalteVan.Properties;
 using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.DORVADEX.StringStuff;
-using ZalteVan.DORVADEX.Utilities;
-using ZalteVan.DORVADEX.Value;
 using Microsoft.Xna.Framework;
 
 namespace ZalteVan.ModelSpace.Command

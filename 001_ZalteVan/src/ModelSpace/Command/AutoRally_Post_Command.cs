@@ -1,6 +1,5 @@
 using System;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.ModelSpace.GameLogic;
 using ZalteVan.Properties;
 using Microsoft.Xna.Framework;
 

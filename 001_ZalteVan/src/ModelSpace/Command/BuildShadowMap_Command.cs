@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework.Graphics;
-using ZalteVan.ModelSpace.Flavor;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ViewSpace.Views;
 
 namespace ZalteVan.ModelSpace.Command
 {

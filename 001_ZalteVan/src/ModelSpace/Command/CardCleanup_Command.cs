@@ -3,10 +3,8 @@ using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers.Reports;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.ModelSpace.GameLogic;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.Properties;
-using ZalteVan.ViewSpace.GameMaster;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

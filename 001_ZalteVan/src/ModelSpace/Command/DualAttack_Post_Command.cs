@@ -1,5 +1,4 @@
 using System;
-using ZalteVan.ModelSpace.ContextSpace.Machine;
 
 namespace ZalteVan.ModelSpace.Command
 {

@@ -2,8 +2,6 @@ using System;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map;
-using ZalteVan.ModelSpace.SelectorStuff.PathStuff;
-using ZalteVan.DORVADEX.Commander;
 using ZalteVan.ModelSpace.Pieces;
 
 namespace ZalteVan.ModelSpace.Command

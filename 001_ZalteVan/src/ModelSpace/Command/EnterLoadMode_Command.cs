@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.ModelSpace.GameLogic;
 using ZalteVan.ModelSpace.Pieces;
 
 namespace ZalteVan.ModelSpace.Command

@@ -4,7 +4,6 @@ using System.Linq;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Info;
-using ZalteVan.ModelSpace.Managers;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.Properties;

@@ -3,7 +3,6 @@ using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.SelectorStuff.PathStuff;
 
 namespace ZalteVan.ModelSpace.Command
 {

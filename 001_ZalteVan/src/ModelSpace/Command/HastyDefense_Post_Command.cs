@@ -2,9 +2,7 @@ using System;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
-using ZalteVan.ModelSpace.ReplaySpace;
 using ZalteVan.Properties;
-using ZalteVan.DORVADEX.Scenario;
 
 namespace ZalteVan.ModelSpace.Command
 {

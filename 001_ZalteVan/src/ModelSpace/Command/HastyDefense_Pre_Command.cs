@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ZalteVan.ModelSpace.Command;
-using ZalteVan.ModelSpace.Enum;
 using ZalteVan.ModelSpace.Info;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.Properties;

@@ -7,9 +7,7 @@ using ZalteVan.ModelSpace.Info;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Players;
-using ZalteVan.ViewSpace.GameModes.Command;
 using ZalteVan.DORVADEX;
-using ZalteVan.ViewSpace.CombatViews.Command;
 using ZalteVan.Properties;
 
 namespace ZalteVan.ModelSpace.Command

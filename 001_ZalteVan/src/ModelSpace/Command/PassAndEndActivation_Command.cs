@@ -1,5 +1,4 @@
 using System;
-using ZalteVan.BaseSpace;
 
 namespace ZalteVan.ModelSpace.Command
 {

@@ -6,7 +6,6 @@ using ZalteVan.Controllers.GameStates;
 using XNAnimation.Effects;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.Commands;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

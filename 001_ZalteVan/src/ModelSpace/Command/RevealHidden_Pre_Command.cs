@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ZalteVan.Controllers.InputHandlers;
 using ZalteVan.ModelSpace.Info;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Pieces;

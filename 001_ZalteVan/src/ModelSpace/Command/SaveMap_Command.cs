@@ -1,5 +1,4 @@
 using ZalteVan.Controllers.GameScene;
-using ZalteVan.ModelSpace.Scenario;
 using Microsoft.Xna.Framework;
 
 namespace ZalteVan.ModelSpace.Command

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalteVan.ModelSpace.ContextSpace.Machine;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.Properties;
 using Microsoft.Xna.Framework;

@@ -2,7 +2,6 @@ using System;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.UnitManagement;
 using ZalteVan.ViewSpace.Decals;
 using ZalteVan.DORVADEX.RandomNumbers;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ZalteVan.ModelSpace.ContextSpace.Machine;
 using ZalteVan.Controllers.GameStates;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Pieces;

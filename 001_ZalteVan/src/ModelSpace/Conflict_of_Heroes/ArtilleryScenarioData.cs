@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.Properties;
-using ZalteVan.UtilitiesSpace;
 using ZalteVan.DORVADEX.Validation;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes{

@@ -6,7 +6,6 @@
  * the hex has been attacked.
  */
 using System;
-using Common=ZalteVan.ViewSpace.DrawingToConsole.Common;
 using ZalteVan.Controllers;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map;

@@ -4,7 +4,6 @@ using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using System.Collections.Generic;
-using ModelHelp;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes
 {

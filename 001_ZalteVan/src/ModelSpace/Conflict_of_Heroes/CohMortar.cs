@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.ModelSpace;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.Map.Hex;
 using ZalteVan.ModelSpace.Map;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes

@@ -7,7 +7,6 @@ using System;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ViewSpace.Model_Drawers;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.ModelSpace.Tiles.TileRequirers;
+using ZalteVan.ModelSpace.Pieces;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes
 {

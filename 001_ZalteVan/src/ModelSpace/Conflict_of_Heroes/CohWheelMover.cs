@@ -11,8 +11,6 @@ using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Pieces;
-using Common=ZalteVan.ViewSpace.DrawingToConsole.Common;
-using nCalced;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 	[Serializable]

@@ -10,7 +10,6 @@ using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
 using ZalteVan.Properties;
-using ZalteVan.DORVADEX.Base;
 using ZalteVan.DORVADEX.Collections;
 using ZalteVan.DORVADEX.Script;
 using Microsoft.Xna.Framework.Graphics;

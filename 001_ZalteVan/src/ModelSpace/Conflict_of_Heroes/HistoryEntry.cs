@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZalteVan.DORVADEX;
-using DORNETO.CommonClasses;
 
 namespace ZalteVan.ModelSpace.Conflict_of_Heroes
 {

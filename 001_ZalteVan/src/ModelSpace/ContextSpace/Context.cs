@@ -9,7 +9,6 @@ using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates;
 using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers.Reports;
-using ZalteVan.DataAccessObjects;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.GameOptions;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.DieSpace;
 
 namespace ZalteVan.ModelSpace.ContextSpace
 {

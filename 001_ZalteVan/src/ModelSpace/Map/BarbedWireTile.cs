@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalteVan.Interfaces;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map.Coordinates;

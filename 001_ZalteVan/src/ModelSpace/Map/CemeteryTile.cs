@@ -8,7 +8,6 @@ using ZalteVan.Properties;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.DORVADEX.RandomNumbers;
-using ZalteVan.DORVADEX.Convert;
 using ZalteVan.ModelSpace.GameOptions;
 
 namespace ZalteVan.ModelSpace.Map

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.Application.Graphics;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.Properties;

@@ -1,6 +1,5 @@
 using System;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.ModelSpace.Sound;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

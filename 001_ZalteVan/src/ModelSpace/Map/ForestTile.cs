@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.Utility;
 using ZalteVan.DORVADEX.RandomNumbers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

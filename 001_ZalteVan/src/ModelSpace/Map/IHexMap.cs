@@ -3,8 +3,6 @@ using ZalteVan.Controllers;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
-using ZalteVan.Support;
-using ZalteVan.ViewSpace.Animators;
 using ZalteVan.ViewSpace.Models3d;
 using JetBrains.Annotations;
 using Microsoft.Xna.Framework;

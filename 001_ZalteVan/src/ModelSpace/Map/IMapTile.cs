@@ -4,7 +4,6 @@ using ZalteVan.ModelSpace.Players;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using JetBrains.Annotations;
 using Microsoft.Xna.Framework.Graphics;
-using EnumerableExtensions  = ZalteVan.Support.EnumerableExtensions;
 using System;
 using ZalteVan.ModelSpace.ContextSpace;
 using Microsoft.Xna.Framework;

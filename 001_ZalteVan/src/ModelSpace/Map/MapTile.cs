@@ -8,11 +8,10 @@ using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
-using ZalteVan.Views.AreaView;
 using ZalteVan.DORVADEX.RandomNumbers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using HexProperty=ZalteVan.ModelSpace.Map.Properties.HexProperty;
+using HexProperty=ZalteVan.ModelSpace.Map.HexProperty;
 
 namespace ZalteVan.ModelSpace.Map
 {

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
-using ZalteVan.ModelSpace.Map.Tags;
 using ZalteVan.Properties;
 using ZalteVan.ViewSpace.Models3d;
 

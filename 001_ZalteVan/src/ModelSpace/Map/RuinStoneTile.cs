@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ZalteVan.FileLoading.StringParsing;
-using ZalteVan.Interfaces;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.ContextSpace;
-using ZalteVan.ModelSpace.GameParameters;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.Properties;

@@ -4,11 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.ComponentModel;
 using ZalteVan.ModelSpace.GameOptions;
-using ZalteVan.ModelSpace.Pieces.PieceAction;
 using ZalteVan.ViewSpace.Models3d.Animators;
-using ZalteVan.ViewSpace.Models3d.Animators.ModelAnimatorInterfaces;
 using ZalteVan.ModelSpace.Players;
-using ZalteVan.ModelSpace.Pieces.Combat;
 using Microsoft.Xna.Framework;
 using ZalteVan.ModelSpace.Map;
 using Microsoft.Xna.Framework.Graphics;
@@ -17,7 +14,6 @@ using System.Xml.Serialization;
 using ZalteVan.ViewSpace;
 using ZalteVan.ViewSpace.Models3d;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.ModelSpace.Carry;
 
 namespace ZalteVan.ModelSpace.Pieces
 {

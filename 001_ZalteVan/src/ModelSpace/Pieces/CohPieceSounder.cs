@@ -3,11 +3,8 @@
  */
 using Microsoft.Xna.Framework.Audio;
 using ZalteVan.Application;
-using ZalteVan.ViewSpace.Explosions;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.Properties;
-using ZalteVan.ModelSpace.Map.Units;
-using ZalteVan.ModelSpace.Map.Size;
 using ZalteVan.ModelSpace.Map.Coordinates;
 namespace ZalteVan.ModelSpace.Pieces
 {

@@ -9,12 +9,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.Application;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.ModelSpace.Map.Size;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map;
-using ZalteVan.Library.Probability;
 using ZalteVan.Properties;
-using ZalteVan.ModelSpace.Map.Units;
 using ZalteVan.ViewSpace;
 
 namespace ZalteVan.ModelSpace.Pieces

@@ -5,8 +5,6 @@ using ZalteVan.Controllers.Reports.Observers;
 using ZalteVan.ModelSpace.AI;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map;
-using ZalteVan.ModelSpace.Pieces.Effects;
-using ZalteVan.ModelSpace.ScenarioInformation;
 using ZalteVan.ViewSpace;
 using ZalteVan.ViewSpace.Models3d;
 

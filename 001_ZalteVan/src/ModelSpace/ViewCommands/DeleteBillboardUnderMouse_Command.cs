@@ -1,7 +1,6 @@
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.ModelSpace.Map.StackMove;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Scenery;

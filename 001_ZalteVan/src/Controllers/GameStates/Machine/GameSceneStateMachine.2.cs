@@ -118,8 +118,8 @@ namespace ZalteVan.Controllers.GameStates.Machine
         {
             Context = context;
             #region Fixed states (defined at startup in constructor)
-            PickSomethingState = new PickSomethingState(gameScene, Context, this, States.None);
-            CommandQueueState = new CommandQueueState(gameScene, Context, this, States.None);
+            PickSomethingState = new PickSomethingState(gameScene, Context, this, (int)States.None);
+            CommandQueueState = new CommandQueueState(gameScene, Context, this, (int)States.None);
             #endregion
             #region Generated states (defined in client/GameFactory
             var machineFactory = GameFactory.Instance.MakeMachineFactory();
@@ -150,7 +150,7 @@ namespace ZalteVan.Controllers.GameStates.Machine
             // The thread is created but not started here; it is handed to the new LongTaskState,
             // and the push is executed at once rather than returned as a command.
             var thread = new Thread(task);
-            context.Machine.LongTaskState = new LongTaskState(taskTitle, hasCancelButton, context.GameScene, context, context.Machine, thread, subjectList);
+            context.Machine.LongTaskState = new LongTaskState(taskTitle, hasCancelButton, context.GameScene, context, context.Machine, thread, subjectList, (int)States.None);
             context.Machine.PushStateCommand((int)States.LongTask).Execute();
         }
 

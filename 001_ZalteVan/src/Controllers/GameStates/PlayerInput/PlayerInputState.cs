@@ -9,8 +9,6 @@ using System.Threading;
 using System.Windows;
 using ZalteVan.Application;
 using ZalteVan.Application.OptionsForms;
-using ZalteVan.Controllers.Campaigns;
-using ZalteVan.Controllers.CardStuff;
 using ZalteVan.Controllers.CursorStuff;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.Network;
@@ -25,15 +23,12 @@ using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.History;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.ModelSpace.Mover;
-using ZalteVan.ModelSpace.Observers;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.GUI;
-using ZalteVan.ViewSpace.XnaMath;
 using ZalteVan.ViewSpace.Decals;
 using ZalteVan.ViewSpace.Models3d;
 using ZalteVan.DORVADEX.Buttons;
@@ -207,12 +202,12 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
 
             KeyboardManager.Clear();
             KeyboardManager.Add(new PressAction(Keys.L, false, false, TestLosCommand));
-            KeyboardManager.Add(new PressAction(Keys.Space, SkipUnitPassOrQuitBonus));
+            KeyboardManager.Add(new PressAction(Keys.Space, SkipUnitPassOrQuitBonus, null));
             KeyboardManager.Add(new PressAction(Keys.OemComma, true, false,
                 new SaveNextRenderToDiskHiDef_Command(GameScene)));
             KeyboardManager.Add(new PressAction(Keys.OemComma, false, false,
                 new SaveNextRenderToDisk_Command(GameScene)));
-            KeyboardManager.Add(new PressAction(Keys.C, (tokens) => UserInterface.CapToAp(tokens)));
+            KeyboardManager.Add(new PressAction(Keys.C, (tokens) => UserInterface.CapToAp(tokens), null));
             KeyboardManager.Add(new PressAction(Keys.B,
                 (tokens) =>
                     {
@@ -222,7 +217,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                             Refresh();
                         }
                     }
-                    ));
+                    , null));
             KeyboardManager.Add(new PressAction(Keys.OemPlus,
                 delegate
                     {
@@ -258,7 +253,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                                                 ));
             KeyboardManager.Add(new PressAction(Keys.F, CameraFlyto));
             KeyboardManager.Add(new PressAction(Keys.Tab, false, false, new FlyToSeeMovingPiece_Command(Context)));
-            Context.RebuildLOS();
+            Context.RebuildLOS(null);
             if (Context.MovingPiece != null)
             {
                 Processor.RebuildCostsAndHighlightsForMover(false);
@@ -292,7 +287,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
             if (InitiativeWinner != null)
             {
                 Context.ActivePlayer = Context.PlayerManager[InitiativeWinner.Value];
-                Context.RebuildLOS();
+                Context.RebuildLOS(null);
                 InitiativeWinner = null;
                 if (Context.TurnNumber > 1)
                     Autosave();
@@ -627,7 +622,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                                                      new Vector2(
                                                          device.Viewport.Width -
                                                          Context.ActivePlayer.OfficerMugshot.Width*0.25f - 5, 0),
-                                                     0.25f, "", Rectangle.Empty)
+                                                     0.25f, "", Rectangle.Empty, false)
                                          {
                                              OverlayTexture = OfficerFrame,
                                              MouseoverOverlayTexture = OfficerFrameMouseover
@@ -1346,7 +1341,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                         int workX = 3;
                         var pos = new Vector2(work + workX, ClockEndLeft.Height - rnfSymbol.Height/2 + workY);
                         var rnfButton = new Button4(Context.GameScene.Button4Manager, rnfSymbol, pos, 1.0f, "",
-                                                    Rectangle.Empty)
+                                                    Rectangle.Empty, false)
                                             {
                                                 TooltipText = rnfToolTip.ToString()
                                             };
@@ -1389,7 +1384,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                         int workX = EmptyTimeTexture.Width - rnfSymbol.Width + 3;
                         var pos = new Vector2(work + workX, ClockEndLeft.Height - rnfSymbol.Height/2 + workY);
                         var rnfButton = new Button4(Context.GameScene.Button4Manager, rnfSymbol, pos, 1.0f, "",
-                                                    Rectangle.Empty)
+                                                    Rectangle.Empty, false)
                                             {
                                                 TooltipText = rnfToolTipRu.ToString()
                                             };
@@ -1476,7 +1471,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                 {
                     var pos2 = new Vector2(work + offset, ClockEndLeft.Height - ArtilleryPlanTexture.Height);
                     var button = new Button4(Context.GameScene.Button4Manager, ArtilleryPlanTexture, pos2, 1.0f, "",
-                                             Rectangle.Empty)
+                                             Rectangle.Empty, false)
                                      {
                                          TooltipText = toolTip.ToString()
                                      };
@@ -1486,7 +1481,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                 {
                     var pos2 = new Vector2(work + offset, ClockEndLeft.Height - 9);
                     var button = new Button4(Context.GameScene.Button4Manager, ArtilleryStrikeTexture, pos2, 1.0f, "",
-                                             Rectangle.Empty)
+                                             Rectangle.Empty, false)
                                      {
                                          TooltipText = workForTurn.ToString()
                                      };

@@ -6,7 +6,6 @@ using TrianglePipeline;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.DORVADEX;
-using ZalteVan.ModelSpace.Command.Conditions;
 
 namespace ZalteVan.ModelSpace.AI.Scripts
 {

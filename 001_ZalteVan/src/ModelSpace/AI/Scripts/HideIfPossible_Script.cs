@@ -1,4 +1,3 @@
-using ZalteVan.ModelSpace.BoardActions;
 
 namespace ZalteVan.ModelSpace.AI.Scripts
 {

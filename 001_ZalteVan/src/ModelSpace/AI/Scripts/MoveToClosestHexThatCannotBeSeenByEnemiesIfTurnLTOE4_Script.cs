@@ -1,5 +1,3 @@
-using ZalteVan.ModelSpace.AI.Interfaces_and_Managers;
-using ZalteVan.ModelSpace.Main.Scenarios;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
 using ZalteVan.ModelSpace.Pieces;

@@ -4,7 +4,6 @@
  * see and those on its avoid list, then picks the closest and moves toward it. The candidate query
  * is lazy: its map and line-of-sight checks run only when FindClosestCoordToPiece enumerates it.
  */
-using ZalteVan.ModelSpace.Cohtml.Actions;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;

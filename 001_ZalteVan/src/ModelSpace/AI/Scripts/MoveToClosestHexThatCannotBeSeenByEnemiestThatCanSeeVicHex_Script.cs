@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ZalteVan.ModelSpace.BoardActions;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.Team;
 using ZalteVan.ModelSpace.AI;
-using ZalteVan.ModelSpace.AI.Scripts.Conditions;
-using ZalteVan.ModelSpace.Map.MapTiles;
-using ZalteVan.ModelSpace.Map.MapTiles.BaseTerrains;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
-using ZalteVan.ModelSpace.Managers;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.ModelSpace.Pieces;

@@ -1,4 +1,3 @@
-using ZalteVan.ModelSpace.Managers;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;

@@ -1,6 +1,5 @@
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Map.Coordinates;
-using ZalteVan.ModelSpace.Map.Hex;
 
 namespace ZalteVan.ModelSpace.AI.Scripts
 {

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.Map.Hex;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
-using ZalteVan.ModelSpace.DataTransferObjects;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -5,7 +5,6 @@ using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.DORVADEX.StringStuff;
-using MemoryPernicketyNamespace;
 using Microsoft.Xna.Framework;
 
 namespace ZalteVan.ModelSpace.AI.Scripts

@@ -1,7 +1,6 @@
 using System.Linq;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ViewSpace.Map;
 
 namespace ZalteVan.ModelSpace.AI.Scripts
 {

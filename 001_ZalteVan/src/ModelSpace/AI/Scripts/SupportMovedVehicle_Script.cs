@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalteVan.ModelSpace.Managers;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 

@@ -1,7 +1,6 @@
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
-using ZalteVan.ModelSpace.Conflict_of_Heroes.Controllers;
 
 namespace ZalteVan.ModelSpace.AI.Scripts {
     /// <summary>

@@ -11,7 +11,6 @@ using System;
 using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using ZalteVan.ModelSpace.Graphics;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
 
 #endregion

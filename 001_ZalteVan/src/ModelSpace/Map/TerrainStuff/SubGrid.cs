@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ZalteVan.ModelSpace.Pieces;
-using ZalteVan.ModelSpace.Main.Sides;
 using ZalteVan.ViewSpace.Cameras;
 
 namespace ZalteVan.ModelSpace.Map.TerrainStuff

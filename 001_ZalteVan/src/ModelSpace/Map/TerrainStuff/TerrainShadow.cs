@@ -1,5 +1,4 @@
 using System;
-using En_MultiplayerGame;
 using ZalteVan.DORVADEX;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;

@@ -1,7 +1,6 @@
 using System;
 using ZalteVan.Controllers;
 using ZalteVan.ModelSpace.Command;
-using ZalteVan.Skirmish;
 using ZalteVan.Controllers.Reports;
 
 namespace ZalteVan.ModelSpace.AI.Scripts.AICommands

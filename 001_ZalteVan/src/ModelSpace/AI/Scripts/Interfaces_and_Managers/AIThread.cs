@@ -1,6 +1,5 @@
 using System.Threading;
 using Microsoft.Xna.Framework;
-using ZalteVan.ModelSpace.AI.Interfaces_and_Managers;
 using ZalteVan.ModelSpace.ContextSpace;
 
 namespace ZalteVan.ModelSpace.AI.Scripts.Interfaces_and_Managers

@@ -1,0 +1,10 @@
+namespace ZalteVan.ModelSpace.Avatar
+{
+    public enum AchievementTypes
+    {
+        WonScenario,
+        WonCampaign,
+        DestroyedUnit,
+        HeldAllVictoryHexes
+    }
+}
