@@ -19,7 +19,6 @@ namespace Microsoft.Xna.Framework.Audio
 	{
 		internal AudioCategory(string name) { Name = name; }
 		public string Name { get; }
-		public void SetVolume(float volume) { }
 		public void Stop(AudioStopOptions options) { }
 	}
 
@@ -35,7 +34,6 @@ namespace Microsoft.Xna.Framework.Audio
 	{
 		public SoundBank(AudioEngine audioEngine, string filename) { }
 		public Cue GetCue(string name) => new Cue(name);
-		public void PlayCue(string name) { }
 		public bool IsDisposed { get; private set; }
 		public void Dispose() => IsDisposed = true;
 	}
@@ -47,12 +45,9 @@ namespace Microsoft.Xna.Framework.Audio
 		public string Name { get; }
 		public bool IsPlaying => false;
 		public bool IsStopped { get; private set; }
-		public bool IsPrepared => !IsStopped;
 		public bool IsDisposed { get; private set; }
 		public void Play() => IsStopped = true;
 		public void Stop(AudioStopOptions options) => IsStopped = true;
-		public void Pause() { }
-		public void Resume() { }
 		public void SetVariable(string name, float value) { }
 		public void Apply3D(AudioListener listener, AudioEmitter emitter) { }
 		public void Dispose() => IsDisposed = true;
@@ -84,7 +79,6 @@ namespace Microsoft.Xna.Framework.Media
 		internal Video() { }
 		public int Width { get; } = 640;
 		public int Height { get; } = 360;
-		public TimeSpan Duration => TimeSpan.Zero;
 	}
 
 	/// <summary>Plays a blank video: Playing from Play until Stop, showing a blank frame.</summary>
@@ -93,12 +87,9 @@ namespace Microsoft.Xna.Framework.Media
 		private Texture2D _frame;
 		public MediaState State { get; private set; }
 		public Video Video { get; private set; }
-		public bool IsLooped { get; set; }
 		public bool IsDisposed { get; private set; }
 		public void Play(Video video) { Video = video; State = MediaState.Playing; }
 		public void Stop() => State = MediaState.Stopped;
-		public void Pause() { if (State == MediaState.Playing) State = MediaState.Paused; }
-		public void Resume() { if (State == MediaState.Paused) State = MediaState.Playing; }
 		public Texture2D GetTexture() => _frame ?? (_frame = new Texture2D(null, Video?.Width ?? 1, Video?.Height ?? 1));
 		public void Dispose() => IsDisposed = true;
 	}

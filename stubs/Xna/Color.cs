@@ -30,8 +30,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public static Color Lerp(Color a, Color b, float t) => new Color(Vector4.Lerp(a.ToVector4(), b.ToVector4(), t));
 
 		private static Color K(D c) => new Color(c.R, c.G, c.B, c.A);
-		public static Color TransparentBlack => new Color(0, 0, 0, 0);
-		public static Color TransparentWhite => new Color(255, 255, 255, 0);
 		public static Color AntiqueWhite => K(D.AntiqueWhite);
 		public static Color Aqua => K(D.Aqua);
 		public static Color Beige => K(D.Beige);

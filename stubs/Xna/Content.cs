@@ -14,8 +14,7 @@ namespace Microsoft.Xna.Framework.Content
 		private readonly Dictionary<string, object> _loaded = new Dictionary<string, object>();
 
 		public ContentManager(IServiceProvider serviceProvider) : this(serviceProvider, "") { }
-		public ContentManager(IServiceProvider serviceProvider, string rootDirectory) { ServiceProvider = serviceProvider; RootDirectory = rootDirectory; }
-		public IServiceProvider ServiceProvider { get; }
+		public ContentManager(IServiceProvider serviceProvider, string rootDirectory) { RootDirectory = rootDirectory; }
 		public string RootDirectory { get; set; }
 
 		public virtual T Load<T>(string assetName)

@@ -69,7 +69,6 @@ namespace Microsoft.Xna.Framework
 	{
 		private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
 		public void AddService(Type type, object provider) => _services.Add(type, provider);
-		public void RemoveService(Type type) => _services.Remove(type);
 		public object GetService(Type type) => _services.TryGetValue(type, out var s) ? s : null;
 	}
 
@@ -84,7 +83,6 @@ namespace Microsoft.Xna.Framework
 			get { var p = Form.PointToScreen(System.Drawing.Point.Empty); return new Rectangle(p.X, p.Y, Form.ClientSize.Width, Form.ClientSize.Height); }
 		}
 		public string Title { get => Form.Text; set => Form.Text = value; }
-		public bool AllowUserResizing { get; set; }
 	}
 
 	/// <summary>Runs Initialize, LoadContent, then Update/Draw with a running GameTime until Exit().</summary>
@@ -163,7 +161,7 @@ namespace Microsoft.Xna.Framework
 			foreach (var c in Components.OfType<IDrawable>().Where(c => c.Visible).OrderBy(c => c.DrawOrder).ToList()) c.Draw(gameTime);
 		}
 		protected virtual bool BeginDraw() => true;
-		protected virtual void EndDraw() => GraphicsDevice?.Present();
+		protected virtual void EndDraw() { }
 
 		public void Dispose()
 		{
@@ -206,12 +204,9 @@ namespace Microsoft.Xna.Framework
 		public GraphicsDevice GraphicsDevice { get; private set; }
 		public int PreferredBackBufferWidth { get; set; } = 800;
 		public int PreferredBackBufferHeight { get; set; } = 600;
-		public SurfaceFormat PreferredBackBufferFormat { get; set; } = SurfaceFormat.Color;
 		public DepthFormat PreferredDepthStencilFormat { get; set; } = DepthFormat.Depth24Stencil8;
-		public ShaderProfile MinimumVertexShaderProfile { get; set; } = ShaderProfile.VS_1_1;
-		public ShaderProfile MinimumPixelShaderProfile { get; set; } = ShaderProfile.PS_1_1;
-		public bool PreferMultiSampling { get; set; }
-		public bool SynchronizeWithVerticalRetrace { get; set; } = true;
+		public ShaderProfile MinimumVertexShaderProfile { get; set; }
+		public ShaderProfile MinimumPixelShaderProfile { get; set; }
 		public bool IsFullScreen { get; set; }
 		public event EventHandler<PreparingDeviceSettingsEventArgs> PreparingDeviceSettings;
 
@@ -222,8 +217,7 @@ namespace Microsoft.Xna.Framework
 			var info = new GraphicsDeviceInformation();
 			var pp = info.PresentationParameters;
 			pp.BackBufferWidth = PreferredBackBufferWidth; pp.BackBufferHeight = PreferredBackBufferHeight;
-			pp.BackBufferFormat = PreferredBackBufferFormat; pp.AutoDepthStencilFormat = PreferredDepthStencilFormat;
-			pp.IsFullScreen = IsFullScreen; pp.DeviceWindowHandle = _game.Window.Handle;
+			pp.AutoDepthStencilFormat = PreferredDepthStencilFormat; pp.IsFullScreen = IsFullScreen; pp.DeviceWindowHandle = _game.Window.Handle;
 			PreparingDeviceSettings?.Invoke(this, new PreparingDeviceSettingsEventArgs(info));
 			_game.Window.Form.ClientSize = new System.Drawing.Size(pp.BackBufferWidth, pp.BackBufferHeight);
 			if (GraphicsDevice == null) GraphicsDevice = new GraphicsDevice(info.Adapter, info.DeviceType, pp.DeviceWindowHandle, pp);

@@ -13,33 +13,32 @@ using System.Windows.Forms;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-	public enum Blend { Zero = 1, One, SourceColor, InverseSourceColor, SourceAlpha, InverseSourceAlpha, DestinationAlpha, InverseDestinationAlpha, DestinationColor, InverseDestinationColor, SourceAlphaSaturation, BothSourceAlpha, BothInverseSourceAlpha, BlendFactor, InverseBlendFactor }
-	public enum BlendFunction { Add = 1, Subtract, ReverseSubtract, Min, Max }
-	public enum CompareFunction { Never = 1, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-	public enum StencilOperation { Keep = 1, Zero, Replace, IncrementSaturation, DecrementSaturation, Invert, Increment, Decrement }
-	public enum CullMode { None = 1, CullClockwiseFace, CullCounterClockwiseFace }
-	public enum FillMode { Point = 1, WireFrame, Solid }
+	public enum Blend { Zero = 1, One, SourceColor, SourceAlpha = 5, InverseSourceAlpha, BothInverseSourceAlpha = 13 }
+	public enum BlendFunction { Add = 1, ReverseSubtract = 3 }
+	public enum CompareFunction { Equal = 3, Always = 8 }
+	public enum StencilOperation { Keep = 1, Increment = 7 }
+	public enum CullMode { None = 1, CullCounterClockwiseFace = 3 }
 	public enum FogMode { None, Exponent, ExponentSquared, Linear }
-	public enum SurfaceFormat { Unknown = -1, Color = 1, Bgr32, Bgra5551, Bgr565, Alpha8, Single, Vector4 }
-	public enum DepthFormat { Unknown = -1, Depth24Stencil8 = 48, Depth24Stencil8Single, Depth24Stencil4, Depth24, Depth32, Depth16 = 54, Depth15Stencil1 = 56 }
-	public enum MultiSampleType { None, NonMaskable, TwoSamples, ThreeSamples, FourSamples }
-	public enum TextureUsage { None = 0, AutoGenerateMipMap = 1024, Linear = 1073741824, Tiled = -2147483648 }
-	public enum BufferUsage { None = 0, WriteOnly = 8, Points = 64 }
-	public enum SetDataOptions { None = 0, Discard = 8192, NoOverwrite = 4096 }
+	public enum SurfaceFormat { Color = 1 }
+	public enum DepthFormat { Depth24Stencil8 = 48, Depth24Stencil8Single, Depth24Stencil4, Depth15Stencil1 = 56 }
+	public enum MultiSampleType { None, TwoSamples = 2, FourSamples = 4 }
+	public enum TextureUsage { None }
+	public enum BufferUsage { None, WriteOnly = 8 }
+	public enum SetDataOptions { None, NoOverwrite = 4096 }
 	public enum IndexElementSize { SixteenBits, ThirtyTwoBits }
-	public enum PrimitiveType { PointList = 1, LineList, LineStrip, TriangleList, TriangleStrip, TriangleFan }
-	public enum TextureFilter { None, Point, Linear, Anisotropic, PyramidalQuad, GaussianQuad }
+	public enum PrimitiveType { TriangleList = 4, TriangleStrip }
+	public enum TextureFilter { Linear = 2, Anisotropic }
 	[Flags] public enum ClearOptions { Target = 1, DepthBuffer = 2, Stencil = 4 }
-	public enum ImageFileFormat { Bmp, Jpg, Tga, Png, Dds, Ppm, Dib, Hdr, Pfm }
-	public enum DeviceType { Hardware = 1, Reference, NullReference }
-	public enum ShaderProfile { PS_1_1, PS_1_2, PS_1_3, PS_1_4, PS_2_0, PS_2_A, PS_2_B, PS_2_SW, PS_3_0, XPS_3_0, VS_1_1, VS_2_0, VS_2_A, VS_2_SW, VS_3_0, XVS_3_0, Unknown }
-	public enum SpriteBlendMode { None, AlphaBlend, Additive }
-	public enum SpriteSortMode { Deferred, Immediate, Texture, BackToFront, FrontToBack }
+	public enum ImageFileFormat { Bmp, Jpg, Tga, Png }
+	public enum DeviceType { Hardware = 1 }
+	public enum ShaderProfile { PS_3_0 = 8, VS_3_0 = 14 }
+	public enum SpriteBlendMode { None, AlphaBlend }
+	public enum SpriteSortMode { Deferred, BackToFront = 3 }
 	public enum SaveStateMode { None, SaveState }
-	[Flags] public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 256 }
-	public enum VertexElementFormat { Single, Vector2, Vector3, Vector4, Color, Byte4, Short2, Short4 }
-	public enum VertexElementMethod { Default, UV = 4, LookUp, LookUpPresampled }
-	public enum VertexElementUsage { Position, BlendWeight, BlendIndices, Normal, PointSize, TextureCoordinate, Tangent, Binormal, TessellateFactor, Color = 10, Fog, Depth, Sample }
+	[Flags] public enum SpriteEffects { None }
+	public enum VertexElementFormat { Vector2 = 1, Vector3, Vector4, Color }
+	public enum VertexElementMethod { Default }
+	public enum VertexElementUsage { Position, Normal = 3, TextureCoordinate = 5, Tangent, Color = 10 }
 
 	/// <summary>Copies struct arrays to and from a byte store, so that data set on a buffer or texture can be read back.</summary>
 	internal static class ByteStore
@@ -77,7 +76,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public float MinDepth { get; set; }
 		public float MaxDepth { get; set; }
 		public float AspectRatio => Height == 0 ? 0 : (float)Width / Height;
-		public Rectangle TitleSafeArea => new Rectangle(X, Y, Width, Height);
 
 		public Vector3 Project(Vector3 source, Matrix projection, Matrix view, Matrix world)
 		{
@@ -101,11 +99,9 @@ namespace Microsoft.Xna.Framework.Graphics
 		public SurfaceFormat BackBufferFormat { get; set; } = SurfaceFormat.Color;
 		public MultiSampleType MultiSampleType { get; set; }
 		public int MultiSampleQuality { get; set; }
-		public bool EnableAutoDepthStencil { get; set; } = true;
 		public DepthFormat AutoDepthStencilFormat { get; set; } = DepthFormat.Depth24Stencil8;
 		public bool IsFullScreen { get; set; }
 		public IntPtr DeviceWindowHandle { get; set; }
-		public PresentationParameters Clone() => (PresentationParameters)MemberwiseClone();
 	}
 
 	public class DisplayMode
@@ -114,16 +110,12 @@ namespace Microsoft.Xna.Framework.Graphics
 		public int Width { get; }
 		public int Height { get; }
 		public SurfaceFormat Format => SurfaceFormat.Color;
-		public int RefreshRate => 60;
-		public float AspectRatio => (float)Width / Height;
-		public override string ToString() => "{Width:" + Width + " Height:" + Height + " Format:" + Format + " RefreshRate:" + RefreshRate + "}";
 	}
 
 	public class DisplayModeCollection : IEnumerable<DisplayMode>
 	{
 		private readonly List<DisplayMode> _modes;
 		internal DisplayModeCollection(List<DisplayMode> modes) { _modes = modes; }
-		public IEnumerable<DisplayMode> this[SurfaceFormat format] => _modes.Where(m => m.Format == format);
 		public IEnumerator<DisplayMode> GetEnumerator() => _modes.GetEnumerator();
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 	}
@@ -157,13 +149,11 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		public bool AlphaBlendEnable { get; set; }
 		public bool AlphaTestEnable { get; set; }
-		public CompareFunction AlphaFunction { get; set; } = CompareFunction.Always;
 		public int ReferenceAlpha { get; set; }
 		public BlendFunction BlendFunction { get; set; } = BlendFunction.Add;
 		public Blend SourceBlend { get; set; } = Blend.One;
 		public Blend DestinationBlend { get; set; } = Blend.Zero;
 		public CullMode CullMode { get; set; } = CullMode.CullCounterClockwiseFace;
-		public FillMode FillMode { get; set; } = FillMode.Solid;
 		public bool DepthBufferEnable { get; set; } = true;
 		public bool DepthBufferWriteEnable { get; set; } = true;
 		public bool FogEnable { get; set; }
@@ -200,10 +190,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class VertexStream
 	{
-		public VertexBuffer VertexBuffer { get; private set; }
-		public int OffsetInBytes { get; private set; }
-		public int VertexStride { get; private set; }
-		public void SetSource(VertexBuffer vb, int offsetInBytes, int vertexStride) { VertexBuffer = vb; OffsetInBytes = offsetInBytes; VertexStride = vertexStride; }
+		public void SetSource(VertexBuffer vb, int offsetInBytes, int vertexStride) { }
 	}
 
 	public class VertexStreamCollection
@@ -226,16 +213,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class GraphicsDevice : IDisposable
 	{
-		private readonly RenderTarget[] _targets = new RenderTarget[4];
-
 		public GraphicsDevice(GraphicsAdapter adapter, DeviceType deviceType, IntPtr renderWindowHandle, PresentationParameters presentationParameters)
 		{
-			CreationParameters = adapter;
-			PresentationParameters = presentationParameters;
 			Reset(presentationParameters);
 		}
 
-		public GraphicsAdapter CreationParameters { get; }
 		public PresentationParameters PresentationParameters { get; private set; }
 		public DisplayMode DisplayMode => new DisplayMode(PresentationParameters.BackBufferWidth, PresentationParameters.BackBufferHeight);
 		public RenderState RenderState { get; } = new RenderState();
@@ -267,14 +249,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public void SetRenderTarget(int index, RenderTarget2D target)
 		{
-			_targets[index] = target;
 			var w = target?.Width ?? PresentationParameters.BackBufferWidth;
 			var h = target?.Height ?? PresentationParameters.BackBufferHeight;
 			Viewport = new Viewport { Width = w, Height = h, MaxDepth = 1 };
 		}
-		public RenderTarget GetRenderTarget(int index) => _targets[index];
 		public void ResolveBackBuffer(ResolveTexture2D resolveTarget) { }
-		public void Present() { }
 		public void Dispose() => IsDisposed = true;
 	}
 
@@ -305,12 +284,11 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Texture2D(GraphicsDevice graphicsDevice, int width, int height) : this(graphicsDevice, width, height, 1, TextureUsage.None, SurfaceFormat.Color) { }
 		public Texture2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, TextureUsage usage, SurfaceFormat format)
 		{
-			GraphicsDevice = graphicsDevice; Width = width; Height = height; LevelCount = numberLevels; TextureUsage = usage; Format = format;
+			GraphicsDevice = graphicsDevice; Width = width; Height = height; TextureUsage = usage; Format = format;
 		}
 
 		public int Width { get; }
 		public int Height { get; }
-		public int LevelCount { get; }
 		public TextureUsage TextureUsage { get; }
 		public SurfaceFormat Format { get; }
 		private byte[] Pixels => _pixels ?? (_pixels = new byte[Width * Height * 4]);
@@ -327,7 +305,8 @@ namespace Microsoft.Xna.Framework.Graphics
 					return new Texture2D(graphicsDevice, w, h) { Name = filename };
 				}
 			}
-			using (var bmp = new System.Drawing.Bitmap(filename))
+			using (var stream = File.OpenRead(filename))
+			using (var bmp = new System.Drawing.Bitmap(stream))
 			{
 				var tex = new Texture2D(graphicsDevice, bmp.Width, bmp.Height) { Name = filename };
 				var bits = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
@@ -337,19 +316,16 @@ namespace Microsoft.Xna.Framework.Graphics
 			}
 		}
 
-		public void SetData<T>(T[] data) where T : struct => SetData(data, 0, data.Length, SetDataOptions.None);
-		public void SetData<T>(T[] data, int startIndex, int elementCount, SetDataOptions options) where T : struct =>
-			ByteStore.Copy(data, startIndex, elementCount, Pixels, 0, true);
-		public void SetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount, SetDataOptions options) where T : struct => Rows(level, rect, data, startIndex, elementCount, true);
+		public void SetData<T>(T[] data) where T : struct => ByteStore.Copy(data, 0, data.Length, Pixels, 0, true);
+		public void SetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount, SetDataOptions options) where T : struct => Rows(level, rect, data, startIndex, elementCount);
 		public void GetData<T>(T[] data) where T : struct => ByteStore.Copy(data, 0, data.Length, Pixels, 0, false);
-		public void GetData<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct => Rows(level, rect, data, startIndex, elementCount, false);
 
-		private void Rows<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount, bool toStore) where T : struct
+		private void Rows<T>(int level, Rectangle? rect, T[] data, int startIndex, int elementCount) where T : struct
 		{
 			if (level != 0) return;
 			var r = rect ?? new Rectangle(0, 0, Width, Height);
 			for (int row = 0; row < r.Height && (row + 1) * r.Width <= elementCount; row++)
-				ByteStore.Copy(data, startIndex + row * r.Width, r.Width, Pixels, ((r.Y + row) * Width + r.X) * 4, toStore);
+				ByteStore.Copy(data, startIndex + row * r.Width, r.Width, Pixels, ((r.Y + row) * Width + r.X) * 4, true);
 		}
 
 		public void Save(string filename, ImageFileFormat format)
@@ -359,7 +335,7 @@ namespace Microsoft.Xna.Framework.Graphics
 				var bits = bmp.LockBits(new System.Drawing.Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 				for (int y = 0; y < Height; y++) Marshal.Copy(Pixels, y * Width * 4, bits.Scan0 + y * bits.Stride, Width * 4);
 				bmp.UnlockBits(bits);
-				bmp.Save(filename, format == ImageFileFormat.Jpg ? ImageFormat.Jpeg : format == ImageFileFormat.Bmp ? ImageFormat.Bmp : ImageFormat.Png);
+				using (var stream = File.Create(filename)) bmp.Save(stream, format == ImageFileFormat.Jpg ? ImageFormat.Jpeg : format == ImageFileFormat.Bmp ? ImageFormat.Bmp : ImageFormat.Png);
 			}
 		}
 	}
@@ -407,9 +383,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class VertexDeclaration : GraphicsResource
 	{
-		private readonly VertexElement[] _elements;
-		public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements) { GraphicsDevice = graphicsDevice; _elements = elements; }
-		public VertexElement[] GetVertexElements() => (VertexElement[])_elements.Clone();
+		public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements) { GraphicsDevice = graphicsDevice; }
 	}
 
 	[Serializable, StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -457,10 +431,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		private byte[] Data => _data ?? (_data = new byte[SizeInBytes]);
 		public BufferUsage BufferUsage { get; protected set; }
 		public void SetData<T>(T[] data) where T : struct => ByteStore.Copy(data, 0, data.Length, Data, 0, true);
-		public void SetData<T>(T[] data, int startIndex, int elementCount) where T : struct => ByteStore.Copy(data, startIndex, elementCount, Data, 0, true);
-		public void SetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct => ByteStore.Copy(data, startIndex, elementCount, Data, offsetInBytes, true);
 		public void GetData<T>(T[] data) where T : struct => ByteStore.Copy(data, 0, data.Length, Data, 0, false);
-		public void GetData<T>(T[] data, int startIndex, int elementCount) where T : struct => ByteStore.Copy(data, startIndex, elementCount, Data, 0, false);
 		public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount) where T : struct => ByteStore.Copy(data, startIndex, elementCount, Data, offsetInBytes, false);
 		public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct => ByteStore.Copy(data, startIndex, elementCount, Data, offsetInBytes, false);
 	}
@@ -505,11 +476,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public void SetValue(Texture value) => Value = value;
 		public void SetValue(string value) => Value = value;
 		public bool GetValueBoolean() => Value is bool b && b;
-		public float GetValueSingle() => Value is float f ? f : 0;
-		public Vector3 GetValueVector3() => Value is Vector3 v ? v : default;
-		public Vector4 GetValueVector4() => Value is Vector4 v ? v : default;
-		public Matrix GetValueMatrix() => Value is Matrix m ? m : Matrix.Identity;
-		public string GetValueString() => Value as string;
 	}
 
 	/// <summary>Parameters are created on first use, so a placeholder effect accepts any parameter the game sets.</summary>
@@ -535,7 +501,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		internal EffectPass(string name) { Name = name; }
 		public string Name { get; }
-		public EffectAnnotationCollection Annotations { get; } = new EffectAnnotationCollection();
 		public void Begin() { }
 		public void End() { }
 	}
@@ -574,7 +539,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public void Begin() { }
 		public void Begin(SaveStateMode saveStateMode) { }
 		public void End() { }
-		public void CommitChanges() { }
 		public virtual Effect Clone(GraphicsDevice device) => new Effect(device, this);
 	}
 
@@ -597,10 +561,8 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Matrix World { get; set; } = Matrix.Identity;
 		public Matrix View { get; set; } = Matrix.Identity;
 		public Matrix Projection { get; set; } = Matrix.Identity;
-		public bool LightingEnabled { get; set; }
 		public bool TextureEnabled { get; set; }
 		public bool VertexColorEnabled { get; set; }
-		public bool PreferPerPixelLighting { get; set; }
 		public Texture2D Texture { get; set; }
 		public float Alpha { get; set; } = 1;
 		public Vector3 DiffuseColor { get; set; } = Vector3.One;
@@ -608,14 +570,10 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Vector3 EmissiveColor { get; set; }
 		public Vector3 SpecularColor { get; set; }
 		public float SpecularPower { get; set; } = 16;
-		public bool FogEnabled { get; set; }
-		public Vector3 FogColor { get; set; }
-		public float FogStart { get; set; }
-		public float FogEnd { get; set; } = 1;
 		public BasicDirectionalLight DirectionalLight0 { get; } = new BasicDirectionalLight();
 		public BasicDirectionalLight DirectionalLight1 { get; } = new BasicDirectionalLight();
 		public BasicDirectionalLight DirectionalLight2 { get; } = new BasicDirectionalLight();
-		public void EnableDefaultLighting() => LightingEnabled = DirectionalLight0.Enabled = DirectionalLight1.Enabled = DirectionalLight2.Enabled = true;
+		public void EnableDefaultLighting() => DirectionalLight0.Enabled = DirectionalLight1.Enabled = DirectionalLight2.Enabled = true;
 		public override Effect Clone(GraphicsDevice device) => (BasicEffect)MemberwiseClone();
 	}
 
@@ -625,7 +583,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public string Name { get; }
 		public int Index { get; }
 		public ModelBone Parent { get; }
-		public ModelBoneCollection Children { get; internal set; } = new ModelBoneCollection(new List<ModelBone>());
 		public Matrix Transform { get; set; }
 	}
 
@@ -656,16 +613,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public sealed class ModelMesh
 	{
-		internal ModelMesh(string name, ModelBone parentBone, IList<ModelMeshPart> parts)
-		{
-			Name = name; ParentBone = parentBone; MeshParts = new ReadOnlyCollection<ModelMeshPart>(parts);
-			Effects = new ModelEffectCollection(parts.Select(p => p.Effect).Distinct().ToList());
-		}
-		public string Name { get; }
-		public ModelBone ParentBone { get; }
+		public string Name { get; internal set; }
+		public ModelBone ParentBone { get; internal set; }
 		public BoundingSphere BoundingSphere { get; internal set; }
-		public ModelEffectCollection Effects { get; }
-		public ReadOnlyCollection<ModelMeshPart> MeshParts { get; }
+		public ModelEffectCollection Effects { get; internal set; } = new ModelEffectCollection(new List<Effect>());
+		public ReadOnlyCollection<ModelMeshPart> MeshParts { get; internal set; } = new ReadOnlyCollection<ModelMeshPart>(new List<ModelMeshPart>());
 		public VertexBuffer VertexBuffer { get; internal set; } = new VertexBuffer();
 		public IndexBuffer IndexBuffer { get; internal set; } = new IndexBuffer();
 		public object Tag { get; set; }
@@ -698,14 +650,6 @@ namespace Microsoft.Xna.Framework.Graphics
 			foreach (var bone in Bones)
 				destinationBoneTransforms[bone.Index] = bone.Parent == null ? bone.Transform : bone.Transform * destinationBoneTransforms[bone.Parent.Index];
 		}
-		public void CopyBoneTransformsTo(Matrix[] destinationBoneTransforms)
-		{
-			foreach (var bone in Bones) destinationBoneTransforms[bone.Index] = bone.Transform;
-		}
-		public void CopyBoneTransformsFrom(Matrix[] sourceBoneTransforms)
-		{
-			foreach (var bone in Bones) bone.Transform = sourceBoneTransforms[bone.Index];
-		}
 	}
 
 	/// <summary>A font; the placeholder one measures every character as half a line wide.</summary>
@@ -713,14 +657,12 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		internal SpriteFont() { }
 		public int LineSpacing { get; set; } = 16;
-		public float Spacing { get; set; }
-		public char? DefaultCharacter { get; set; } = '?';
 		public Vector2 MeasureString(string text)
 		{
 			if (string.IsNullOrEmpty(text)) return Vector2.Zero;
 			var lines = text.Replace("\r", "").Split('\n');
 			int longest = lines.Max(l => l.Length);
-			return new Vector2(longest * (LineSpacing / 2f + Spacing), lines.Length * LineSpacing);
+			return new Vector2(longest * LineSpacing / 2f, lines.Length * LineSpacing);
 		}
 		public Vector2 MeasureString(StringBuilder text) => MeasureString(text.ToString());
 	}

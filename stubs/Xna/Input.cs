@@ -21,15 +21,7 @@ namespace Microsoft.Xna.Framework.Input
 		OemOpenBrackets = 219, OemPipe, OemCloseBrackets, OemQuotes
 	}
 
-	public enum KeyState { Up, Down }
 	public enum ButtonState { Released, Pressed }
-
-	[Flags]
-	public enum Buttons
-	{
-		DPadUp = 1, DPadDown = 2, DPadLeft = 4, DPadRight = 8, Start = 16, Back = 32, LeftStick = 64, RightStick = 128,
-		LeftShoulder = 256, RightShoulder = 512, BigButton = 2048, A = 4096, B = 8192, X = 16384, Y = 32768
-	}
 
 	/// <summary>Tracks the keys and the wheel of the game's form.</summary>
 	internal static class InputWindow
@@ -59,7 +51,6 @@ namespace Microsoft.Xna.Framework.Input
 		public KeyboardState(params Keys[] keys) { _down = keys; }
 		public bool IsKeyDown(Keys key) => _down != null && Array.IndexOf(_down, key) >= 0;
 		public bool IsKeyUp(Keys key) => !IsKeyDown(key);
-		public KeyState this[Keys key] => IsKeyDown(key) ? KeyState.Down : KeyState.Up;
 		public Keys[] GetPressedKeys() => _down == null ? new Keys[0] : (Keys[])_down.Clone();
 	}
 
@@ -93,8 +84,6 @@ namespace Microsoft.Xna.Framework.Input
 	/// <summary>The cursor position relative to the game form's client area, its buttons and the wheel turned over the form.</summary>
 	public static class Mouse
 	{
-		public static IntPtr WindowHandle { get; set; }
-
 		public static MouseState GetState()
 		{
 			var p = Control.MousePosition;
@@ -113,7 +102,7 @@ namespace Microsoft.Xna.Framework.Input
 
 	public struct GamePadButtons
 	{
-		public ButtonState A, B, X, Y, Back, Start, LeftShoulder, RightShoulder, LeftStick, RightStick, BigButton;
+		public ButtonState A, B, X, Y, Back, Start;
 	}
 
 	public struct GamePadDPad
@@ -121,32 +110,16 @@ namespace Microsoft.Xna.Framework.Input
 		public ButtonState Up, Down, Left, Right;
 	}
 
-	public struct GamePadThumbSticks
-	{
-		public Vector2 Left, Right;
-	}
-
-	public struct GamePadTriggers
-	{
-		public float Left, Right;
-	}
-
 	/// <summary>A disconnected pad: every button released.</summary>
 	public struct GamePadState
 	{
 		public bool IsConnected => false;
-		public int PacketNumber => 0;
 		public GamePadButtons Buttons => default;
 		public GamePadDPad DPad => default;
-		public GamePadThumbSticks ThumbSticks => default;
-		public GamePadTriggers Triggers => default;
-		public bool IsButtonDown(Buttons button) => false;
-		public bool IsButtonUp(Buttons button) => true;
 	}
 
 	public static class GamePad
 	{
 		public static GamePadState GetState(PlayerIndex playerIndex) => new GamePadState();
-		public static bool SetVibration(PlayerIndex playerIndex, float leftMotor, float rightMotor) => false;
 	}
 }

@@ -87,7 +87,7 @@ namespace ZalteVan.Controllers
                 rq = -rr - rs;
             else if (dr > ds)
                 rr = -rq - rs;
-            return new MapCoord((float)(rq + rr), (float)rr);
+            return new MapCoord((int)(rq + rr), (int)rr);
         }
 
         /// <summary>

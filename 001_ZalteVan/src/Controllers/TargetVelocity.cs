@@ -39,7 +39,7 @@ namespace ZalteVan.Controllers
             offset.y = 0;
             Vector3 distance = to + offset - from;
             distance *= lengthFactor;
-            this.Velocity = distance;
+            this.Velocity = (WorldCoord)distance;
             this.MaxAge = distance.Length() / speed / 0.06f / lengthFactor;
         }
         #endregion

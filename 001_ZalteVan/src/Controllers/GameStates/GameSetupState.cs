@@ -59,7 +59,7 @@ namespace ZalteVan.Controllers.GameStates
 			Russians = GameScene.PlayerManager[ModelSpace.Players.PlayerName.Russians];
 			UserInterface = new UserInterface(Context, GameScene);
 			UserInterfaceSender = new UserInterfaceSender();
-			GameScene.ScenarioDoneLoadingHandler +=
+			ZalteVan.Controllers.GameScene.GameScene.ScenarioDoneLoadingHandler +=
 				GameScene_ScenarioDoneLoadingHandler;
 		}
 

@@ -165,7 +165,7 @@ namespace ZalteVan.Controllers.GameStates
                 button.ButtonText = Resources.ReinforcementSetupState_RefreshButtons_Undo;
                 button.Command.AddExecutor(new Invoker(() =>
                                                            {
-                                                               var coord = PlacedStack.Pop();
+                                                               var coord = PlacedStack.Peek();
                                                                UserInterface.UnPlaceSomething(new[] { Convert.ToString(coord.U), Convert.ToString(coord.V) });
                                                            }));
                 if (!Context.ActivePlayer.IsHumanAndLocal)
@@ -290,6 +290,7 @@ namespace ZalteVan.Controllers.GameStates
 
         void UserInterface_UnPlaceSomething(MapCoord coord)
         {
+            PlacedStack.Pop();
             MapPlacer.Unplace(coord);
             RefreshButtons();
         }

@@ -274,7 +274,7 @@ namespace ZalteVan.Controllers.GameStates
 
                             // Scenario may have difficulty setting that tells how easy or hard it is to gain campaign experience
                             getExperienceProbability *= GameScene.Scenario.CampaignGainExperienceFactor;
-                            if (RandomNumbers.RandGen.Next(100) < getExperienceProbability)
+                            if (DORVADEX.RandomNumbers.RandGen.Next(100) < getExperienceProbability)
                             {
                                 // Get a little more experienced.
                                 experience += 1;
@@ -363,6 +363,7 @@ namespace ZalteVan.Controllers.GameStates
             }
 
             base.Update(gameTime, input);
+            KeyboardManager.Update(gameTime, input.KeyState, input.LastKeyState);
         }
 
         private void ComputerSpendPointBuy()
@@ -370,7 +371,7 @@ namespace ZalteVan.Controllers.GameStates
             List<string> unitsAvailableToBuy;
             while (true)
             {
-                bool buyNonAttackers = RandomNumbers.RandGen.Next(100) < 10;
+                bool buyNonAttackers = DORVADEX.RandomNumbers.RandGen.Next(100) < 10;
                 unitsAvailableToBuy = 
                     (from pc in PiecePrototype.GetListOfMasterNames()
                      select new { pc, piece = PiecePrototype.GetPieceWithoutModel(pc) } into both
@@ -393,7 +394,7 @@ namespace ZalteVan.Controllers.GameStates
                 }
                 else
                 {
-                    string s = unitsAvailableToBuy.GetSingleRandom(RandomNumbers.RandGen.GetRandom());
+                    string s = unitsAvailableToBuy.GetSingleRandom(DORVADEX.RandomNumbers.RandGen.GetRandom());
                     if (UnitBuyDict.ContainsKey(s))
                     {
                         UnitBuyDict[s] = UnitBuyDict[s] + 1;

@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using ZalteVan.Controllers.GameStates.InputHelpers;
+using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ViewSpace.Cameras;
@@ -168,6 +169,14 @@ namespace ZalteVan.ModelSpace.Command
         }
 
         #endregion
+    }
+
+    public class SaveNextRenderToDiskHiDef_Command : ICommand
+    {
+        public SaveNextRenderToDiskHiDef_Command(Controllers.GameScene.GameScene scene)
+        {
+            Executor = () => scene.SaveNextRenderToDiskHiDef();
+        }
     }
  
     public class OpenDiffuseMap_Command : ICommand

@@ -48,12 +48,14 @@ namespace ZalteVan.ModelSpace.Map
             {
                 MapLimitBottomLeft = c;
                 map.CoordIndex = null;
+                map.MapChanged = true;
             }
 
             public void SetMapLimitUpperRight(MapCoord c, HexMap map)
             {
                 MapLimitUpperRight = c;
                 map.CoordIndex = null;
+                map.MapChanged = true;
             }
 
             /// <summary>
@@ -92,10 +94,9 @@ namespace ZalteVan.ModelSpace.Map
         private Dictionary<MapCoord, IMapTile> Tiles = new Dictionary<MapCoord, IMapTile>();
         private Dictionary<MapCoord, HexProperty> Properties = new Dictionary<MapCoord, HexProperty>();
         private SaveData m_Save = new SaveData();
-        private List<MapCoord> CoordList_;
-        private Dictionary<MapCoord, int> CoordIndex;
+        private (List<MapCoord> Coords, Dictionary<MapCoord, int> Indices)? CoordIndex;
         private Vector2 IndexedTextureSize;
-        private bool TilesChanged;
+        private bool MapChanged;
 
         /// <summary>Hexes whose property blocks sight at any height (thick smoke).</summary>
         public readonly CoordList BlockList;
@@ -206,7 +207,7 @@ namespace ZalteVan.ModelSpace.Map
         /// Every hex whose box lies in the overlay texture and within the map limits, in a fixed order
         /// (the .los table is indexed by it). Rebuilt when the limits or the texture size change.
         /// </summary>
-        private Dictionary<MapCoord, int> Index
+        private (List<MapCoord> Coords, Dictionary<MapCoord, int> Indices) Index
         {
             get
             {
@@ -216,36 +217,39 @@ namespace ZalteVan.ModelSpace.Map
                     IndexedTextureSize = textureSize;
                     int columns = (int)((textureSize.X - Measure.HexTileWidth) / (0.75f * Measure.HexTileWidth));
                     int rows = (int)((textureSize.Y - Measure.HexTileHeight) / (0.5f * Measure.HexTileHeight));
-                    var list = new List<MapCoord>();
+                    var coords = new List<MapCoord>();
                     for (int q = 0; q <= columns; q++)
                         for (int p = q % 2; p <= rows; p += 2)
-                            list.Add(new MapCoord((p + q) / 2, (p - q) / 2));
-                    CoordList_ = list.Where(IsWithinMapLimits).ToList();
-                    CoordIndex = Enumerable.Range(0, CoordList_.Count).ToDictionary(i => CoordList_[i]);
+                        {
+                            var c = new MapCoord((p + q) / 2, (p - q) / 2);
+                            if (IsWithinMapLimits(c))
+                                coords.Add(c);
+                        }
+                    CoordIndex = (coords, Enumerable.Range(0, coords.Count).ToDictionary(i => coords[i]));
                 }
-                return CoordIndex;
+                return CoordIndex.Value;
             }
         }
 
         public int GetNumberCoords()
         {
-            return Index.Count;
+            return Index.Coords.Count;
         }
 
         public List<MapCoord> GetAllCoordsInIndex()
         {
-            return Index == null ? null : new List<MapCoord>(CoordList_);
+            return new List<MapCoord>(Index.Coords);
         }
 
         public int GetIndexForCoord(MapCoord c)
         {
             int i;
-            return Index.TryGetValue(c, out i) ? i : -1;
+            return Index.Indices.TryGetValue(c, out i) ? i : -1;
         }
 
         public int GetIndexForCoordUnsafeAndFast(MapCoord c)
         {
-            return Index[c];
+            return Index.Indices[c];
         }
 
         public bool IsOnMap(MapCoord c)
@@ -357,7 +361,7 @@ namespace ZalteVan.ModelSpace.Map
         {
             IMapTile old = GetTile(c);
             Tiles[c] = m;
-            TilesChanged = true;
+            MapChanged = true;
             ModifyingTileHandler?.Invoke(c, old, m);
         }
 
@@ -371,7 +375,7 @@ namespace ZalteVan.ModelSpace.Map
         {
             IMapTile old = GetTile(c);
             Tiles.Remove(c);
-            TilesChanged = true;
+            MapChanged = true;
             ModifyingTileHandler?.Invoke(c, old, DefaultTile);
         }
 
@@ -386,13 +390,13 @@ namespace ZalteVan.ModelSpace.Map
 
         /// <summary>
         /// Rebuilds the terrain's detail texture from the tiles, unless TextureLocked. A saved detail map
-        /// is used as long as no tile changed since the map was restored.
+        /// is used as long as the map has not changed since it was restored.
         /// </summary>
         public void BuildTerrainTextureWithTiles()
         {
             if (TextureLocked || Terrain == null)
                 return;
-            Terrain.CreateDetailMap(FullName, TilesChanged);
+            Terrain.CreateDetailMap(FullName, MapChanged);
         }
 
         public Dictionary<MapCoord, IMapTile> GetMapTilesCopy()
@@ -403,7 +407,7 @@ namespace ZalteVan.ModelSpace.Map
         public void RestoreMapTiles(Dictionary<MapCoord, IMapTile> v)
         {
             Tiles = new Dictionary<MapCoord, IMapTile>(v ?? new Dictionary<MapCoord, IMapTile>());
-            TilesChanged = false;
+            MapChanged = false;
         }
 
         #endregion
@@ -481,6 +485,7 @@ namespace ZalteVan.ModelSpace.Map
         public void ClearProperties(MapCoord c)
         {
             Properties.Remove(c);
+            MapChanged = true;
             ClearingPropertyHandler?.Invoke(c, this);
             BuildTerrainTextureWithTiles();
         }
@@ -501,6 +506,7 @@ namespace ZalteVan.ModelSpace.Map
         private void SetDirectional(MapCoord c, Action<HexProperty> set)
         {
             set(GetOrAddProp(c));
+            MapChanged = true;
             BuildTerrainTextureWithTiles();
         }
 

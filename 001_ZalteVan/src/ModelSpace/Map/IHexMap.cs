@@ -173,6 +173,10 @@ namespace ZalteVan.ModelSpace.Map
         void SetProp(MapCoord c, HexProperty.Types type, HexDir dir, int number,
             TeamName? visibleToTeam, PlayerName? visibleToPlayer);
 
+        void SetProp(MapCoord c, HexProperty.Types type, HexDir dir);
+
+        void SetProp(MapCoord c, HexProperty.Types type, HexDir dir, int number);
+
         /// <summary>
         /// Will blow up if it is off the map.
         /// </summary>

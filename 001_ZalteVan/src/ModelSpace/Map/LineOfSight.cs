@@ -197,9 +197,11 @@ namespace ZalteVan.ModelSpace.Map
         {
             try
             {
-                System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
-                _coordSightTable = new byte[fs.Length];
-                fs.Read(_coordSightTable, 0, _coordSightTable.Length);
+                using (System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
+                {
+                    _coordSightTable = new byte[fs.Length];
+                    fs.Read(_coordSightTable, 0, _coordSightTable.Length);
+                }
 
                 _coordSightTableWidth = map.GetNumberCoords();
                 if (_coordSightTable.Length != _coordSightTableWidth * _coordSightTableWidth)
@@ -300,6 +302,27 @@ namespace ZalteVan.ModelSpace.Map
             {
                 IndirectFireHexes[c] = 1;
             }
+        }
+
+        /// <summary>
+        /// Visible hexes only; no fire hexes.
+        /// </summary>
+        public void Build(Context context, MapCoord start)
+        {
+            Build(context, false, start, null, false, false, null, null);
+        }
+
+        /// <summary>
+        /// Visible hexes and the hexes the attacker can fire at directly.
+        /// </summary>
+        public void Build(Context context, MapCoord start, IPieceAttacker attacker)
+        {
+            Build(context, start, attacker, true, false);
+        }
+
+        public void Build(Context context, MapCoord start, IPieceAttacker attacker, bool buildFire, bool buildIndirectFire)
+        {
+            Build(context, false, start, attacker, buildFire, buildIndirectFire, null, null);
         }
 
         public void Build(Context context, MapCoord start, IPieceAttacker attacker, bool buildFire, bool buildIndirectFire, Func<MapCoord, bool> seeHexTest)

@@ -34,7 +34,7 @@ namespace ZalteVan.ModelSpace.Map
         private Texture2D Input;
         private readonly GraphicsDevice Device;
 
-        private readonly Color EdgeColor = new Color(255, 156, 0, 0);
+        private readonly Color EdgeColor = new Color(255, 156, 0);
 
         // constructor
         public MapParser(HexMap map, Terrain terrain, string inputTextureName, GraphicsDevice device)

@@ -50,7 +50,7 @@ namespace ZalteVan.ModelSpace.Map
             double sceneryDensity = OptionManager.Instance.SceneryDensity;
 			List<WorldCoord> coords = new List<WorldCoord>();
             WorldCoord hexsize = WorldCoord.GetHexSizeInWorldCoord();
-            MapCoord mcCenter = wcCenter;
+            MapCoord mcCenter = (MapCoord)wcCenter;
             hexsize.z = Math.Abs(hexsize.z);
             FluffyRandGen.Seed((int)(mcCenter.U / 4) + (int)(mcCenter.V / 4) * 10000);
 

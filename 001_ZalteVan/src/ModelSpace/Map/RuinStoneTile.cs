@@ -64,7 +64,7 @@ namespace ZalteVan.ModelSpace.Map
         }
         bool IMapTile.VehiclesShouldAvoid() { return true; }
 	    bool IMapTile.SetInParser() { return true; }
-        int IMapTile.GetDiffuseAtlasIndex() { return (int)AtlasIndexes.DiffuseAtlasKey.StoneRuins; }
+        int IMapTile.GetDiffuseAtlasIndex() { return (int)DiffuseAtlasCodes.StoneRuins; }
         List<string> IMapTile.GetModelAndBillboardPrefixList() { return new List<string>() { "Ruins_Brick" }; }
         string IMapTile.GetTooltip() { return Resources.RuinStoneTile_GetTooltip_Ruins__Stone_____2_Defense__Foot__2_AP__Wheeled_N_A__Tracked__4__AP; }
 

@@ -44,7 +44,7 @@ namespace ZalteVan.ModelSpace.Map
 	    bool IMapTile.SetInParser() { return true; }
 
         List<string> IMapTile.GetModelAndBillboardPrefixList() { return new List<string>() { "Ruins_Wood" }; }
-        int IMapTile.GetDiffuseAtlasIndex() { return (int)AtlasIndexes.DiffuseAtlasKey.WoodRuins; }
+        int IMapTile.GetDiffuseAtlasIndex() { return (int)DiffuseAtlasCodes.WoodRuins; }
 
         string IMapTile.GetTooltip() { return Resources.RuinWoodTile_GetTooltip_Ruins__Wood_____1_Defense__Foot__2_AP__Wheeled_N_A__Tracked__3_AP; }
         IEnumerable<WorldCoordAndName> IMapTile.GetModelCoordinatesAndName(IHexMap map, WorldCoord center, MapCoord? coord)

@@ -9,6 +9,11 @@ namespace ZalteVan.ModelSpace.Map
         public readonly string Prefix;
         public readonly float? Rotation;
 
+        public WorldCoordAndName(WorldCoord worldCoord, string name)
+            : this(worldCoord, name, null, null)
+        {
+        }
+
         public WorldCoordAndName(WorldCoord worldCoord, string name, string prefix)
             : this(worldCoord, name, prefix, null)
         {

@@ -15,6 +15,7 @@ using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Command;
+using ZalteVan.Controllers.GameStates.Machine;
 
 namespace ZalteVan.ModelSpace.Tutor
 {
@@ -155,7 +156,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Place Reinforcements"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.GermanReinforcements
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.ReinforcementSetup
 					, null
 					, reportFont
 					, "Reinforcements may be available to players at the start of any game round.  To place the reinforcements available to you now, right-click on any of the blinking blue hexes.  You can control the facing that reinforcements have when they enter the map: the direction of the mouse cursor determines the direction of the newly placed unit."
@@ -165,7 +166,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Place All Reinforcements"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.GermanReinforcements
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.ReinforcementSetup
 					, null
 					, reportFont
 					, "Continue to place reinforcements until all units are placed.  You can undo a placement with the 'Undo' button at the left."
@@ -175,7 +176,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Goal of Conflict of Heroes"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, null
 					, reportFont
 					, "In most 'Conflict of Heroes' firefights there are two goals:  occupy the victory hexes and destroy as many enemy units as possible."
@@ -185,7 +186,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Score"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, null
 					, reportFont
 					, "The scores for the Germans and Russians are displayed in the upper right corner of the screen."
@@ -195,7 +196,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Scenario Notes"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, null
 					, reportFont
 					, "You can read notes on the scenario you are playing by clicking on the commander icon at the top-right corner of the screen.  The notes contain information on scenario goals, scoring criteria, reinforcements, artillery strikes, and so forth."
@@ -205,7 +206,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Selecting a Unit"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, x => x.MovingPiece != null
 					, reportFont
 					, "Left-click on one of your units to select it."
@@ -215,7 +216,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Taking an Action"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, null
 					, reportFont
 					, "Players are allowed to take one action with the selected unit, such as a move or attack.  Players alternate taking actions with units -- the Germans might move one unit, then the Russians might fire with one unit, then the Germans might move one unit again, and so forth.  Play continues like this until both players have passed their turns consecutively and the round comes to an end."
@@ -225,7 +226,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Game End"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, null
 					, reportFont
 					, "Games last a certain number of rounds indicated by the number of clock icons at the top of the screen.  When all the clocks are filled the game comes to an end and the player with the greatest number of victory points is the winner."
@@ -235,7 +236,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Side Mouse Buttons"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, null
 					, reportFont
 					, "If your mouse has side buttons, you can also use these to cycle through your units that have not yet finished moving this round."
@@ -245,7 +246,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"1. Partisans Tutorial.scenario"
 					, "Action Points"
-					, x => x.GameScene.GameSceneStateMachine.CurrentState == GameSceneState.Enum.Normal
+					, x => x.GameScene.GameSceneStateMachine.CurrentState == (int)CohMachineFactory.States.PlayerInput
 					, null
 					, reportFont
 					, "Each of your units begins the round with a certain number of Action Points (APs).  You spend action points to move, attack, rally, and on many other types of unit actions."

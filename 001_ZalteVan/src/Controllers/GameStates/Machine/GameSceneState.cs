@@ -447,18 +447,18 @@ namespace ZalteVan.Controllers.GameStates.Machine {
             device.RenderState.DepthBufferEnable = true;
             GameScene.PieceManager.Draw(
                     gameTime, GameScene.LineOfSight, GameScene.PieceDrawer, GameScene.Scenario.SkyLightDirection, device, fpsCam, spriteBatch,
-                    PieceManager.PieceFiltering(IsActive), null, flyCam, GameScene.PlayerManager);
+                    new PieceManager.PieceFiltering(IsActive), null, flyCam, GameScene.PlayerManager);
             GameScene.PieceManager.Draw(
                     gameTime, GameScene.LineOfSight, GameScene.PieceDrawer, GameScene.Scenario.SkyLightDirection, device, fpsCam, spriteBatch,
-                    PieceManager.PieceFiltering(x => x.Carrier.GetContainer() != null && IsActive(x.Carrier.GetContainer())), null, flyCam, GameScene.PlayerManager);
+                    new PieceManager.PieceFiltering(x => x.Carrier.GetContainer() != null && IsActive(x.Carrier.GetContainer())), null, flyCam, GameScene.PlayerManager);
 
             if (UnitTooltip.Piece != null && !IsActive(UnitTooltip.Piece)) {
                 GameScene.PieceManager.Draw(
                     gameTime, GameScene.LineOfSight, GameScene.PieceDrawer, GameScene.Scenario.SkyLightDirection, device, fpsCam, spriteBatch,
-                    PieceManager.PieceFiltering(x => x == UnitTooltip.Piece), UnitTooltip.Piece, flyCam, GameScene.PlayerManager);
+                    new PieceManager.PieceFiltering(x => x == UnitTooltip.Piece), UnitTooltip.Piece, flyCam, GameScene.PlayerManager);
                 GameScene.PieceManager.Draw(
                     gameTime, GameScene.LineOfSight, GameScene.PieceDrawer, GameScene.Scenario.SkyLightDirection, device, fpsCam, spriteBatch,
-                    PieceManager.PieceFiltering(x => x.Carrier.GetContainer() == UnitTooltip.Piece), null, flyCam, GameScene.PlayerManager);
+                    new PieceManager.PieceFiltering(x => x.Carrier.GetContainer() == UnitTooltip.Piece), null, flyCam, GameScene.PlayerManager);
             }
 
             // set up for transparent stuff using parameters that look good
@@ -517,12 +517,12 @@ namespace ZalteVan.Controllers.GameStates.Machine {
             GameScene.PieceManager.Draw(
                 gameTime, GameScene.LineOfSight, GameScene.PieceDrawer, GameScene.Scenario.SkyLightDirection, device, fpsCam,
                 spriteBatch,
-                PieceManager.PieceFiltering(IsNotActiveOrTooltipPiece), LastPickedPiece, flyCam, GameScene.PlayerManager);
+                new PieceManager.PieceFiltering(IsNotActiveOrTooltipPiece), LastPickedPiece, flyCam, GameScene.PlayerManager);
             if (DrawTerrain) {
                 GameScene.DeadPieceManager.Draw(
                     gameTime, GameScene.LineOfSight, GameScene.PieceDrawer, GameScene.Scenario.SkyLightDirection, device,
                     fpsCam, spriteBatch,
-                    PieceManager.PieceFiltering(IsNotActiveOrTooltipPiece), null, flyCam, GameScene.PlayerManager);
+                    new PieceManager.PieceFiltering(IsNotActiveOrTooltipPiece), null, flyCam, GameScene.PlayerManager);
             }
             device.RenderState.DepthBufferEnable = true;
         }

@@ -864,14 +864,14 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                 testButtonPos.TooltipText = Resources.PlayerInputState_RefreshButtons_Enter_Bunker;
                 testButtonPos.ButtonPressingTokensHandler += UserInterface.EnterBunker;
                 testButtonPos.ButtonPressData.Tokens = new[] {unitNameIfAny};
-                testButtonPos.IsGhosted = !new EnterBunker_Command(Context.MovingPiece).CanDo();
+                testButtonPos.IsGhosted = !new EnterBunker_Command(Context.MovingPiece, false).CanDo();
                 layout.Step();
 
                 testButtonPos = GameScene.Button4Manager.AddButton(@"Buttons\PlayerInput\EnterStructure", layout, 1.0f);
                 testButtonPos.TooltipText = Resources.PlayerInputState_RefreshButtons_Enter_Gun_Pit;
                 testButtonPos.ButtonPressingTokensHandler += UserInterface.EnterGunPit;
                 testButtonPos.ButtonPressData.Tokens = new[] {unitNameIfAny};
-                testButtonPos.IsGhosted = !new EnterGunPit_Command(Context.MovingPiece).CanDo();
+                testButtonPos.IsGhosted = !new EnterGunPit_Command(Context.MovingPiece, false).CanDo();
                 layout.Step();
                  
 
@@ -879,7 +879,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                 testButtonPos.TooltipText = Resources.PlayerInputState_RefreshButtons_Enter_Trench;
                 testButtonPos.ButtonPressingTokensHandler += UserInterface.EnterTrench;
                 testButtonPos.ButtonPressData.Tokens = new[] {unitNameIfAny};
-                testButtonPos.IsGhosted = !new EnterTrench_Command(Context.MovingPiece).CanDo();
+                testButtonPos.IsGhosted = !new EnterTrench_Command(Context.MovingPiece, false).CanDo();
                 layout.Step();
             }
 
@@ -1893,7 +1893,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                                 Piece pickedPiece = ModelCollider.PickPieceFromList(pieces, input.MouseState,
                                                                                     device, fpsCam);
                                 if (PlayerInputState.Context.MovingPiece != null && pickedPiece != null &&
-                                    pickedPiece.Carrier.CanLoad(PlayerInputState.Context.MovingPiece))
+                                    pickedPiece.Carrier.CanLoad(PlayerInputState.Context.MovingPiece, false))
                                 {
                                     PlayerInputState.UserInterface.LoadUnit(
                                         PlayerInputState.Context.MovingPiece.UnitName,
@@ -1993,7 +1993,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                         if (PlayerInputState.PerformingBonusMove == false && !IsActivatingForbidden() &&
                             PlayerInputState.Context.ActivePieces.Count <= 1)
                         {
-                            PlayerInputState.UserInterface.ActivateUnit(PlayerInputState.UserInterface.NullString);
+                            PlayerInputState.UserInterface.ActivateUnit(UserInterface.NullString);
                             PlayerInputState.InputMode = InputModes.Normal;
                         }
                     }
@@ -2159,8 +2159,8 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
             {
                 Piece unitBeingMoved = PlayerInputState.Context.MovingPiece;
                 MapCoord mapUnitIsAt = PlayerInputState.GameScene.Terrain.PointerMapCoord;
-                Directions d = HexDir.CalcDir(mapUnitIsAt.U - unitBeingMoved.MapPos.U,
-                                              mapUnitIsAt.V - unitBeingMoved.MapPos.V);
+                Directions d = HexDir.CalcDir((int)(mapUnitIsAt.U - unitBeingMoved.MapPos.U),
+                                              (int)(mapUnitIsAt.V - unitBeingMoved.MapPos.V));
                 if (PlayerInputState.Context.IsGroupActivation())
                 {
                     if (new GroupPivotPiece_Command(unitBeingMoved, d).CanDo())
@@ -2532,9 +2532,9 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                         PlayerInputState.GameScene.GameWorld.DecalManager.ClearDecals(x =>
                                                                    x.Name.Contains("Pivot_"));
                         MapCoord srcCoord = PlayerInputState.Context.MovingPiece.MapPos;
-                        Directions mouseMapFace = HexDir.CalcDir(srcCoord.U - clickHex.U,
-                                                                 PlayerInputState.Context.MovingPiece.MapPos.V -
-                                                                 clickHex.V);
+                        Directions mouseMapFace = HexDir.CalcDir((int)(srcCoord.U - clickHex.U),
+                                                                 (int)(PlayerInputState.Context.MovingPiece.MapPos.V -
+                                                                 clickHex.V));
                         int actualPosition = (int) face + (int) mouseMapFace*6;
                         var posToDraw = (WorldCoord) clickHex +
                                         WorldCoord.GetHexSizeInWorldCoord()*0.5f +
@@ -2592,8 +2592,8 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                         Piece unitBeingMoved = PlayerInputState.Context.MovingPiece;
                         if (unitBeingMoved != null && clickHex != unitBeingMoved.MapPos)
                         {
-                            Directions d = HexDir.CalcDir(clickHex.U - unitBeingMoved.MapPos.U,
-                                                          clickHex.V - unitBeingMoved.MapPos.V);
+                            Directions d = HexDir.CalcDir((int)(clickHex.U - unitBeingMoved.MapPos.U),
+                                                          (int)(clickHex.V - unitBeingMoved.MapPos.V));
                             canPivot = new PivotPieceAsAction_Command(unitBeingMoved, d).CanDo();
                             if (canPivot)
                             {

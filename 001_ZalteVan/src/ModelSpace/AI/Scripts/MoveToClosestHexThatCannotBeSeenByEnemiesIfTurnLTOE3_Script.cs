@@ -1,8 +1,8 @@
 namespace ZalteVan.ModelSpace.AI.Scripts
 {
-    public class MoveToClosestHexThatCannotBeSeenByEnemiesIfTurnLTOE3_Script : MoveToClosestHexThatCannotBeSeenByEnemies_Script
+    public class MoveToClosestHexThatCannotBeSeenByEnemiesIfTurnLTOE3_Script : MoveToClosestHexThatCannotBeSeenByEnemiesIfTurnLTOE1_Script
     {
-        protected virtual int TurnCriteria()
+        protected override int TurnCriteria()
         {
             return 3;
         }

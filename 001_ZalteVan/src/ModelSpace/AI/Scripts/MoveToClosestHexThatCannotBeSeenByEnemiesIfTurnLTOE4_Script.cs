@@ -4,9 +4,9 @@ using ZalteVan.ModelSpace.Pieces;
 
 namespace ZalteVan.ModelSpace.AI.Scripts
 {
-    public class MoveToClosestHexThatCannotBeSeenByEnemiesIfTurnLTOE4_Script : MoveToClosestHexThatCannotBeSeenByEnemies_Script
+    public class MoveToClosestHexThatCannotBeSeenByEnemiesIfTurnLTOE4_Script : MoveToClosestHexThatCannotBeSeenByEnemiesIfTurnLTOE1_Script
     {
-        protected virtual int TurnCriteria()
+        protected override int TurnCriteria()
         {
             return 4;
         }

@@ -151,6 +151,11 @@ namespace ZalteVan.ModelSpace.Map.Coordinates
             return a.AddDir(d);
         }
 
+        public bool AreAdjacent(MapCoord other)
+        {
+            return Dist(other) == 1;
+        }
+
         public static bool AreEqual(MapCoord a, MapCoord b)
         {
             return (a.U == b.U && a.V == b.V);

@@ -40,6 +40,11 @@ namespace ZalteVan.ModelSpace.Map.Coordinates
             return ((Vector3)this).Length();
         }
 
+        public void Normalize()
+        {
+            this = (WorldCoord)Vector3.Normalize(this);
+        }
+
         public static WorldCoord GetHexSizeInWorldCoord()
         {
             return GetHexSizeInWorldCoord(hexMap);

@@ -1486,6 +1486,11 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
         }
 
 
+        public void BuildFowTexture(LineOfSight los, MapSelect mapSelect)
+        {
+            BuildFowTexture(los, mapSelect, 0, null, null);
+        }
+
         public void BuildFowTexture(LineOfSight los, MapSelect mapSelect, int range, MapCoord? fireCenter,
                                     IPieceAttacker attacker)
         {
@@ -1574,7 +1579,7 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
                     {
                         if (fireCenter.HasValue)
                         {
-                            int dist = MapCoord.Dist(p, fireCenter.Value);
+                            int dist = (int)MapCoord.Dist(p, fireCenter.Value);
                             if (attacker != null && !attacker.IsInForwardArc(p))
                             {
                                 if (dist <= rangeOfFire)
