@@ -10,6 +10,7 @@ using System.Text;
 using System.Windows;
 using ZalteVan.Application;
 using ZalteVan.Controllers.GameScene;
+using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers.Network;
 using ZalteVan.Controllers.Reports;
 using ZalteVan.ModelSpace.Command;
@@ -185,7 +186,7 @@ namespace ZalteVan.Controllers.Network
         #region Network
 
         [NetworkMethod(StringValue = "ZalteVan")]
-        public void StartNetworkGameCustomScenario(string[] tokens)
+        public void StartNetworkGameCustomScenario(params string[] tokens)
         {
             string localFilename = CombineInsideFolder(AppPath.CustomScenarioPath, tokens[0]);
             string optionString = tokens[1];
@@ -199,7 +200,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod(StringValue = "ZalteVan")]
-        public void StartNetworkGame(string[] tokens)
+        public void StartNetworkGame(params string[] tokens)
         {
             string localFilename = CombineInsideFolder(AppPath.ScenarioPath, tokens[0]);
             string optionString = tokens[1];
@@ -217,7 +218,7 @@ namespace ZalteVan.Controllers.Network
             if (saveGame != NullString)
             {
                 Context.GameScene.GameSceneStateMachine.SwitchCommand(
-                    GameSceneCommandType.LOAD_NETWORK_SCENARIO).Execute();
+                    (int)CohMachineFactory.States.PlayVideoState).Execute();
                 Context.GameScene.OpenGameFromWithinGame(CombineInsideFolder(AppPath.SaveMultiPlayerGamePath, saveGame));
                 Context.GameScene.ZalteVan.StopMainMenu();
             }
@@ -226,7 +227,7 @@ namespace ZalteVan.Controllers.Network
                 OptionManager.Instance.SetOptionsFromOptionString(optionString);
                 GameScene.Clear();
                 Context.GameScene.GameSceneStateMachine.SwitchCommand(
-                    GameSceneCommandType.LOAD_NETWORK_SCENARIO).Execute();
+                    (int)CohMachineFactory.States.PlayVideoState).Execute();
                 Context.GameScene.ZalteVan.StopMainMenu();
                 GameScene.OpenScenario(localFilename, false, false);
                 foreach (Player p in Context.PlayerManager)
@@ -249,14 +250,14 @@ namespace ZalteVan.Controllers.Network
 
 
         [NetworkMethod]
-        public void Pass(string[] tokens)
+        public void Pass(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new Pass_Command().Execute();
         }
 
         [NetworkMethod]
-        public void Stall(string[] tokens)
+        public void Stall(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -264,28 +265,28 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void SwitchToNormalOrders(string[] tokens)
+        public void SwitchToNormalOrders(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new SwitchToNormalOrders_Command().Execute();
         }
 
         [NetworkMethod]
-        public void SwitchToCommandOrders(string[] tokens)
+        public void SwitchToCommandOrders(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new SwitchToCommandOrders_Command().Execute();
         }
 
         [NetworkMethod]
-        public void SwitchToCapOrders(string[] tokens)
+        public void SwitchToCapOrders(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new SwitchToCapOrders_Command().Execute();
         }
 
         [NetworkMethod]
-        public void CapToAp(string[] tokens)
+        public void CapToAp(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             if (Context.OrderMode.orderMode != OrderMode.Type.CAP)
@@ -293,28 +294,28 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void CapToRollBonus(string[] tokens)
+        public void CapToRollBonus(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new CAPToRollBonus_Command(1).Execute();
         }
 
         [NetworkMethod]
-        public void RollBonusToCap(string[] tokens)
+        public void RollBonusToCap(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new RollBonusToCAP_Command(1).Execute();
         }
 
         [NetworkMethod]
-        public void CapsToInitBonus(string[] tokens)
+        public void CapsToInitBonus(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new CycleCAPForInitBonus_Command().Execute();
         }
 
         [NetworkMethod]
-        public void Rally(string[] tokens)
+        public void Rally(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -322,7 +323,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void Hide(string[] tokens)
+        public void Hide(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -330,7 +331,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void Unhide(string[] tokens)
+        public void Unhide(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -338,7 +339,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void EnterBunker(string[] tokens)
+        public void EnterBunker(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -346,7 +347,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void EnterGunPit(string[] tokens)
+        public void EnterGunPit(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -354,7 +355,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void EnterTrench(string[] tokens)
+        public void EnterTrench(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -362,7 +363,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void ExitDefense(string[] tokens)
+        public void ExitDefense(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -370,7 +371,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void CreateHastyDefense(string[] tokens)
+        public void CreateHastyDefense(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -378,14 +379,14 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void EnterLoadMode(string[] tokens)
+        public void EnterLoadMode(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new EnterLoadMode_Command().Execute();
         }
 
         [NetworkMethod]
-        public void Unload(string[] tokens)
+        public void Unload(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -393,7 +394,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void UnloadCarriedPiece(string[] tokens)
+        public void UnloadCarriedPiece(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -406,7 +407,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PlayCard(string[] tokens)
+        public void PlayCard(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Player player = FindPlayer(tokens[0]);
@@ -427,7 +428,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PickHexInPickSomethingState(string[] tokens)
+        public void PickHexInPickSomethingState(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             var coord = MapCoord.Parse(tokens[0], tokens[1]);
@@ -437,7 +438,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PickPieceInPickSomethingState(string[] tokens)
+        public void PickPieceInPickSomethingState(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -447,14 +448,14 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void CancelPickSomethingState(string[] tokens)
+        public void CancelPickSomethingState(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             PickSomethingStateCancelingHandler();
         }
 
         [NetworkMethod]
-        public void LaySmoke(string[] tokens)
+        public void LaySmoke(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -463,7 +464,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void AttackLocation(string[] tokens)
+        public void AttackLocation(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -474,7 +475,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void GroupAddUnit(string[] tokens)
+        public void GroupAddUnit(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -482,7 +483,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void LoadUnit(string[] tokens)
+        public void LoadUnit(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece mover = FindPiece(tokens[0]);
@@ -491,7 +492,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void GroupActivateUnit(string[] tokens)
+        public void GroupActivateUnit(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -499,7 +500,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void ActivateUnit(string[] tokens)
+        public void ActivateUnit(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             if (tokens[0] == NullString)
@@ -518,7 +519,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void GroupMovePiece(string[] tokens)
+        public void GroupMovePiece(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
 
@@ -530,7 +531,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void MovePiece(string[] tokens)
+        public void MovePiece(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -543,14 +544,14 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void NextPlayer(string[] tokens)
+        public void NextPlayer(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             new NextPlayer_Command().Execute();
         }
 
         [NetworkMethod]
-        public void FinishBonusMovesInGroupActivation(string[] tokens)
+        public void FinishBonusMovesInGroupActivation(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -560,7 +561,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PivotPiece(string[] tokens)
+        public void PivotPiece(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -569,7 +570,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void GroupPivotPiece(string[] tokens)
+        public void GroupPivotPiece(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -578,7 +579,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PivotPieceAsAction(string[] tokens)
+        public void PivotPieceAsAction(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             Piece piece = FindPiece(tokens[0]);
@@ -589,7 +590,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void SelectNextRoute(string[] tokens)
+        public void SelectNextRoute(params string[] tokens)
         {
             MapCoord coord = MapCoord.Parse(tokens[0], tokens[1]);
             SendPacketForThisMethod(tokens);
@@ -597,7 +598,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void SaveGame(string[] tokens)
+        public void SaveGame(params string[] tokens)
         {
             var fileName = new StringBuilder();
             fileName.Append(AppPath.SaveMultiPlayerGamePath);
@@ -623,7 +624,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void AddArtilleryStrike(string[] tokens)
+        public void AddArtilleryStrike(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             MapCoord coord = MapCoord.Parse(tokens[0], tokens[1]);
@@ -637,14 +638,14 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void NextArtilleryPlan(string[] tokens)
+        public void NextArtilleryPlan(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             ArtilleryStrikeNextingHandler();
         }
 
         [NetworkMethod]
-        public void SetReinforcement(string[] tokens)
+        public void SetReinforcement(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             int rnfIndex = Convert.ToInt32(tokens[0]);
@@ -652,7 +653,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void AddReinforcement(string[] tokens)
+        public void AddReinforcement(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             MapCoord coord = MapCoord.Parse(tokens[0], tokens[1]);
@@ -662,14 +663,14 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void UndoReinforcement(string[] tokens)
+        public void UndoReinforcement(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             ReinforcementUndoingHandler();
         }
 
         [NetworkMethod]
-        public void Ping(string[] tokens)
+        public void Ping(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             string gamer = tokens[0];
@@ -677,7 +678,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PlaceSomething(string[] tokens)
+        public void PlaceSomething(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             MapCoord coord = MapCoord.Parse(tokens[0], tokens[1]);
@@ -685,7 +686,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void UnPlaceSomething(string[] tokens)
+        public void UnPlaceSomething(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             MapCoord coord = MapCoord.Parse(tokens[0], tokens[1]);
@@ -693,7 +694,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PlacementDone(string[] tokens)
+        public void PlacementDone(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             if (PlacementDoneingHandler != null)
@@ -701,7 +702,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PointBuySelect(string[] tokens)
+        public void PointBuySelect(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             string masterName = tokens[0];
@@ -709,7 +710,7 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PointBuyUnselect(string[] tokens)
+        public void PointBuyUnselect(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             string masterName = tokens[0];
@@ -717,21 +718,21 @@ namespace ZalteVan.Controllers.Network
         }
 
         [NetworkMethod]
-        public void PointBuyDone(string[] tokens)
+        public void PointBuyDone(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             PointBuyDoneingHandler();
         }
 
         [NetworkMethod]
-        public void ChatString(string[] tokens)
+        public void ChatString(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             ChatSubject.Report(tokens[0], Color.Yellow);
         }
 
         [NetworkMethod]
-        public void GamerLeaveTheGame(string[] tokens)
+        public void GamerLeaveTheGame(params string[] tokens)
         {
             SendPacketForThisMethod(tokens);
             string gamerName = tokens[0];

@@ -13,7 +13,7 @@ namespace ZalteVan.Controllers.Network {
 
         readonly Queue<string[]> TokensQueue = new Queue<string[]>();
 
-        public UserInterfaceReceiver(Context context, GameScene gameScene)
+        public UserInterfaceReceiver(Context context, GameScene.GameScene gameScene)
             : base(context, gameScene) {
 
             NetworkGame.NetworkFacade.Game.SubscribeToGame(this);

@@ -460,7 +460,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
                 bool killed = instaKill || defender.Hp() <= 0;
 
                 context.GameScene.Controller.AddAttackSequence(attacker, defender, defender.MapPos,
-                                                               killed ? CohController.HitResult.Kill : CohController.HitResult.Damage,
+                                                               killed ? CohController.HitResult.Destroy : CohController.HitResult.Hit,
                                                                new Vector2(0f, -30f * attackNo), d.Name);
                 defender.Hider.Unhide();
                 if (killed) {

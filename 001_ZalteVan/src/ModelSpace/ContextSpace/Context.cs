@@ -603,7 +603,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
 			MapSelect moveSelection = HexMap.MoveSelection;
 			int range = (MovingPiece != null) ? MovingPiece.Attacker.ShortRange() : 0;
 			MapCoord? mapCoord = (MovingPiece == null) ? (MapCoord?)null : MovingPiece.MapPos;
-			IAttacker attacker = MovingPiece != null ? MovingPiece.Attacker : null;
+			IPieceAttacker attacker = MovingPiece != null ? MovingPiece.Attacker : null;
 			terrain.BuildFowTexture(lineOfSight, moveSelection, range, mapCoord, attacker);
 			GameScene.GameWorld.BillboardManagerManager.RefreshAll( GameScene.LineOfSight );
 		}

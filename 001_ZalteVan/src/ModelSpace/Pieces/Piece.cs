@@ -401,8 +401,8 @@ public class Piece : IncludePiece, IPrototype<Piece>, IFlavorPieceParent, ISpace
                                    this.WorldPos.y + (this.WorldMatrix.Forward.Y * 1000.0f),
                                    this.WorldPos.z + (this.WorldMatrix.Forward.Z * 1000.0f));
 
-      var trackType = this.Mover.GetTerrainMoveType() == TerrainMoveType.TankTerrain ? FlyPiece.TrackTypes.Tracks :
-                                                                                       FlyPiece.TrackTypes.Feet;
+      var trackType = this.Mover.GetTerrainMoveType() == TerrainMoveType.TankTerrain ? FlyPiece.TrackTypes.Tank :
+                                                                                       FlyPiece.TrackTypes.No;
 
       this.FlyPiece.StartFly(hexMap,
                              terrain,
