@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using ZalteVan.DORVADEX.Tools.Rects;
 
 namespace ZalteVan.DORVADEX.Buttons
 {

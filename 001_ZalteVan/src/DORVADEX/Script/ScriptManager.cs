@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Microsoft.CSharp;
 using ZalteVan.Application;
 using ZalteVan.ModelSpace.ContextSpace;
-using ScriptingInterface;
 using ZalteVan.Properties;
 
 

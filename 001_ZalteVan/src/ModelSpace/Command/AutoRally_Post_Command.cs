@@ -17,7 +17,6 @@ namespace ZalteVan.ModelSpace.Command
                 delegate
                 {
                     var p = Context.Machine.PickSomethingState.PickPiece;
-                    DoRally(p);
 
                     if (Context.ActivePieces.Contains(p))
                     {

@@ -1,6 +1,5 @@
 namespace ZalteVan.ModelSpace.Command {
     using System;
-    using Info;
     using Properties;
     using DORVADEX.RandomNumbers;
 
@@ -11,7 +10,7 @@ namespace ZalteVan.ModelSpace.Command {
 				int mostRandPotential = 0;
 				Pieces.Piece pieceWithMostPotential = null;
 				foreach (var testPiece in ICommand.Context.PieceManager.GetPiecesOnTeam(ICommand.Context.ActiveTeam)) {
-					var testCommandRally = new Rally_Command(RandGen.GetRandom(), testPiece, restoreMain: false, moveAndFaceTarget: false);
+					var testCommandRally = new Rally_Command(RandGen.GetRandom(), testPiece, freeCost: true, endTurn: false);
 					if (testCommandRally.CanDo()) {
 						var testRand = testCommandRally.GetRollReqd(testPiece);
 						if (testRand > mostRandPotential) {
@@ -28,7 +27,7 @@ namespace ZalteVan.ModelSpace.Command {
 				int mostRandPotential = 0;
 				Pieces.Piece pieceWithMostPotential = null;
 				foreach (var testPiece in ICommand.Context.PieceManager.GetPiecesOnTeam(ICommand.Context.ActiveTeam)) {
-					var testCommandRally = new Rally_Command(RandGen.GetRandom(), testPiece, restoreMain: false, moveAndFaceTarget: false);
+					var testCommandRally = new Rally_Command(RandGen.GetRandom(), testPiece, freeCost: true, endTurn: false);
 					if (testCommandRally.CanDo()) {
 						var testRand = testCommandRally.GetRollReqd(testPiece);
 						if (testRand > mostRandPotential) {

@@ -15,7 +15,7 @@ namespace ZalteVan.ModelSpace.Command
 					return false;
 
                 if (Context.MovingPiece == null) return false;
-                if (Context.MovingPiece.Mover.GetAPs() < Context.MovingPiece.Attacker.GetAttackCost() && Context.MovingPiece.Attacker.CountTargets(Context) > 0)
+                if (Context.MovingPiece.Mover.GetAPs() < Context.MovingPiece.Attacker.GetAttackCost() && Context.MovingPiece.Attacker.CountTargets(Context, 12) > 0)
 				{
 					if (Context.OrderMode.orderMode == OrderMode.Type.SpendCard)
 						return false;

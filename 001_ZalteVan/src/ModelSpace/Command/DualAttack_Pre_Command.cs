@@ -14,7 +14,6 @@ namespace ZalteVan.ModelSpace.Command {
             AIExecutor = new AIInvoker(() => {
                 var targetPlayer = GetTargetPlayer();
                 if (targetPlayer != null) {
-                    Execute(); // make it so that whenever we can use dual attack that we decide to use it
                     return true;
                 }
                 return false;

@@ -19,7 +19,7 @@ namespace ZalteVan.ModelSpace.Command
 
             if ( Context.TurnNumber >= Context.GameScene.Scenario.GameLengthInTurns )
             {
-               Context.Machine.SwitchCommand((uint)GameSceneStates.GameOverState).Execute();
+               Context.Machine.SwitchCommand((int)CohMachineFactory.States.Victory).Execute();
             }
             else
             {
@@ -27,7 +27,7 @@ namespace ZalteVan.ModelSpace.Command
 
                   Lib.LogFile.Network.Log("TurnChange: " + Context.TurnNumber);
                   // Begin next turn
-                  Context.Machine.SwitchCommand((uint)GameSceneStates.TurnStartState).Execute();
+                  Context.Machine.SwitchCommand((int)CohMachineFactory.States.TurnSetup).Execute();
             }
 
             if ( ExecutingHandler != null )

@@ -29,7 +29,7 @@ namespace ZalteVan.ModelSpace.Command
                                        if (Context.MovingPiece != null && !state.PerformingBonusMove)
                                        {
                                            Context.Machine.PickSomethingState.PrepareToSwitchTo(
-                                               PickSomethingState.WhatPick.Hex);
+                                               PickSomethingState.WhatPick.Hex, false, null);
                                            Context.MovingPiece.Attacker.FindTargets(Context);
                                            Context.GameScene.LineOfSight.InvalidHexes.Clear();
                                            foreach (MapCoord check in Context.HexMap.GetAllCoordsInIndex())

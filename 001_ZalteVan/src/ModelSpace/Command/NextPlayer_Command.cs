@@ -33,7 +33,7 @@ namespace ZalteVan.ModelSpace.Command
                 if (Context.ActivePlayer == null)
                     return;
                 if (Context.IsGroupActivation())
-                    if (Context.OrderMode.orderMode == OrderModeEnum.OrderModePickGroup)
+                    if (Context.OrderMode.orderMode == OrderMode.Type.PickGroup)
                     {
                         int minAPs = (int)
                             Context.ActivePieces.Aggregate(float.MaxValue,

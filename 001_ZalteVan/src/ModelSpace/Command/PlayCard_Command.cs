@@ -97,7 +97,7 @@ namespace ZalteVan.ModelSpace.Command
                                // see if we have to do something after the pick, too
                                Context.Machine.CommandQueueState.Enqueue(card.GetPostPickCommand());
                                // tell the command queue to execute this and whatever followed onto the queue
-                               Context.Machine.PushStateCommand(GameState.AnimatingResults).Execute();
+                               Context.Machine.PushStateCommand(2).Execute();
                            };
         }
     }

@@ -32,17 +32,7 @@ namespace ZalteVan.ModelSpace.Command
             Executor = () =>
             {
                 var randomPiece = Context.Machine.PickSomethingState.PickPiece;
-                if (Context.ActivePieces.Contains(randomPiece))
-                {
-                    foreach (Piece activePiece in Context.ActivePieces)
-                    {
-                        DoRally(activePiece);
-                    }
-                }
-                else
-                {
-                    DoRally(randomPiece);
-                }
+                DoRally(randomPiece);
                 
                 new CardCleanup_Command().Execute();
                 new NextPlayer_Command().Execute();

@@ -83,7 +83,7 @@ namespace ZalteVan.ModelSpace.Command
             Executor = () =>
             {
 
-                foreach (Piece pc in Context.ActivePieces)
+                foreach (Piece pc in Context.ActivePieces.Contains(piece) ? Context.ActivePieces.ToArray() : new[] { piece })
                 {
                     var cPiece = pc as CohPiece;
                     if (cPiece != null && cPiece.Hp() < cPiece.MaxHp())

@@ -52,7 +52,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 			}
 
 			MapCoord fromHex = from;
-			for( Directions dir = Directions.n; dir < Directions.None; ++dir ) {
+			for( Directions dir = Directions.n; dir < Directions.endOf; ++dir ) {
 				MapCoord toHex = fromHex + HexDir.GetMapCoordForDir( dir );
 				int moveCost = CalcMoveCost( map, fromHex, toHex, cautiously, false );
 				// faceDiff is how many hex sides the direction lies from the facing, 0..5.
@@ -92,7 +92,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 			}
 
 			MapCoord fromHex = from;
-			for( Directions dir = Directions.n; dir < Directions.None; ++dir ) {
+			for( Directions dir = Directions.n; dir < Directions.endOf; ++dir ) {
 				MapCoord toHex = fromHex + HexDir.GetMapCoordForDir( dir );
 				int moveCost = CalcMoveCost( map, fromHex, toHex, cautiously, false );
 				int faceDiff = ( facing - (int)dir + 6 ) % 6;

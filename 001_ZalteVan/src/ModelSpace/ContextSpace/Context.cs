@@ -133,7 +133,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
 			if (MovingPiece != null)
 			{
 				int moveAps = OrderMode.GetAPsAvailable( MovingPiece );
-				MovingPiece.Mover.CalcMove( HexMap, moveAps );
+				MovingPiece.Mover.CalcMove( HexMap, moveAps, false );
 				MovingPiece.Mover.HighlightMovementHexes( HexMap );
 			}
 			if (MovingPiece != null)
@@ -589,7 +589,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
 			int aps = OrderMode.GetAPsAvailable( p );
 			if( p.MovedWithGroupMoveThisActivation && !p.Mover.IsMakingBonusMove() )
 				aps = 0;
-			p.Mover.CalcMove( HexMap, aps );
+			p.Mover.CalcMove( HexMap, aps, false );
 			HexMap.MoveSelection.Clear();
 			p.Mover.HighlightMovementHexes( HexMap );
 			RebuildLOS( null );
@@ -608,7 +608,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
 			GameScene.GameWorld.BillboardManagerManager.RefreshAll( GameScene.LineOfSight );
 		}
 
-		public void RebuildLOS( TeamName? teamName )
+		public void RebuildLOS( TeamName? teamName = null )
 		{
 
 			if (ActivePlayer != null && this.ActivePlayer.IsHuman && ! this.ActivePlayer.IsLocal)//if human, fill shading as if all pieces are visible

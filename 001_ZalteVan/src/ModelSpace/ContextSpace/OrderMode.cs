@@ -8,7 +8,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
     [Serializable]
     public class OrderMode
     {
-        public enum Type { Normal, Command, CAP, SpendCard};
+        public enum Type { Normal, Command, CAP, SpendCard, PickGroup};
         public Type orderMode = Type.Normal;
         PlayerContext playerContext;
         private int CapModeMaxCost = 0;

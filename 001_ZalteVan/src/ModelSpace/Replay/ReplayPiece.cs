@@ -57,7 +57,7 @@ namespace ZalteVan.ModelSpace.Replay
             }
             else if (piece.IsVehicle &&
                 piece.Mover.GetTerrainMoveType() ==
-                TerrainMoveType.MarineTerrain)
+                TerrainMoveType.InfantryTerrain)
             {
                 Type = UnitType.Infantry;
             }

@@ -653,7 +653,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"5. The Monsters Tutorial.scenario"
 					, "Firing Smoke"
-					, x => x.MovingPiece != null && new SmokeLocation_Command( new Random(), x.MovingPiece ).CanDo()
+					, x => x.MovingPiece != null && new SmokeLocation_Command( new Random(), x.MovingPiece, null ).CanDo()
 					, null
 					, reportFont
 					, "Some units, such as German pioneers and certain mortar units, can fire smoke.  Some tanks and guns might also fire smoke depending on the firefight.  When a unit that can fire smoke is moving, the 'Smoke' button will be displayed.  After you press this button you will be prompted to select a hex which the currently moving unit can target and that is in-range of its smoke."
@@ -663,7 +663,7 @@ namespace ZalteVan.ModelSpace.Tutor
 				Add(new Tutor(
 					"5. The Monsters Tutorial.scenario"
 					, "Defensive Smoke"
-					, x => x.MovingPiece != null && new SmokeLocation_Command( new Random(), x.MovingPiece ).CanDo()
+					, x => x.MovingPiece != null && new SmokeLocation_Command( new Random(), x.MovingPiece, null ).CanDo()
 					, null
 					, reportFont
 					, "Smoke provides a defensive bonus for units in hexes containing smoke, or when the attacker is firing out of a hex containing smoke.  The smoke defensive penalty is cumulative, so that a unit firing out of smoke into a hex containing smoke incurs both smoke penalties.  Try to place some smoke now."

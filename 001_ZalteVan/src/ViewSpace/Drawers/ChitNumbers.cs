@@ -2,8 +2,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ViewSpace.Billboards;
-using BaseLib.UI;
-using ZalteVan.ModelSpace.PieceSpace;
 
 namespace ZalteVan.ViewSpace.Drawers
 {

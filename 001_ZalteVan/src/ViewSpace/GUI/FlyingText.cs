@@ -7,7 +7,6 @@ using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.DORVADEX.Fonts;
-using ZalteVan.DORVADEX.XNA.TargettingSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

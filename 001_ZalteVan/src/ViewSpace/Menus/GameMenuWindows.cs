@@ -8,12 +8,10 @@
  */
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
-using ColorScreenViewPipeline;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using ZalteVan.Application;
 using Microsoft.Xna.Framework.Input;
-using MenuDefinitionSpace;
 
 namespace ZalteVan.ViewSpace.Menus
 {

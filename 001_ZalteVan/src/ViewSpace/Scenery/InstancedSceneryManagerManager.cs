@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using ZalteVan.XNAHelp.SceneryLib;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.Controllers;
 using ZalteVan.ViewSpace.Cameras;

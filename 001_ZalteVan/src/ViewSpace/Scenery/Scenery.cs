@@ -1,16 +1,13 @@
 #region Using Directives
 
 using System;
-using ConflictOfHeroes.Lighting;
 using ZalteVan.Controllers;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.ViewSpace.Cameras;
 using ZalteVan.ViewSpace.Lighting;
-using ZalteVan.ViewSpace.Map;
 using ZalteVan.ViewSpace.Models3d;
-using ZalteVan.DORVADEX.Extensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PipelineSharedClasses;

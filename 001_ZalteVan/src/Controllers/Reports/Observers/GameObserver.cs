@@ -6,11 +6,9 @@ using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.DORVADEX.Fonts;
-using ZalteVan.DORVADEX.XNA.PictureHelpers;
 using ZalteVan.DORVADEX.XNA.Printing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using PipelineSharedClasses.Sound;
 
 namespace ZalteVan.Controllers.Reports.Observers
 {

@@ -2,7 +2,6 @@ using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Players;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using PipelineSharedClasses.Sound;
 
 namespace ZalteVan.Controllers.Reports.Observers
 {

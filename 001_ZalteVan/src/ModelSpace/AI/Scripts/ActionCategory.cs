@@ -6,6 +6,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts
         Fire,
         Rally,
         Move,
-        Victory
+        Victory,
+        Any
     }
 }

@@ -58,7 +58,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts
                     return;
                 }
 
-                if (closestEnemy.IsClear())
+                if (!closestEnemy.IsClear())
                 {
                     var arrivalDist = MapCoord.Dist(closestEnemy, piece.MapPos);
 

@@ -305,7 +305,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts
                     if (enemies.Any())
                         cautious = true;
                 }
-                var cmd = new MovePiece_Command(piece, retreat, dir, cautious);
+                var cmd = new MovePiece_Command(piece, retreat, dir, cautious, false);
                 if (cmd.CanDo())
                 {
                     if (retreat == dest)
