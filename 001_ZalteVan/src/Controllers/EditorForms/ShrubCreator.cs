@@ -31,7 +31,7 @@ namespace ZalteVan.Controllers.EditorForms
             foreach (BillboardManager bm in bbmm.List.Where(b => b.BillboardOptions.IsShrub))
             {
                 var old = placerList.FirstOrDefault(p => p.Placer == bm);
-                var row = Tuple.Create(bm, new CheckBox { Text = bm.TextureFilename, Checked = old != null, AutoSize = true },
+                var row = Tuple.Create(bm, new CheckBox { Text = bm.GetName(), Checked = old != null, AutoSize = true },
                                        new NumericUpDown { Minimum = -1, Maximum = 1, DecimalPlaces = 2, Increment = 0.05m, Value = old != null ? (decimal)old.Level : 0 },
                                        new CheckBox { Text = "Rare", Checked = old != null ? old.IsRare : bm.BillboardOptions.RareShrub });
                 table.Controls.AddRange(new Control[] { row.Item2, row.Item3, row.Item4 });

@@ -1,6 +1,7 @@
 using System;
 using ZalteVan.ModelSpace.Info;
 using ZalteVan.ModelSpace.Map;
+using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.Properties;
 

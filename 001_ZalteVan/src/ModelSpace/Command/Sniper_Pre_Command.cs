@@ -37,7 +37,7 @@ namespace ZalteVan.ModelSpace.Command
                     () =>
                 {
                     int[] satellite1Countermeasure = { 0, 1, 1, 2, 2, 3 };
-                    int dieRoll = RandomNumbers.RandGen.Next(6);
+                    int dieRoll = DORVADEX.RandomNumbers.RandGen.Next(6);
 
                     int countermeasure = satellite1Countermeasure[dieRoll];
                     Player p = Info.Info.GetNearestEnemyPlayer(Context, Context.ActivePlayer);

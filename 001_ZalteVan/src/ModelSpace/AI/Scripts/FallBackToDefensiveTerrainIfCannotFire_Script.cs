@@ -10,6 +10,7 @@ using ObjEnum = System.Collections.Generic.IEnumerable<Microsoft.Xna.Framework.G
 using ZalteVan.ModelSpace.Map; // for TerrainType
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.ContextSpace;
+using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.AI.Scripts;
 using RectangleF=System.Drawing.RectangleF;
 

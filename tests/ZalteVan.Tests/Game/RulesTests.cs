@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework.Content;
+using ZalteVan.Application;
+using ZalteVan.ModelSpace.AI;
+using ZalteVan.ModelSpace.AI.Scripts;
+using ZalteVan.ModelSpace.Conflict_of_Heroes;
+using ZalteVan.ModelSpace.Map.Coordinates;
+using ZalteVan.ModelSpace.Pieces;
+using ZalteVan.ModelSpace.Players;
+using Xunit;
+
+namespace ZalteVan.Tests
+{
+	public class RulesTests
+	{
+		[Fact]
+		public void DamageLibraryLoadsTheDataFileAndGivesAFootCard()
+		{
+			// the game reads Data\DamageLibrary.xml relative to the working directory, i.e. next to the game
+			Environment.CurrentDirectory = Path.GetDirectoryName(typeof(CohDamageLibrary).Assembly.Location);
+			var library = CohDamageLibrary.UniqueInstance;
+			library.OpenLibrary();
+			Assert.Equal(20, library.FootList.Count);
+			Assert.Equal(20, library.VehicleList.Count);
+			Assert.Contains(library.VehicleList, d => d.Name == "Vehicle Destroyed" && d.InstantKill);
+
+			var squad = new CohSquad();
+			var args = new object[] { squad, null };
+			var killed = (bool)typeof(CohPiece).Assembly.GetType("ZalteVan.ModelSpace.Conflict_of_Heroes.CohAttacker")
+				.GetMethod("GiveDamage").Invoke(null, args);
+			var card = (CohDamage)args[1];
+			Assert.Contains(card, library.FootList);
+			Assert.Same(card, squad.GetDamage());
+			Assert.Equal(card.InstantKill, killed);
+			Assert.Equal(1, squad.Hp());
+		}
+
+		[Fact]
+		public void DamagedVeteranSumsCardsAndQualityAndFireCostStaysAtLeastTwo()
+		{
+			var squad = new CohSquad { Attack = 5, FrontDefense = 8, FireCost = 3, Experience = PieceExperience.Veteran };
+			squad.AddDamage(new CohDamage { Attack = -2, FrontDefense = 1, FireCost = -1 });
+			squad.AddDamage(new CohDamage { Attack = -1, FireCost = -1 });
+			Assert.Equal(5 - 3 + 1, squad.Attack);
+			Assert.Equal(8 + 1 + 1, squad.FrontDefense);
+			Assert.Equal(2, squad.FireCost);
+			Assert.Equal(0, squad.Hp());
+		}
+
+		[Fact]
+		public void HexHeldByOneTeamScoresItsValueForThatTeamOnly()
+		{
+			var players = new PlayerManager(new ContentManager(null));
+			var scores = new CohPlayerScores(players);
+			var data = new CohScenarioVictoryData();
+			data.HexList.Add(new VictoryHex(new MapCoord(3, 3),
+				new List<TeamAndValue> { new TeamAndValue(TeamName.Axis, 2), new TeamAndValue(TeamName.Allies, 1) }, TeamName.Axis) { Name = "Hill" });
+			List<TeamName> conquering, losing;
+			Assert.True(scores.UpdateVictoryHexes(data, new PieceManager(), players, new PieceScriptManager(), out conquering, out losing));
+			Assert.Empty(conquering);
+			scores.ScoreTurn(1, data, players, new PieceManager());
+			Assert.Equal(TeamName.Axis, scores.VictoryOwnerList.Single().OwnerTeamName);
+			Assert.Equal(2, scores.GetScore(TeamName.Axis));
+			Assert.Equal(0, scores.GetScore(TeamName.Allies));
+		}
+
+		[Fact]
+		public void ScriptListFileIsReadInOrderAndABadLineFallsBackToTheStandardList()
+		{
+			Directory.CreateDirectory(AppPath.AIScriptListPath);
+			File.WriteAllLines(AppPath.AIScriptListPath + "RulesGood.txt", new[] { "HideIfPossible", "rally" });
+			File.WriteAllLines(AppPath.AIScriptListPath + "RulesBad.txt", new[] { "HideIfPossible", "NoSuchScript" });
+			var reinforcements = new List<CohReinforcements>
+			{
+				new CohReinforcements { UnitName = "good", AiScriptListFilename = "RulesGood" },
+				new CohReinforcements { UnitName = "bad", AiScriptListFilename = "RulesBad" }
+			};
+			var scripts = new PieceScriptManager();
+			new ScenarioScriptManager().CreatePieceScriptManagerForScenario(new PieceManager(), new PlayerManager(new ContentManager(null)), reinforcements, ref scripts);
+			Assert.Equal(new[] { ScriptId.HideIfPossible, ScriptId.Rally }, scripts["good"].List.Select(s => s.Id));
+			Assert.Null(scripts["bad"]);
+			Assert.Contains(scripts.StandardScriptList, l => l.PieceName == "bad");
+		}
+	}
+}
