@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework.Content;
-using ZalteVan.Application;
 using ZalteVan.ModelSpace.AI;
 using ZalteVan.ModelSpace.AI.Scripts;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
@@ -70,9 +69,10 @@ namespace ZalteVan.Tests
 		[Fact]
 		public void ScriptListFileIsReadInOrderAndABadLineFallsBackToTheStandardList()
 		{
-			Directory.CreateDirectory(AppPath.AIScriptListPath);
-			File.WriteAllLines(AppPath.AIScriptListPath + "RulesGood.txt", new[] { "HideIfPossible", "rally" });
-			File.WriteAllLines(AppPath.AIScriptListPath + "RulesBad.txt", new[] { "HideIfPossible", "NoSuchScript" });
+			// the game looks in <cwd>\Data\Scenarios\Scripts\AI_ScriptLists\ (MONO_IOMAP maps the backslashes)
+			var dir = Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "Data/Scenarios/Scripts/AI_ScriptLists")).FullName;
+			File.WriteAllLines(Path.Combine(dir, "RulesGood.txt"), new[] { "HideIfPossible", "rally" });
+			File.WriteAllLines(Path.Combine(dir, "RulesBad.txt"), new[] { "HideIfPossible", "NoSuchScript" });
 			var reinforcements = new List<CohReinforcements>
 			{
 				new CohReinforcements { UnitName = "good", AiScriptListFilename = "RulesGood" },

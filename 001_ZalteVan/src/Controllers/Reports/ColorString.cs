@@ -10,6 +10,8 @@ namespace ZalteVan.Controllers.Reports
     public readonly String String;
     public readonly Color Color;
 
+    public Color Back { get { return Color; } }
+
     public ColorString(String s, Color color)
     {
       String = s;

@@ -15,7 +15,7 @@ namespace ZalteVan.DORVADEX.Serializers {
         public T Read(string filename) {
             T it = null;
             try {
-                using(var stream = File.Open(filename, FileMode.OpenOrCreate)) {
+                using(var stream = File.Open(filename, FileMode.Open)) {
                     var serializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
                     it = serializer.Deserialize(stream) as T;
                     stream.Close();

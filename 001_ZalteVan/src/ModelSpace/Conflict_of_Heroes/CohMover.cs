@@ -392,7 +392,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
 
 			// And do any state changing from the tile that this hex is made out of.
 			var tile = map.GetTile(toHex);
-			tile.WhenPieceEntersThis(ThisPiece, map, toHex, fromHex, context.GameTime, context, rand, null);
+			tile.WhenPieceEntersThis(piece, map, toHex, fromHex, context.GameTime, context, rand, null);
 
 			var pieceT = piece as CohPiece;
 			if (pieceT != null && pieceT.GetDamage() != null && pieceT.HiddenDamage)

@@ -18,7 +18,8 @@ namespace ZalteVan.ViewSpace.Drawers {
             Black,
             Blue,
             White,
-            Yellow
+            Yellow,
+            Transparent
         }
 
         public const int MaxNumberIndex = 40;
@@ -62,7 +63,7 @@ namespace ZalteVan.ViewSpace.Drawers {
 
         public Texture2D GetNumber(Colors color, int number) {
             int idx = System.Math.Min(number, DoubleDashIndex);
-            if (idx < 0) {
+            if (idx < 0 || color == Colors.Transparent) {
                 return null;
             }
             return NumbersList[(int)color][idx];

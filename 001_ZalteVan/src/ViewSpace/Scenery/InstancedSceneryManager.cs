@@ -5,6 +5,7 @@ using ZalteVan.Controllers;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
+using ZalteVan.ViewSpace.Instancing;
 using Microsoft.Xna.Framework;
 
 namespace ZalteVan.ViewSpace.Scenery

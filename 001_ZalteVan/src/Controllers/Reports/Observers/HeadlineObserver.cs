@@ -7,6 +7,8 @@ namespace ZalteVan.Controllers.Reports.Observers
 {
     public class HeadlineObserver : GameObserver
     {
+        protected readonly Color HeadlineColor = new Color(255, 220, 120);
+
         public HeadlineObserver()
         {
             List = new List<ColorString>();
