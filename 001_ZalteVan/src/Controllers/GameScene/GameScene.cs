@@ -598,7 +598,7 @@ namespace ZalteVan.Controllers.GameScene
 			if ( saveDialog.ShowDialog() != DialogResult.OK ) return;
 
 			string filename = saveDialog.FileName;
-			string defaultGraphicTerrain = filename.Replace(".hexmap", ".jpg");
+			string defaultGraphicTerrain = filename.Replace(".hexmap", ".png");
 			string heightMapName = filename.Replace(".hexmap", "_height.bmp");
 
 			HexMap.SetNames(AppPath.CustomMapsPath, filename.Replace(AppPath.CustomMapsPath, ""), defaultGraphicTerrain.Replace(AppPath.CustomMapsPath, ""),

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using ZalteVan.Controllers;
+using ZalteVan.DORVADEX._3DConstruction;
+using ZalteVan.DORVADEX.XNA.Console;
+using ZalteVan.ModelSpace.Map.Coordinates;
+using ZalteVan.ViewSpace.Billboards;
+using Xunit;
+
+namespace ZalteVan.Tests
+{
+	public class ViewTests
+	{
+		[Fact]
+		public void ConsoleRunsATypedCommandAndPrintsTheAnswer()
+		{
+			using (var game = new Game())
+			{
+				var interpreter = new ZalteVanConsoleInterpreter(game, null, game.Content.Load<SpriteFont>("Fonts/ConsoleFont"));
+				var console = interpreter.Console;
+				var time = new GameTime();
+				foreach (var key in new[] { Keys.OemTilde, Keys.H, Keys.E, Keys.L, Keys.P, Keys.Enter, Keys.X, Keys.Enter })
+				{
+					console.Update(time, new KeyboardState(key));
+					console.Update(time, new KeyboardState());
+				}
+				Assert.True(console.IsOpen);
+				Assert.Equal(">>help", console.Lines[0]);
+				Assert.Equal("     help - Shows this help list", console.Lines[1]);
+				Assert.Equal(new[] { ">>x", "ERROR: Unrecognized command." }, console.Lines.Skip(console.Lines.Count - 2));
+			}
+		}
+
+		[Fact]
+		public void BillboardsAreRemovedByRadiusAndByPredicate()
+		{
+			var manager = new BillboardManager(null);
+			manager.AddBillboardByOptions(new Vector3(0, 0, 0));
+			manager.AddBillboardByOptions(new Vector3(1, 0, 1));
+			manager.AddBillboardByOptions(new Vector3(9, 0, 0), new MapViewAssociation());
+			manager.AddBillboardByOptions(new Vector3(20, 0, 0), new MapViewAssociation());
+			Assert.Equal(4, manager.Count());
+
+			Assert.Equal(2, manager.Remove(Vector3.Zero, 2f));
+			Assert.Equal(new[] { 9f, 20f }, manager.Select(b => b.Position.X));
+			Assert.Equal(1, manager.Remove(b => b.Position.X > 10));
+			Assert.Equal(9f, manager.Single().Position.X);
+		}
+
+		[Fact]
+		public void RibbonSegmentsAreEqualByHexAndDirectionOnly()
+		{
+			var segment = new RibbonSeg(new MapCoord(2, 3), Directions.ne, true, false);
+			var list = new List<RibbonSeg> { segment, new RibbonSeg(new MapCoord(2, 3), Directions.s) };
+			var reverse = new RibbonSeg(new MapCoord(2, 3), Directions.ne);
+
+			Assert.True(reverse == segment);
+			Assert.False(reverse != segment);
+			Assert.Contains(reverse, list);
+			Assert.Equal(1, list.RemoveAll(x => x == reverse));
+			Assert.False(list[0] == null);
+		}
+	}
+}
