@@ -79,6 +79,7 @@ namespace Microsoft.Xna.Framework.Content
 		public ContentManager ContentManager { get; }
 		public string AssetName { get; }
 		public T ReadObject<T>() => (T)ContentManager.Placeholder(typeof(T), AssetName);
+		public void ReadSharedResource<T>(Action<T> fixup) => fixup(ReadObject<T>());
 		public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
 		public Matrix ReadMatrix()
 		{

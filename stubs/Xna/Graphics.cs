@@ -33,7 +33,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	public enum DeviceType { Hardware = 1 }
 	public enum ShaderProfile { PS_3_0 = 8, VS_3_0 = 14 }
 	public enum SpriteBlendMode { None, AlphaBlend }
-	public enum SpriteSortMode { Deferred, BackToFront = 3 }
+	public enum SpriteSortMode { Deferred, Immediate, BackToFront = 3 }
 	public enum SaveStateMode { None, SaveState }
 	[Flags] public enum SpriteEffects { None }
 	public enum VertexElementFormat { Vector2 = 1, Vector3, Vector4, Color }
@@ -466,6 +466,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public void SetValue(float value) => Value = value;
 		public void SetValue(float[] value) => Value = value;
 		public void SetValue(Vector2 value) => Value = value;
+		public void SetValue(Vector2[] value) => Value = value;
 		public void SetValue(Vector3 value) => Value = value;
 		public void SetValue(Vector3[] value) => Value = value;
 		public void SetValue(Vector4 value) => Value = value;

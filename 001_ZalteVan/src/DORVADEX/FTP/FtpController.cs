@@ -99,7 +99,8 @@ namespace ZalteVan.DORVADEX.FTP
                     i++;
                 }
 
-                if (Upload(ftpServer + ftpFolder, userName, password, filename, filenameWithGuid)) count++;
+                if (!Upload(ftpServer + ftpFolder, userName, password, filename, filenameWithGuid)) continue;
+                count++;
                 try { File.Delete(filename); }
                 catch (Exception x) {Program.ExceptionMessage(Resources.FtpController_UploadAllResults_Error_deleting_file, x);}
             }

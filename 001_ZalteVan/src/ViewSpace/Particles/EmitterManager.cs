@@ -59,7 +59,7 @@ namespace ZalteVan.ViewSpace.Particles
 
         public void ExpireEmitters(GameTime gameTime)
         {
-            for (int i = 0; i < EmitterList.Count; i++)
+            for (int i = EmitterList.Count - 1; i >= 0; i--)
             {
                 if ( EmitterList[i].IsExpired( gameTime) )
                 {

@@ -112,7 +112,7 @@ namespace ZalteVan.ViewSpace.Scenery
 
         public void Place(Vector3 location, MapViewAssociation assoc)
         {
-            Place(location);
+            AddInstance(new WorldCoord(location.X, location.Y, location.Z), assoc);
         }
 
         public void Lock()

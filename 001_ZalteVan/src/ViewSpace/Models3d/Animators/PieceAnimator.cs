@@ -7,21 +7,6 @@ using ZalteVan.DORVADEX.RandomNumbers;
 
 namespace ZalteVan.ViewSpace.Models3d.Animators
 {
-    public interface
-        IPieceAnimator
-    {
-        void ChangeFace(float oldFace, float newFace);
-        float? GetFace();
-        void Update(GameTime gameTime);
-        void FireAt(WorldCoord target, WorldCoord us);
-        bool IsAttacking();
-        bool IsAnimating();
-        void StopRotate();
-        float GetTurretAngle();
-        float GetBarrelAngle();
-        bool IsTankHatchOpen();
-    }
-
     public class PieceAnimator : IPieceAnimator
     {
         #region Logic Members
