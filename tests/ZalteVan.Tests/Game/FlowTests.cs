@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -80,10 +81,11 @@ namespace ZalteVan.Tests
 			UserInterface.ChatSubject.NotifyColor += (s, c) => chat.Add(s);
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
+			UserInterfaceReceiver receiver = null;
 			try
 			{
 				NetworkFacade.Game.MakeUsAClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "tester", null, null);
-				var receiver = new UserInterfaceReceiver(null, null);
+				receiver = new UserInterfaceReceiver(null, null);
 				using (var peer = listener.AcceptTcpClient())
 				{
 					peer.ReceiveTimeout = 5000;
@@ -107,6 +109,8 @@ namespace ZalteVan.Tests
 			{
 				NetworkFacade.Game.CloseGame();
 				listener.Stop();
+				// the receiver subscribes itself to the facade for good; the other tests' sessions must not reach it
+				((List<IPacketParser>)typeof(NetworkFacade.Game).GetField("_GameParserList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove(receiver);
 			}
 		}
 

@@ -80,7 +80,7 @@ namespace ZalteVan.Tests
 			};
 			var scripts = new PieceScriptManager();
 			new ScenarioScriptManager().CreatePieceScriptManagerForScenario(new PieceManager(), new PlayerManager(new ContentManager(null)), reinforcements, ref scripts);
-			Assert.Equal(new[] { ScriptId.HideIfPossible, ScriptId.Rally }, scripts["good"].List.Select(s => s.Id));
+			Assert.Equal(new[] { ScriptId.HideIfPossible, ScriptId.Rally }, scripts["good"].List.Select(s => s.Id).ToArray());
 			Assert.Null(scripts["bad"]);
 			Assert.Contains(scripts.StandardScriptList, l => l.PieceName == "bad");
 		}
