@@ -43,7 +43,7 @@ namespace ZalteVan.Controllers.GameStates
         {
             RefreshButtons();
             
-            Context.RebuildLOS(null);
+            Context.RebuildLOS();
             Context.ActivePlayer = GameScene.PlayerManager[0];
 
             PlanIndex = -1;

@@ -33,7 +33,7 @@ namespace ZalteVan.Controllers.GameStates
         {
             RefreshButtons();
             KeyboardManager.Clear();
-            Context.RebuildLOS(null);
+            Context.RebuildLOS();
         }
 
         public void Enqueue(ICommand com)

@@ -103,7 +103,7 @@ namespace ZalteVan.Controllers.GameStates
             KeyboardManager.Clear();
             KeyboardManager.Add(new PressAction(Keys.PrintScreen, new SaveNextRenderToDisk_Command(GameScene)));
 
-            Context.RebuildLOS(null);
+            Context.RebuildLOS();
 
             if (GodMode.Editor)
             {

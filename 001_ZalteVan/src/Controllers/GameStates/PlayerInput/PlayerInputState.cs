@@ -253,7 +253,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                                                 ));
             KeyboardManager.Add(new PressAction(Keys.F, CameraFlyto));
             KeyboardManager.Add(new PressAction(Keys.Tab, false, false, new FlyToSeeMovingPiece_Command(Context)));
-            Context.RebuildLOS(null);
+            Context.RebuildLOS();
             if (Context.MovingPiece != null)
             {
                 Processor.RebuildCostsAndHighlightsForMover(false);
@@ -287,7 +287,7 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
             if (InitiativeWinner != null)
             {
                 Context.ActivePlayer = Context.PlayerManager[InitiativeWinner.Value];
-                Context.RebuildLOS(null);
+                Context.RebuildLOS();
                 InitiativeWinner = null;
                 if (Context.TurnNumber > 1)
                     Autosave();
