@@ -95,16 +95,27 @@ namespace ZalteVan.Application
 			return ResultsPath + Path.GetFileName(scenarioName) + "_GameResult.xml";
 		}
 
-		public static string FtpServer { get { return "ftp://results.example/"; } }
+		/// <summary>
+		/// Swaps the host at the start of address for the setting's value when the setting is given,
+		/// e.g. GAME_NEWS_URL=http://127.0.0.1:8000 or GAME_RESULTS_URL=ftp://127.0.0.1:2121, as
+		/// GAME_PORTAL_URL does for the portal.
+		/// </summary>
+		static string FromSetting(string setting, string host, string address)
+		{
+			var value = System.Environment.GetEnvironmentVariable(setting);
+			return string.IsNullOrEmpty(value) ? address : address.Replace(host, value.TrimEnd('/'));
+		}
+
+		public static string FtpServer { get { return FromSetting("GAME_RESULTS_URL", "ftp://results.example", "ftp://results.example/"); } }
 		public static string GameResultsFolder { get { return "GameResults/"; } }
 		public static string FtpUser { get { return "<ftp-user>"; } }
 		public static string FtpPassword { get { return "<ftp-password>"; } }
 
 		public static string NewsFile { get { return "<ftp-password>"; } }
 
-		public static string LongNewsFile { get { return "http://news.example/News/COH_LongNews.txt"; } }
+		public static string LongNewsFile { get { return FromSetting("GAME_NEWS_URL", "http://news.example", "http://news.example/News/COH_LongNews.txt"); } }
 
-		public static string ShortNewsFile { get { return "http://news.example/News/COH_News.txt"; } }
+		public static string ShortNewsFile { get { return FromSetting("GAME_NEWS_URL", "http://news.example", "http://news.example/News/COH_News.txt"); } }
 
 		public static string HelpFile { get { return Path.Combine(BasePath, "Data\\Help\\MenuFramesetl.html"); } }
 
