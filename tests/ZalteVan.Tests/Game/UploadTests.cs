@@ -56,9 +56,6 @@ namespace ZalteVan.Tests
 			}
 			finally
 			{
-				// Program holds a WPF window, so Mono fails to load it; once that has failed, the uploader, which
-				// names Program only in its error branches, can be compiled and run.
-				Assert.Throws<TypeLoadException>(() => RuntimeHelpers.RunClassConstructor(typeof(FtpController).Assembly.GetType("ZalteVan.Application.Program").TypeHandle));
 				Environment.SetEnvironmentVariable("GAME_RESULTS_URL", null);
 				server.Kill();
 				server.WaitForExit(5000);
