@@ -40,7 +40,6 @@ namespace Portal
 			Http = new TcpListener(IPAddress.Loopback, httpPort);
 			LobbyRelay = new TcpListener(IPAddress.Loopback, lobbyRelayPort);
 			GameRelay = new TcpListener(IPAddress.Loopback, gameRelayPort);
-			AddTopic("Welcome", "admin", "Post your games and questions here.");
 		}
 
 		public int HttpPort { get { return ((IPEndPoint)Http.LocalEndpoint).Port; } }

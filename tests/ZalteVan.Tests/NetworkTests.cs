@@ -105,54 +105,74 @@ namespace ZalteVan.Tests
 		}
 
 		[Fact]
-		public void PortalListsTheRelayThroughWhichTwoSessionsExchangeTargetedAndBroadcastPackets()
+		public void TheLobbyAndTheGameRunOnTheirOwnRelaysAndNothingCrossesBetweenThem()
 		{
 			var portal = StartPortal();
 			var lobbyGot = new ConcurrentQueue<string>();
 			var gameGot = new ConcurrentQueue<string>();
+			var otherLobbyGot = new ConcurrentQueue<string>();
+			var otherGameGot = new ConcurrentQueue<string>();
+			// The other player: one Suid on both relays, as the game gives each player.
+			var otherLobby = new TorletroClientSession(new Suid(2));
+			var otherGame = new TorletroClientSession(new Suid(2));
+			otherLobby.PacketPoppingHandler += otherLobbyGot.Enqueue;
+			otherGame.PacketPoppingHandler += otherGameGot.Enqueue;
 			try
 			{
+				// As LobbyOfficialConnector.FindServers reads it: the lobby's relay, then the game relays.
 				var servers = Fetch("LobbyUrlBase", "servers.php?password=EXCHANGE_PASSWORD");
 				Assert.Equal("0", servers[0]);
-				var relay = servers[3].Split(';');
-				Assert.Equal(portal.GameRelayPort.ToString(), relay[1]);
+				var lobbyRelay = servers[2].Split(';');
+				var gameRelay = servers[3].Split(';');
 
-				NetworkFacade.Lobby.ConnectToLobbyOfTorletroRoutingServer(new AddressAndPort(relay[0], int.Parse(relay[1])), new Suid(1), m => { }, lobbyGot.Enqueue);
-				NetworkFacade.Game.ConnectToGameOnTorletroRoutingServer(relay[0], int.Parse(relay[1]), new Suid(2), "guest", m => { }, gameGot.Enqueue);
-				NetworkFacade.Game.SetTarget(new Suid(1));
-				// Sent again until the relay has tagged both connections.
+				NetworkFacade.Lobby.ConnectToLobbyOfTorletroRoutingServer(new AddressAndPort(lobbyRelay[0], int.Parse(lobbyRelay[1])), new Suid(1), m => { }, lobbyGot.Enqueue);
+				otherLobby.OpenClientSocket(lobbyRelay[0], int.Parse(lobbyRelay[1]));
+				NetworkFacade.Game.ConnectToGameOnTorletroRoutingServer(gameRelay[0], int.Parse(gameRelay[1]), new Suid(1), "host", m => { }, gameGot.Enqueue);
+				otherGame.OpenClientSocket(gameRelay[0], int.Parse(gameRelay[1]));
+				NetworkFacade.Game.SetTarget(new Suid(2));
+				// Sent again until the relays have tagged the connections.
 				Assert.True(WaitFor(() =>
 				{
 					NetworkFacade.Game.SendPacketForGame("Chat", "to one");
-					return lobbyGot.Any(p => p.StartsWith("Chat|to one"));
+					return otherGameGot.Any(p => p.StartsWith("Chat|to one"));
 				}));
-				NetworkFacade.Lobby.SendPacketForLobby("CHAT:host> to all");
-				Assert.True(WaitFor(() => gameGot.Any(p => p.StartsWith("CHAT:host> to all"))));
+				Assert.True(WaitFor(() =>
+				{
+					NetworkFacade.Lobby.SendPacketForLobby("CHAT:host> to all");
+					return otherLobbyGot.Any(p => p.StartsWith("CHAT:host> to all"));
+				}));
+				Thread.Sleep(300);
+				Assert.DoesNotContain(lobbyGot.Concat(otherLobbyGot), p => p.StartsWith("Chat|"));
+				Assert.DoesNotContain(gameGot.Concat(otherGameGot), p => p.StartsWith("CHAT:"));
 			}
 			finally
 			{
 				NetworkFacade.Lobby.CloseLobby();
 				NetworkFacade.Game.CloseGame();
+				otherLobby.Close();
+				otherGame.Close();
 				portal.Stop();
 			}
 		}
 
 		[Fact]
-		public void ForumAndTopicAreReadFromThePortalAndAReplyIsPosted()
+		public void ATopicPostedToTheForumIsReadBackAndAReplyIsPosted()
 		{
 			var portal = StartPortal();
 			try
 			{
 				bool ok;
-				var forum = Fetch("ForumUrlBase", "view_forum.php");
-				Assert.Equal("0", forum[0]);
-				var topic = new JsonMaker<Dictionary<string, ViewForumJson>>().Deserialize(forum[1], out ok).Values.First(f => f.Topic != null).Topic;
+				var forums = new JsonMaker<Dictionary<string, ViewForumJson>>();
+				var forum = forums.Deserialize(Fetch("ForumUrlBase", "view_forum.php")[1], out ok).Values.Single(f => f.This != null).This;
+				var newTopic = new JsonMaker<NewTopicForumJson>().Serialize(new NewTopicForumJson(forum.ID, "who plays tonight?", "Tonight"));
+				Assert.Equal("0", Fetch("ForumUrlBase", "post_message.php", newTopic)[0]);
+				var topic = forums.Deserialize(Fetch("ForumUrlBase", "view_forum.php?forumID=" + forum.ID)[1], out ok).Values.Single(f => f.Topic != null).Topic;
+				Assert.Equal("Tonight", topic.Name);
 				var reply = new JsonMaker<PostMessageForumJson>().Serialize(new PostMessageForumJson(topic.ID, "see you on the map"));
 				Assert.Equal("0", Fetch("ForumUrlBase", "post_message.php", reply)[0]);
 				var posts = Fetch("ForumUrlBase", "view_topic.php?topicID=" + topic.ID);
 				var book = new JsonMaker<Dictionary<string, ViewTopicJson>>().Deserialize(posts[1], out ok).Values;
-				Assert.Equal(topic.Name, book.Single(t => t.This != null).This.Name);
-				Assert.Equal("see you on the map", book.Last(t => t.Post != null).Post.Text);
+				Assert.Equal(new[] { "who plays tonight?", "see you on the map" }, book.Where(t => t.Post != null).Select(t => t.Post.Text));
 			}
 			finally
 			{
