@@ -2,9 +2,5 @@ namespace ZalteVan.ModelSpace.Avatar
 {
     public enum AchievementTypes
     {
-        WonScenario,
-        WonCampaign,
-        DestroyedUnit,
-        HeldAllVictoryHexes
     }
 }
