@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ZalteVan.Properties;
 
 namespace ZalteVan.Application
 {
@@ -29,7 +30,7 @@ namespace ZalteVan.Application
                 _Dice[i].SetBounds(12 + i * 92, 12, 84, 20);
                 Controls.Add(_Dice[i]);
             }
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            var ok = new Button { Text = Resources.InputBox_Show_OK, DialogResult = DialogResult.OK };
             ok.SetBounds(113, 46, 75, 23);
             Controls.Add(ok);
             AcceptButton = ok;

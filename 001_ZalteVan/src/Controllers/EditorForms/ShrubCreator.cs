@@ -37,9 +37,9 @@ namespace ZalteVan.Controllers.EditorForms
                 table.Controls.AddRange(new Control[] { row.Item2, row.Item3, row.Item4 });
                 Rows.Add(row);
             }
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            var ok = new Button { Text = Properties.Resources.InputBox_Show_OK, DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
             ok.Click += (s, e) => OutputPlacerList = Rows.Where(r => r.Item2.Checked).Select(MakePlacer).ToList();
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom };
+            var cancel = new Button { Text = Properties.Resources.Cancel, DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom };
             AcceptButton = ok;
             CancelButton = cancel;
             Controls.AddRange(new Control[] { table, ok, cancel });

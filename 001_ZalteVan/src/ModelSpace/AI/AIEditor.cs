@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using ZalteVan.Controllers.GameStates.InputHelpers;
 using ZalteVan.ModelSpace.AI.Scripts;
 using ZalteVan.ModelSpace.Pieces;
+using ZalteVan.Properties;
 
 namespace ZalteVan.ModelSpace.AI
 {
@@ -22,7 +23,7 @@ namespace ZalteVan.ModelSpace.AI
         {
             ScriptList = scriptList;
             KeyFiles = keyFiles;
-            Text = piece != null ? "AI Script Editor - " + piece.UnitName : "AI Script Editor";
+            Text = piece != null ? Resources.GameSceneEditState_Refresh_AI_Script_Editor + " - " + piece.UnitName : Resources.GameSceneEditState_Refresh_AI_Script_Editor;
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new System.Drawing.Size(scriptList != null ? 640 : 280, 420);
 
@@ -32,9 +33,9 @@ namespace ZalteVan.ModelSpace.AI
                 keyPanel.Controls.Add(new Label { Text = "F" + (i + 1), AutoSize = true });
                 keyPanel.Controls.Add(FileBoxes[i] = new TextBox { Text = keyFiles.GetFilename(i), Width = 220 });
             }
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            var ok = new Button { Text = Resources.InputBox_Show_OK, DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
             ok.Click += (s, e) => Apply();
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom };
+            var cancel = new Button { Text = Resources.Cancel, DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom };
             AcceptButton = ok;
             CancelButton = cancel;
 
