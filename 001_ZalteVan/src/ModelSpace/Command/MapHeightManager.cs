@@ -7,7 +7,7 @@ using ZalteVan.ModelSpace.Map.TerrainStuff;
 namespace ZalteVan.ModelSpace.Command
 {
     /// <summary>
-    /// Editor hex heights: changes are kept per hex, in height steps, until the terrain under the
+    /// Editor hex heights: changes are kept per hex, in height-map units, until the terrain under the
     /// hex is built.
     /// </summary>
     public class MapHeightManager
@@ -45,7 +45,7 @@ namespace ZalteVan.ModelSpace.Command
             for (int x = Math.Max(0, (int)center.x - r); x <= Math.Min(terrain.HeightMapWidth - 1, (int)center.x + r); x++)
                 for (int z = Math.Max(0, (int)-center.z - r); z <= Math.Min(terrain.HeightMapHeight - 1, (int)-center.z + r); z++)
                     if ((MapCoord)new WorldCoord(x, 0, -z) == coord)
-                        terrain.HeightData[x, z] += steps * Terrain.HeightStepDivisor;
+                        terrain.HeightData[x, z] += steps * Terrain.HeightScale;
             return true;
         }
     }
