@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ViewSpace.Billboards;
@@ -31,6 +32,15 @@ namespace ZalteVan.Controllers.EditorForms
                 placers.AddRange(shrubs.Where(b => b.BillboardOptions.RareShrub).Select(b => new NoiseObjectList_Command.PlacerAndLevel(b, 1f, 0, true)));
                 new NoiseObjectList_Command(scene, placers, shrubs.Key, MaxDensity, NoiseScale).Execute();
             }
+        }
+
+        /// <summary>
+        /// Places shrubs with a chosen placer list (the Shrub Creator's), per shrub type as AddAllShrubs does.
+        /// </summary>
+        public static void AddShrubs(GameScene.GameScene scene, IEnumerable<NoiseObjectList_Command.PlacerAndLevel> placers)
+        {
+            foreach (var shrubs in placers.GroupBy(p => ((BillboardManager)p.Placer).BillboardOptions.ShrubType))
+                new NoiseObjectList_Command(scene, shrubs, shrubs.Key, MaxDensity, NoiseScale).Execute();
         }
     }
 }

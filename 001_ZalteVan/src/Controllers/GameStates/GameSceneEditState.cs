@@ -293,6 +293,8 @@ namespace ZalteVan.Controllers.GameStates
             ShrubCreator_Command shrubCreator = new ShrubCreator_Command(Context, ShrubPlacerList);
             shrubCreator.Execute();
             ShrubPlacerList = shrubCreator.OutputShrubPlacerList;
+            Controllers.EditorForms.ShrubMaker.ClearAllShrubs(GameScene.GameWorld.BillboardManagerManager);
+            Controllers.EditorForms.ShrubMaker.AddShrubs(GameScene, ShrubPlacerList);
           });
         nextButton.Step();
         tempButton = this.GameScene.Button4Manager.AddButton("Buttons\\MenuButton", nextButton, 0.85f);
