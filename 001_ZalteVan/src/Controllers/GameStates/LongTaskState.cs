@@ -115,6 +115,7 @@ namespace ZalteVan.Controllers.GameStates
             }
 
             // Process Buttons
+            this.GameScene.Button4Manager.Update(gameTime, input);
             bool skipRemainingProcessing = this.GameScene.Button4Manager.WasButtonPressedThisUpdate;
         }
 
