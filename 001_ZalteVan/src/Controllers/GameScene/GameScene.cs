@@ -697,6 +697,8 @@ namespace ZalteVan.Controllers.GameScene
 
 			GraphicsDeviceManager manager = ZalteVan.Services.GetService(typeof(GraphicsDeviceManager)) as GraphicsDeviceManager;
 
+			MapController.ExtraEndTaskHandler = null;
+
 			bool success = GameMemento.OpenGame(filePathAndName, ref m_HexMap, ref m_Scenario, ref m_PlayerManager, ref m_PieceManager,
 				ref m_DeadPieceManager, ref GameWorld.BillboardManagerManager, ref m_CardManager, ref m_ArtilleryStrikes, ref GameWorld.ActiveBillboardManager,
 				ref m_Context, ref m_ScenarioScriptManager, manager, ref m_GameObserverManager, ref GameWorld.PersistentDecals, GameWorld.DecalManager,

@@ -22,7 +22,7 @@ namespace ZalteVan.Controllers.Map
     {
         readonly HexMap HexMap;
         readonly GameWorld GameWorld;
-        readonly ModelSpace.Scenarios.Scenario Scenario;
+        ModelSpace.Scenarios.Scenario Scenario { get { return GameScene.Scenario; } }
         readonly Microsoft.Xna.Framework.Game Game;
         readonly Terrain Terrain;
         readonly ModelSpace.Map.LineOfSight LineOfSight;
@@ -43,7 +43,6 @@ namespace ZalteVan.Controllers.Map
         {
             HexMap = hexMap;
             GameWorld = gameWorld;
-            Scenario = scenario;
             Game = game;
             Terrain = terrain;
             LineOfSight = lineOfSight;

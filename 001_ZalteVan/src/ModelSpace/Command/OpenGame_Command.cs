@@ -10,7 +10,6 @@ namespace ZalteVan.ModelSpace.Command
         {
             Executor = delegate
                        {
-                           scene.Clear();
                            OpenOk = scene.OpenGameFromWithinGame();
                        };
         }
