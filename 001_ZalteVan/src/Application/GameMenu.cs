@@ -169,6 +169,7 @@ namespace ZalteVan.Application
             startingMenu.AddMenuItem(Resources.GameMenu_LoadContent_Frontier_Firefights, frontierFirefightsMenu);
             startingMenu.AddMenuItem(Resources.GameMenu_LoadContent_The_Commanding_Heights, commandingHeightsMenu);
             startingMenu.AddMenuItem(Resources.GameMenu_LoadContent_Point_Buy_Firefights, pointBuyFirefightsMenu);
+            startingMenu.AddMenuItem(Resources.GameMenu_LoadContent_Custom_Firefights, customFirefightsMenu);
             startingMenu.AddMenuItem(Resources.GameMenu_LoadContent_Additional_Firefights, otherFirefightsMenu);
             startingMenu.AddMenuItem("", null);
             startingMenu.AddMenuItem(Resources.GameMenu_LoadContent_Back_to_Main_menu, MenuMain);
