@@ -52,6 +52,11 @@ namespace ZalteVan.Controllers.GameStates {
 			ScenarioDescriptionBreakPoints.Insert(0, 0);
 		}
 
+		// The network start opens its scenario under this state: the map's long task pops back here.
+		public override void Refresh() {
+			SwitchTo();
+		}
+
 		public override void Update(GameTime gameTime, XnaInput input) {
 			base.Update(gameTime, input);
 			KeyboardManager.Update(gameTime, input.KeyState, input.LastKeyState);

@@ -217,9 +217,9 @@ namespace ZalteVan.Controllers.Network
         {
             if (saveGame != NullString)
             {
+                Context.GameScene.OpenGameFromWithinGame(CombineInsideFolder(AppPath.SaveMultiPlayerGamePath, saveGame));
                 Context.GameScene.GameSceneStateMachine.SwitchCommand(
                     (int)CohMachineFactory.States.PlayVideoState).Execute();
-                Context.GameScene.OpenGameFromWithinGame(CombineInsideFolder(AppPath.SaveMultiPlayerGamePath, saveGame));
                 Context.GameScene.ZalteVan.StopMainMenu();
             }
             else
