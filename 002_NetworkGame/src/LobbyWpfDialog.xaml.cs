@@ -669,7 +669,6 @@ namespace NetworkGame
         private void LeaveLobbyButton_Click(object sender, RoutedEventArgs e)
         {
             Window.Close();
-            LeaveTheLobby();
         }
 
         /// <summary>

@@ -274,6 +274,7 @@ namespace NetworkGame.LobbyAndForum
             PeerManager.SendLeaveLobbyMessage(MeGuy);
             Timers.ShutOffTimers();
             OfficialConnector.LeaveTheLobby(OurSerial);
+            NetworkFacade.Lobby.CloseLobby();
         }
 
         bool ILobbyUI.AmIHosting()
