@@ -1,9 +1,22 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Text;
+using Microsoft.Xna.Framework.Content;
+using ZalteVan.Application;
+using ZalteVan.Controllers.GameScene;
+using ZalteVan.Controllers.GameStates;
+using ZalteVan.Controllers.GameStates.Machine;
+using ZalteVan.Controllers.GameStates.Reinforcements;
+using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Command;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
+using ZalteVan.ModelSpace.Players;
+using ZalteVan.ModelSpace.Scenarios;
 using Xunit;
 
 namespace ZalteVan.Tests
@@ -31,6 +44,37 @@ namespace ZalteVan.Tests
 			WorldCoord centre = hex.ToCenterOfHexWorldCoord();
 			Assert.Equal(50, terrain.HeightData[(int)centre.x, (int)-centre.z] / Terrain.HeightScale, 3);
 			Assert.Equal(0f, terrain.HeightData[0, 0]);
+		}
+
+		[Fact]
+		public void ReinforcementsPlacedByHandInTheEditorAreWrittenAsThePlanTheAIReads()
+		{
+			const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+			var scene = (GameScene)FormatterServices.GetUninitializedObject(typeof(GameScene));
+			typeof(GameScene).GetField("m_Scenario", field).SetValue(scene, new Scenario { Filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".scenario") });
+			typeof(GameScene).GetField("m_PlayerManager", field).SetValue(scene, new PlayerManager(new ContentManager(null)));
+			var context = (Context)FormatterServices.GetUninitializedObject(typeof(Context));
+			typeof(Context).GetField("GameScene").SetValue(context, scene);
+			// The state's constructor hooks the game's user interface; the plan needs the scene, the log and the plan list.
+			var state = (ReinforcementSetupState)FormatterServices.GetUninitializedObject(typeof(ReinforcementSetupState));
+			typeof(GameSceneState).GetField("GameScene", field).SetValue(state, scene);
+			typeof(GameSceneState).GetField("Context", field).SetValue(state, context);
+			var plans = new List<ReinforcementPlan>();
+			typeof(ReinforcementSetupState).GetField("ReinforcementPlanList", field).SetValue(state, plans);
+			typeof(ReinforcementSetupState).GetField("ReinforcementLog", field).SetValue(state, new StringBuilder("Rifle Squad\t3\t7" + Environment.NewLine));
+			GodMode.Editor = true;
+			try
+			{
+				state.WriteReinforcementLog();
+				typeof(ReinforcementSetupState).GetMethod("LoadAIReinforcementPlan", field).Invoke(state, null);
+			}
+			finally
+			{
+				GodMode.Editor = false;
+				File.Delete(scene.Scenario.Filename.Replace(".scenario", "_AIReinf.txt"));
+			}
+			var plan = Assert.Single(plans);
+			Assert.Equal(new[] { "Rifle Squad", "3", "7" }, new[] { plan.PieceName, plan.X.ToString(), plan.Y.ToString() });
 		}
 	}
 }

@@ -105,7 +105,24 @@ namespace ZalteVan.Controllers.GameStates
 
         public void WriteReinforcementLog()
         {
+            //never write a reinforcement plan when a computer player is in the game
+            if (GameScene.PlayerManager.PlayerList.Any(p => p.IsComputer)) return;
 
+            //never write a reinforcement plan if not in editor mode
+            if (!Application.GodMode.Editor) return;
+
+            if (ReinforcementLog.Length == 0) return;
+
+            ReinforcementLog.AppendLine("ENDPLAN");
+
+            var filename = GetReinforcementLogName();
+            if (filename == null) return;
+
+            using (var sw = File.AppendText(filename))
+            {
+                sw.Write(ReinforcementLog.ToString());
+            }
+            ReinforcementLog.Length = 0;
         }
 
 
