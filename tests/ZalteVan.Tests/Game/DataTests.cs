@@ -3,9 +3,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Xml.Serialization;
+using Microsoft.Xna.Framework.Content;
+using ZalteVan.Application.SaveGame;
+using ZalteVan.Controllers.GameScene;
+using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
+using ZalteVan.ModelSpace.Map;
+using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
+using ZalteVan.ModelSpace.Scenarios;
+using ZalteVan.ViewSpace.Models3d;
 using Xunit;
 
 namespace ZalteVan.Tests
@@ -43,6 +54,46 @@ namespace ZalteVan.Tests
 			Assert.Equal("German Rifle Squad", german.UnitName);
 			Assert.Equal(new[] { 7, 1, 2, 5, 5, 4, 3 }, new[] { german.StartingAPs, german.MoveCost, german.FireCost, german.Attack, german.Range, german.FrontDefense, german.FlankDefense });
 			Assert.Equal(new[] { 4, 3 }, new[] { russian.Range, russian.FrontDefense });
+		}
+
+		[Fact]
+		public void TutorialScenarioMapAndLineOfSightTableReadBackThroughTheGamesReaders()
+		{
+			// GameScene.OpenScenario: the binary SaveScenarioData, then the XML Scenario beside it
+			const string file = @"Data\Scenarios\Tutorials\1. Partisans Tutorial.scenario";
+			PieceManager pieces = new PieceManager(), dead = new PieceManager();
+			Scenario scenario = null;
+			using (Stream stream = File.OpenRead(file))
+				((SaveScenarioData)new BinaryFormatter().Deserialize(stream)).Restore(ref pieces, ref dead, ref scenario);
+			using (Stream stream = File.OpenRead(file.Replace(".scenario", ".xml")))
+				scenario = (Scenario)new XmlSerializer(scenario.GetType()).Deserialize(stream);
+			Assert.Equal(new[] { PlayerName.Germans, PlayerName.Russians }, scenario.ReinforcementList.Select(r => r.PlayerName).ToArray());
+			Assert.All(scenario.ReinforcementList, r => Assert.True(r.ForTurn == 1 && Directory.Exists("Data/Units/" + r.MasterName)));
+
+			// MapController.DoOpenMap and RestoreMap (which need the 3D world): the binary SaveMapData restored into a HexMap,
+			// then LineOfSight.OpenLOSFile on the .los beside it
+			HexProperty.InitTypeDictionary(new ContentManager(null), new ModelManager()); // as GameScene.LoadContent does
+			var map = new HexMap(null, null);
+			MapCoord.InitMapAndTerrain(map, null);
+			WorldCoord.hexMap = map;
+			string mapFile = @"Data\Maps\" + scenario.MapFilename;
+			using (Stream stream = File.OpenRead(mapFile))
+				((SaveMapData)new BinaryFormatter().Deserialize(stream)).Restore(map, null, null, null, true);
+			MapCoord wood = scenario.VictoryData.HexList.Single().Coord;
+			Assert.IsType<ForestTile>(map.GetTile(wood));
+			Assert.Equal(80, map.GetNumberCoords());
+
+			// Context's and GameScene's constructors need WPF; Build reads only the scene's map
+			var los = new LineOfSight();
+			los.OpenLOSFile(mapFile.Replace(".hexmap", ".los"), map);
+			var scene = (GameScene)FormatterServices.GetUninitializedObject(typeof(GameScene));
+			typeof(GameScene).GetField("m_HexMap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, map);
+			var context = (Context)FormatterServices.GetUninitializedObject(typeof(Context));
+			typeof(Context).GetField("GameScene").SetValue(context, scene);
+			MapCoord north = wood + Directions.n + Directions.n + Directions.n, south = wood + Directions.s + Directions.s + Directions.s;
+			los.Build(context, false, north, null, true, false, null);
+			Assert.True(los.FireHexes.ContainsKey(north + Directions.se + Directions.se + Directions.se + Directions.se + Directions.s + Directions.s));
+			Assert.False(los.FireHexes.ContainsKey(south));
 		}
 	}
 }
