@@ -42,10 +42,10 @@ namespace XNAnimation
 		public bool TryGetValue(string name, out AnimationClip clip) => _byName.TryGetValue(name, out clip);
 	}
 
-	/// <summary>A skinned model; the placeholder one (what ContentManager gives) has a blank model, no bones and no clips.</summary>
+	/// <summary>A skinned model; the placeholder one (what ContentManager gives) has a blank model (drawn with a SkinnedModelBasicEffect), no bones and no clips.</summary>
 	public class SkinnedModel
 	{
-		internal SkinnedModel() : this(new Model(), new SkinnedModelBoneCollection(new List<SkinnedModelBone>()), new AnimationClipDictionary(new List<AnimationClip>())) { }
+		internal SkinnedModel() : this(new Model(new Effects.SkinnedModelBasicEffect()), new SkinnedModelBoneCollection(new List<SkinnedModelBone>()), new AnimationClipDictionary(new List<AnimationClip>())) { }
 		public SkinnedModel(Model model, SkinnedModelBoneCollection skeletonBones, AnimationClipDictionary animationClips)
 		{
 			Model = model; SkeletonBones = skeletonBones; AnimationClips = animationClips;

@@ -280,7 +280,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		private byte[] _pixels;
 
-		internal Texture2D() : this(null, 1, 1) { }
+		internal Texture2D() : this(null, 64, 64) { }
 		public Texture2D(GraphicsDevice graphicsDevice, int width, int height) : this(graphicsDevice, width, height, 1, TextureUsage.None, SurfaceFormat.Color) { }
 		public Texture2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, TextureUsage usage, SurfaceFormat format)
 		{
@@ -433,7 +433,10 @@ namespace Microsoft.Xna.Framework.Graphics
 		public void SetData<T>(T[] data) where T : struct => ByteStore.Copy(data, 0, data.Length, Data, 0, true);
 		public void GetData<T>(T[] data) where T : struct => ByteStore.Copy(data, 0, data.Length, Data, 0, false);
 		public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount) where T : struct => ByteStore.Copy(data, startIndex, elementCount, Data, offsetInBytes, false);
-		public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct => ByteStore.Copy(data, startIndex, elementCount, Data, offsetInBytes, false);
+		public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct
+		{
+			for (int i = 0; i < elementCount; i++) ByteStore.Copy(data, startIndex + i, 1, Data, offsetInBytes + i * vertexStride, false);
+		}
 	}
 
 	public class VertexBuffer : DataBuffer
@@ -617,10 +620,10 @@ namespace Microsoft.Xna.Framework.Graphics
 		public string Name { get; internal set; }
 		public ModelBone ParentBone { get; internal set; }
 		public BoundingSphere BoundingSphere { get; internal set; }
-		public ModelEffectCollection Effects { get; internal set; } = new ModelEffectCollection(new List<Effect>());
-		public ReadOnlyCollection<ModelMeshPart> MeshParts { get; internal set; } = new ReadOnlyCollection<ModelMeshPart>(new List<ModelMeshPart>());
-		public VertexBuffer VertexBuffer { get; internal set; } = new VertexBuffer();
-		public IndexBuffer IndexBuffer { get; internal set; } = new IndexBuffer();
+		public ModelEffectCollection Effects { get; internal set; }
+		public ReadOnlyCollection<ModelMeshPart> MeshParts { get; internal set; }
+		public VertexBuffer VertexBuffer { get; internal set; }
+		public IndexBuffer IndexBuffer { get; internal set; }
 		public object Tag { get; set; }
 		public void Draw() { }
 		public void Draw(SaveStateMode saveStateMode) { }
@@ -632,14 +635,37 @@ namespace Microsoft.Xna.Framework.Graphics
 		public ModelMesh this[string name] => this.FirstOrDefault(m => m.Name == name) ?? throw new KeyNotFoundException(name);
 	}
 
-	/// <summary>A model; the placeholder one (what ContentManager gives) has a root bone and no meshes.</summary>
+	/// <summary>A model; the placeholder one (what ContentManager gives) has a root bone and one mesh, a unit box around the origin drawn with a BasicEffect.</summary>
 	public sealed class Model
 	{
-		internal Model()
+		internal Model() : this(new BasicEffect(null, null)) { }
+		internal Model(Effect effect)
 		{
 			Root = new ModelBone("Root", 0, null, Matrix.Identity);
 			Bones = new ModelBoneCollection(new List<ModelBone> { Root });
-			Meshes = new ModelMeshCollection(new List<ModelMesh>());
+			Meshes = new ModelMeshCollection(new List<ModelMesh> { Box(Root, effect) });
+		}
+
+		/// <summary>A mesh of one part: the 8 corners of a unit box (VertexPositionNormalTexture) and its 12 triangles (16-bit indices).</summary>
+		private static ModelMesh Box(ModelBone bone, Effect effect)
+		{
+			var vertices = new VertexPositionNormalTexture[8];
+			for (int i = 0; i < vertices.Length; i++)
+			{
+				var corner = new Vector3((i & 1) - 0.5f, (i >> 1 & 1) - 0.5f, (i >> 2 & 1) - 0.5f);
+				vertices[i] = new VertexPositionNormalTexture(corner, Vector3.Normalize(corner), Vector2.Zero);
+			}
+			short[] indices = { 0, 2, 6, 0, 6, 4, 1, 5, 7, 1, 7, 3, 0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5 };
+			var vertexBuffer = new VertexBuffer(null, vertices.Length * VertexPositionNormalTexture.SizeInBytes, BufferUsage.None);
+			vertexBuffer.SetData(vertices);
+			var indexBuffer = new IndexBuffer(null, indices.Length * 2, BufferUsage.None, IndexElementSize.SixteenBits);
+			indexBuffer.SetData(indices);
+			var part = new ModelMeshPart { Effect = effect, NumVertices = vertices.Length, PrimitiveCount = indices.Length / 3, VertexStride = VertexPositionNormalTexture.SizeInBytes };
+			return new ModelMesh
+			{
+				Name = "Box", ParentBone = bone, BoundingSphere = new BoundingSphere(Vector3.Zero, (float)Math.Sqrt(0.75)), VertexBuffer = vertexBuffer, IndexBuffer = indexBuffer,
+				Effects = new ModelEffectCollection(new List<Effect> { effect }), MeshParts = new ReadOnlyCollection<ModelMeshPart>(new List<ModelMeshPart> { part })
+			};
 		}
 		public ModelBone Root { get; }
 		public ModelBoneCollection Bones { get; }
