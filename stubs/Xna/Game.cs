@@ -98,7 +98,7 @@ namespace Microsoft.Xna.Framework
 			form.Deactivate += (s, e) => IsActive = false;
 			Window = new GameWindow(form);
 			Content = new ContentManager(Services);
-			InputWindow.Attach(form);
+			InputWindow.Attach(this, form);
 		}
 
 		public GameWindow Window { get; }
@@ -135,6 +135,7 @@ namespace Microsoft.Xna.Framework
 				last = now;
 				Update(time);
 				if (!_exit && BeginDraw()) { Draw(time); EndDraw(); }
+				InputWindow.EndFrame();
 			}
 			UnloadContent();
 			if (!Window.Form.IsDisposed) Window.Form.Close();

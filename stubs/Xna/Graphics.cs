@@ -330,6 +330,16 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public void Save(string filename, ImageFileFormat format)
 		{
+			if (format == ImageFileFormat.Tga)
+			{
+				// An uncompressed 32-bit true-colour TGA, rows from the top: its pixels are B, G, R, A bytes, as the texture keeps them.
+				var header = new byte[18];
+				header[2] = 2;
+				header[12] = (byte)Width; header[13] = (byte)(Width >> 8); header[14] = (byte)Height; header[15] = (byte)(Height >> 8);
+				header[16] = 32; header[17] = 0x28;
+				using (var stream = File.Create(filename)) { stream.Write(header, 0, header.Length); stream.Write(Pixels, 0, Pixels.Length); }
+				return;
+			}
 			using (var bmp = new System.Drawing.Bitmap(Width, Height, PixelFormat.Format32bppArgb))
 			{
 				var bits = bmp.LockBits(new System.Drawing.Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);

@@ -23,21 +23,42 @@ namespace Microsoft.Xna.Framework.Input
 
 	public enum ButtonState { Released, Pressed }
 
-	/// <summary>Tracks the keys and the wheel of the game's form.</summary>
+	/// <summary>Tracks the keys and the wheel of the game's form; Windows sends no key-down for Print Screen, so its key-up counts as a press for one frame.</summary>
 	internal static class InputWindow
 	{
+		internal static Game Game;
 		internal static Form Form;
 		internal static readonly HashSet<Keys> Down = new HashSet<Keys>();
+		internal static readonly HashSet<Keys> DownThisFrame = new HashSet<Keys>();
 		internal static int Wheel;
 
-		internal static void Attach(Form form)
+		internal static void Attach(Game game, Form form)
 		{
+			Game = game;
 			Form = form;
 			form.KeyPreview = true;
 			form.KeyDown += (s, e) => Down.Add(Map(e.KeyCode));
-			form.KeyUp += (s, e) => Down.Remove(Map(e.KeyCode));
+			form.KeyUp += (s, e) =>
+			{
+				if (Map(e.KeyCode) == Keys.PrintScreen) DownThisFrame.Add(Keys.PrintScreen);
+				Down.Remove(Map(e.KeyCode));
+			};
 			form.Deactivate += (s, e) => Down.Clear();
 			form.MouseWheel += (s, e) => Wheel += e.Delta;
+		}
+
+		internal static void EndFrame() => DownThisFrame.Clear();
+
+		/// <summary>The back buffer's size over the form's client size (they differ in full screen, where the form is maximised).</summary>
+		internal static System.Drawing.SizeF BackBufferScale
+		{
+			get
+			{
+				var pp = Game?.GraphicsDevice?.PresentationParameters;
+				var client = Form.ClientSize;
+				return pp == null || client.Width == 0 || client.Height == 0 ? new System.Drawing.SizeF(1, 1)
+					: new System.Drawing.SizeF((float)pp.BackBufferWidth / client.Width, (float)pp.BackBufferHeight / client.Height);
+			}
 		}
 
 		private static Keys Map(System.Windows.Forms.Keys k) =>
@@ -56,7 +77,7 @@ namespace Microsoft.Xna.Framework.Input
 
 	public static class Keyboard
 	{
-		public static KeyboardState GetState() => new KeyboardState(InputWindow.Down.ToArray());
+		public static KeyboardState GetState() => new KeyboardState(InputWindow.Down.Union(InputWindow.DownThisFrame).ToArray());
 		public static KeyboardState GetState(PlayerIndex playerIndex) => GetState();
 	}
 
@@ -81,13 +102,18 @@ namespace Microsoft.Xna.Framework.Input
 		public override int GetHashCode() => X ^ (Y << 12) ^ ScrollWheelValue;
 	}
 
-	/// <summary>The cursor position relative to the game form's client area, its buttons and the wheel turned over the form.</summary>
+	/// <summary>The cursor position in back-buffer coordinates (the game form's client area scaled to the back buffer), its buttons and the wheel turned over the form.</summary>
 	public static class Mouse
 	{
 		public static MouseState GetState()
 		{
 			var p = Control.MousePosition;
-			if (InputWindow.Form != null && !InputWindow.Form.IsDisposed) p = InputWindow.Form.PointToClient(p);
+			if (InputWindow.Form != null && !InputWindow.Form.IsDisposed)
+			{
+				p = InputWindow.Form.PointToClient(p);
+				var scale = InputWindow.BackBufferScale;
+				p = new System.Drawing.Point((int)(p.X * scale.Width), (int)(p.Y * scale.Height));
+			}
 			var b = Control.MouseButtons;
 			ButtonState S(MouseButtons m) => (b & m) != 0 ? ButtonState.Pressed : ButtonState.Released;
 			return new MouseState(p.X, p.Y, InputWindow.Wheel, S(MouseButtons.Left), S(MouseButtons.Middle), S(MouseButtons.Right), S(MouseButtons.XButton1), S(MouseButtons.XButton2));
@@ -96,7 +122,12 @@ namespace Microsoft.Xna.Framework.Input
 		public static void SetPosition(int x, int y)
 		{
 			var p = new System.Drawing.Point(x, y);
-			Cursor.Position = InputWindow.Form != null && !InputWindow.Form.IsDisposed ? InputWindow.Form.PointToScreen(p) : p;
+			if (InputWindow.Form != null && !InputWindow.Form.IsDisposed)
+			{
+				var scale = InputWindow.BackBufferScale;
+				p = InputWindow.Form.PointToScreen(new System.Drawing.Point((int)(x / scale.Width), (int)(y / scale.Height)));
+			}
+			Cursor.Position = p;
 		}
 	}
 
