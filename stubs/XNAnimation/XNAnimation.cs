@@ -10,9 +10,7 @@ namespace XNAnimation
 {
 	public class SkinnedModelBone
 	{
-		public SkinnedModelBone(string name, int index) { Name = name; Index = index; }
-		public string Name { get; }
-		public int Index { get; }
+		internal SkinnedModelBone() { }
 	}
 
 	public class SkinnedModelBoneCollection : ReadOnlyCollection<SkinnedModelBone>
@@ -22,7 +20,7 @@ namespace XNAnimation
 
 	public class AnimationClip
 	{
-		public AnimationClip(string name, TimeSpan duration) { Name = name; Duration = duration; }
+		internal AnimationClip() { }
 		public string Name { get; }
 		public TimeSpan Duration { get; }
 	}
@@ -79,7 +77,6 @@ namespace XNAnimation.Controllers
 		public InterpolationMode TranslationInterpolation { get; set; }
 		public InterpolationMode OrientationInterpolation { get; set; }
 		public InterpolationMode ScaleInterpolation { get; set; }
-		public TimeSpan Time => _time;
 
 		public void StartClip(AnimationClip clip)
 		{

@@ -10,22 +10,18 @@ namespace Microsoft.Xna.Framework.Audio
 	{
 		public AudioEngine(string settingsFile) { }
 		public void Update() { }
-		public AudioCategory GetCategory(string name) => new AudioCategory(name);
+		public AudioCategory GetCategory(string name) => new AudioCategory();
 		public bool IsDisposed { get; private set; }
 		public void Dispose() => IsDisposed = true;
 	}
 
 	public struct AudioCategory
 	{
-		internal AudioCategory(string name) { Name = name; }
-		public string Name { get; }
-		public void Stop(AudioStopOptions options) { }
 	}
 
 	public class WaveBank : IDisposable
 	{
 		public WaveBank(AudioEngine audioEngine, string nonStreamingWaveBankFilename) { }
-		public WaveBank(AudioEngine audioEngine, string streamingWaveBankFilename, int offset, short packetsize) { }
 		public bool IsDisposed { get; private set; }
 		public void Dispose() => IsDisposed = true;
 	}
@@ -56,9 +52,6 @@ namespace Microsoft.Xna.Framework.Audio
 	public class AudioEmitter
 	{
 		public Vector3 Position { get; set; }
-		public Vector3 Forward { get; set; } = Vector3.Forward;
-		public Vector3 Up { get; set; } = Vector3.Up;
-		public Vector3 Velocity { get; set; }
 	}
 
 	public class AudioListener
@@ -66,7 +59,6 @@ namespace Microsoft.Xna.Framework.Audio
 		public Vector3 Position { get; set; }
 		public Vector3 Forward { get; set; } = Vector3.Forward;
 		public Vector3 Up { get; set; } = Vector3.Up;
-		public Vector3 Velocity { get; set; }
 	}
 }
 
@@ -97,16 +89,16 @@ namespace Microsoft.Xna.Framework.Media
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
+	/// <summary>Holds the namespace the game's usings name.</summary>
 	public static class Guide
 	{
-		public static bool IsVisible => false;
 	}
 }
 
 namespace Microsoft.Xna.Framework.Storage
 {
+	/// <summary>Holds the namespace the game's usings name.</summary>
 	public static class StorageContainer
 	{
-		public static string TitleLocation => AppDomain.CurrentDomain.BaseDirectory;
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for XNA 3.1 written for this project: Color (in Microsoft.Xna.Framework.Graphics, packed ARGB as in 3.1).
 using System;
-using System.Xml.Serialization;
 using D = System.Drawing.Color;
 
 namespace Microsoft.Xna.Framework.Graphics
@@ -13,7 +12,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Color(byte r, byte g, byte b, byte a) { packedValue = (uint)(a << 24 | r << 16 | g << 8 | b); }
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 		public Color(float r, float g, float b, float a) : this(ToByte(r), ToByte(g), ToByte(b), ToByte(a)) { }
-		public Color(Vector3 v) : this(v.X, v.Y, v.Z) { }
 		public Color(Vector4 v) : this(v.X, v.Y, v.Z, v.W) { }
 		public Color(Color rgb, byte a) : this(rgb.R, rgb.G, rgb.B, a) { }
 		public Color(Color rgb, float a) : this(rgb.R, rgb.G, rgb.B, ToByte(a)) { }
@@ -24,10 +22,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public byte R { get => (byte)(packedValue >> 16); set => Set(16, value); }
 		public byte G { get => (byte)(packedValue >> 8); set => Set(8, value); }
 		public byte B { get => (byte)packedValue; set => Set(0, value); }
-		[XmlIgnore] public uint PackedValue { get => packedValue; set => packedValue = value; }
-		public Vector3 ToVector3() => new Vector3(R / 255f, G / 255f, B / 255f);
-		public Vector4 ToVector4() => new Vector4(R / 255f, G / 255f, B / 255f, A / 255f);
-		public static Color Lerp(Color a, Color b, float t) => new Color(Vector4.Lerp(a.ToVector4(), b.ToVector4(), t));
 
 		private static Color K(D c) => new Color(c.R, c.G, c.B, c.A);
 		public static Color AntiqueWhite => K(D.AntiqueWhite);

@@ -47,8 +47,7 @@ namespace Microsoft.Xna.Framework.Content
 			return null;
 		}
 
-		public virtual void Unload() => _loaded.Clear();
-		public void Dispose() => Unload();
+		public void Dispose() => _loaded.Clear();
 
 		/// <summary>An endless stream of zero bytes: a reader over it sees empty strings and zero counts.</summary>
 		private class ZeroStream : Stream
@@ -68,9 +67,6 @@ namespace Microsoft.Xna.Framework.Content
 
 	public class ContentLoadException : Exception
 	{
-		public ContentLoadException() { }
-		public ContentLoadException(string message) : base(message) { }
-		public ContentLoadException(string message, Exception innerException) : base(message, innerException) { }
 	}
 
 	public sealed class ContentReader : BinaryReader
@@ -80,22 +76,11 @@ namespace Microsoft.Xna.Framework.Content
 		public string AssetName { get; }
 		public T ReadObject<T>() => (T)ContentManager.Placeholder(typeof(T), AssetName);
 		public void ReadSharedResource<T>(Action<T> fixup) => fixup(ReadObject<T>());
-		public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
-		public Matrix ReadMatrix()
-		{
-			var m = new Matrix();
-			m.M11 = ReadSingle(); m.M12 = ReadSingle(); m.M13 = ReadSingle(); m.M14 = ReadSingle();
-			m.M21 = ReadSingle(); m.M22 = ReadSingle(); m.M23 = ReadSingle(); m.M24 = ReadSingle();
-			m.M31 = ReadSingle(); m.M32 = ReadSingle(); m.M33 = ReadSingle(); m.M34 = ReadSingle();
-			m.M41 = ReadSingle(); m.M42 = ReadSingle(); m.M43 = ReadSingle(); m.M44 = ReadSingle();
-			return m;
-		}
 	}
 
 	public abstract class ContentTypeReader
 	{
-		protected ContentTypeReader(Type targetType) { TargetType = targetType; }
-		public Type TargetType { get; }
+		protected ContentTypeReader(Type targetType) { }
 		protected internal abstract object Read(ContentReader input, object existingInstance);
 		internal object ReadObject(ContentReader input, object existingInstance) => Read(input, existingInstance);
 	}

@@ -59,7 +59,6 @@ namespace Microsoft.Xna.Framework
 			if (!_initialized) { _initialized = true; LoadContent(); }
 		}
 		protected virtual void LoadContent() { }
-		protected virtual void UnloadContent() { }
 		public virtual void Draw(GameTime gameTime) { }
 	}
 
@@ -82,7 +81,6 @@ namespace Microsoft.Xna.Framework
 		{
 			get { var p = Form.PointToScreen(System.Drawing.Point.Empty); return new Rectangle(p.X, p.Y, Form.ClientSize.Width, Form.ClientSize.Height); }
 		}
-		public string Title { get => Form.Text; set => Form.Text = value; }
 	}
 
 	/// <summary>Runs Initialize, LoadContent, then Update/Draw with a running GameTime until Exit().</summary>

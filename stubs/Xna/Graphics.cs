@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows.Forms;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("XNAnimation")]
@@ -62,7 +61,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		public GraphicsDevice GraphicsDevice { get; protected set; }
 		public string Name { get; set; }
-		public object Tag { get; set; }
 		public bool IsDisposed { get; private set; }
 		public virtual void Dispose() => IsDisposed = true;
 	}
@@ -240,11 +238,9 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public void Clear(Color color) { }
 		public void Clear(ClearOptions options, Color color, float depth, int stencil) { }
-		public void Clear(ClearOptions options, Vector4 color, float depth, int stencil) { }
 		public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount) { }
 		public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primitiveCount) { }
 		public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount) where T : struct { }
-		public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int numVertices, int[] indexData, int indexOffset, int primitiveCount) where T : struct { }
 		public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int numVertices, short[] indexData, int indexOffset, int primitiveCount) where T : struct { }
 
 		public void SetRenderTarget(int index, RenderTarget2D target)
@@ -284,13 +280,11 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Texture2D(GraphicsDevice graphicsDevice, int width, int height) : this(graphicsDevice, width, height, 1, TextureUsage.None, SurfaceFormat.Color) { }
 		public Texture2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, TextureUsage usage, SurfaceFormat format)
 		{
-			GraphicsDevice = graphicsDevice; Width = width; Height = height; TextureUsage = usage; Format = format;
+			GraphicsDevice = graphicsDevice; Width = width; Height = height;
 		}
 
 		public int Width { get; }
 		public int Height { get; }
-		public TextureUsage TextureUsage { get; }
-		public SurfaceFormat Format { get; }
 		private byte[] Pixels => _pixels ?? (_pixels = new byte[Width * Height * 4]);
 
 		public new static Texture2D FromFile(GraphicsDevice graphicsDevice, string filename)
@@ -426,8 +420,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		public Vector3 Position;
 		public Color Color;
-		public VertexPositionColor(Vector3 position, Color color) { Position = position; Color = color; }
-		public const int SizeInBytes = 16;
 		public static readonly VertexElement[] VertexElements = {
 			new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
 			new VertexElement(0, 12, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0) };
@@ -453,8 +445,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		internal VertexBuffer() { }
 		public VertexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage) { GraphicsDevice = graphicsDevice; SizeInBytes = sizeInBytes; BufferUsage = usage; }
-		public VertexBuffer(GraphicsDevice graphicsDevice, Type vertexType, int elementCount, BufferUsage usage)
-			: this(graphicsDevice, Marshal.SizeOf(vertexType) * elementCount, usage) { }
 	}
 
 	public class IndexBuffer : DataBuffer
@@ -471,24 +461,17 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class EffectParameter
 	{
-		internal EffectParameter(string name) { Name = name; }
-		public string Name { get; }
-		public object Value { get; private set; }
-		public void SetValue(bool value) => Value = value;
+		internal EffectParameter() { }
+		private object Value { get; set; }
 		public void SetValue(int value) => Value = value;
 		public void SetValue(float value) => Value = value;
 		public void SetValue(float[] value) => Value = value;
 		public void SetValue(Vector2 value) => Value = value;
 		public void SetValue(Vector2[] value) => Value = value;
 		public void SetValue(Vector3 value) => Value = value;
-		public void SetValue(Vector3[] value) => Value = value;
 		public void SetValue(Vector4 value) => Value = value;
-		public void SetValue(Vector4[] value) => Value = value;
 		public void SetValue(Matrix value) => Value = value;
-		public void SetValue(Matrix[] value) => Value = value;
-		public void SetValue(Quaternion value) => Value = value;
 		public void SetValue(Texture value) => Value = value;
-		public void SetValue(string value) => Value = value;
 		public bool GetValueBoolean() => Value is bool b && b;
 	}
 
@@ -496,8 +479,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	public class EffectParameterCollection : IEnumerable<EffectParameter>
 	{
 		private readonly Dictionary<string, EffectParameter> _parameters = new Dictionary<string, EffectParameter>();
-		public EffectParameter this[string name] => _parameters.TryGetValue(name, out var p) ? p : _parameters[name] = new EffectParameter(name);
-		public int Count => _parameters.Count;
+		public EffectParameter this[string name] => _parameters.TryGetValue(name, out var p) ? p : _parameters[name] = new EffectParameter();
 		public IEnumerator<EffectParameter> GetEnumerator() => _parameters.Values.GetEnumerator();
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 	}
@@ -506,29 +488,25 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		private readonly Dictionary<string, EffectParameter> _annotations = new Dictionary<string, EffectParameter>();
 		public EffectParameter this[string name] => _annotations.TryGetValue(name, out var a) ? a : null;
-		public int Count => _annotations.Count;
 		public IEnumerator<EffectParameter> GetEnumerator() => _annotations.Values.GetEnumerator();
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
 	public class EffectPass
 	{
-		internal EffectPass(string name) { Name = name; }
-		public string Name { get; }
+		internal EffectPass() { }
 		public void Begin() { }
 		public void End() { }
 	}
 
 	public class EffectPassCollection : ReadOnlyCollection<EffectPass>
 	{
-		internal EffectPassCollection() : base(new List<EffectPass> { new EffectPass("P0") }) { }
-		public EffectPass this[string name] => this.FirstOrDefault(p => p.Name == name);
+		internal EffectPassCollection() : base(new List<EffectPass> { new EffectPass() }) { }
 	}
 
 	public class EffectTechnique
 	{
-		internal EffectTechnique(string name) { Name = name; }
-		public string Name { get; }
+		internal EffectTechnique() { }
 		public EffectPassCollection Passes { get; } = new EffectPassCollection();
 		public EffectAnnotationCollection Annotations { get; } = new EffectAnnotationCollection();
 	}
@@ -537,8 +515,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	public class EffectTechniqueCollection : IEnumerable<EffectTechnique>
 	{
 		private readonly Dictionary<string, EffectTechnique> _techniques = new Dictionary<string, EffectTechnique>();
-		public EffectTechnique this[string name] => _techniques.TryGetValue(name, out var t) ? t : _techniques[name] = new EffectTechnique(name);
-		public int Count => _techniques.Count;
+		public EffectTechnique this[string name] => _techniques.TryGetValue(name, out var t) ? t : _techniques[name] = new EffectTechnique();
 		public IEnumerator<EffectTechnique> GetEnumerator() => _techniques.Values.GetEnumerator();
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 	}
@@ -551,9 +528,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public EffectTechniqueCollection Techniques { get; } = new EffectTechniqueCollection();
 		public EffectTechnique CurrentTechnique { get; set; }
 		public void Begin() { }
-		public void Begin(SaveStateMode saveStateMode) { }
 		public void End() { }
-		public virtual Effect Clone(GraphicsDevice device) => new Effect(device, this);
 	}
 
 	public class EffectPool : IDisposable
@@ -565,8 +540,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		public bool Enabled { get; set; }
 		public Vector3 Direction { get; set; }
-		public Vector3 DiffuseColor { get; set; }
-		public Vector3 SpecularColor { get; set; }
 	}
 
 	public class BasicEffect : Effect
@@ -588,7 +561,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public BasicDirectionalLight DirectionalLight1 { get; } = new BasicDirectionalLight();
 		public BasicDirectionalLight DirectionalLight2 { get; } = new BasicDirectionalLight();
 		public void EnableDefaultLighting() => DirectionalLight0.Enabled = DirectionalLight1.Enabled = DirectionalLight2.Enabled = true;
-		public override Effect Clone(GraphicsDevice device) => (BasicEffect)MemberwiseClone();
 	}
 
 	public sealed class ModelBone
@@ -604,7 +576,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		internal ModelBoneCollection(IList<ModelBone> bones) : base(bones) { }
 		public ModelBone this[string name] => this.FirstOrDefault(b => b.Name == name) ?? throw new KeyNotFoundException(name);
-		public bool TryGetValue(string name, out ModelBone value) => (value = this.FirstOrDefault(b => b.Name == name)) != null;
 	}
 
 	public sealed class ModelEffectCollection : ReadOnlyCollection<Effect>
@@ -622,7 +593,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public int StreamOffset { get; internal set; }
 		public int VertexStride { get; internal set; }
 		public VertexDeclaration VertexDeclaration { get; internal set; }
-		public object Tag { get; set; }
 	}
 
 	public sealed class ModelMesh
@@ -636,13 +606,11 @@ namespace Microsoft.Xna.Framework.Graphics
 		public IndexBuffer IndexBuffer { get; internal set; }
 		public object Tag { get; set; }
 		public void Draw() { }
-		public void Draw(SaveStateMode saveStateMode) { }
 	}
 
 	public sealed class ModelMeshCollection : ReadOnlyCollection<ModelMesh>
 	{
 		internal ModelMeshCollection(IList<ModelMesh> meshes) : base(meshes) { }
-		public ModelMesh this[string name] => this.FirstOrDefault(m => m.Name == name) ?? throw new KeyNotFoundException(name);
 	}
 
 	/// <summary>A model; the placeholder one (what ContentManager gives) has a root bone and one mesh, a unit box around the origin drawn with a BasicEffect.</summary>
@@ -680,7 +648,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public ModelBone Root { get; }
 		public ModelBoneCollection Bones { get; }
 		public ModelMeshCollection Meshes { get; }
-		public object Tag { get; set; }
 
 		public void CopyAbsoluteBoneTransformsTo(Matrix[] destinationBoneTransforms)
 		{
@@ -701,36 +668,28 @@ namespace Microsoft.Xna.Framework.Graphics
 			int longest = lines.Max(l => l.Length);
 			return new Vector2(longest * LineSpacing / 2f, lines.Length * LineSpacing);
 		}
-		public Vector2 MeasureString(StringBuilder text) => MeasureString(text.ToString());
 	}
 
 	public class SpriteBatch : GraphicsResource
 	{
 		public SpriteBatch(GraphicsDevice graphicsDevice) { GraphicsDevice = graphicsDevice; }
 		public void Begin() { }
-		public void Begin(SpriteBlendMode blendMode) { }
 		public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode) { }
-		public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode, Matrix transformMatrix) { }
 		public void End() { }
 		public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color) { }
-		public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color) { }
-		public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, SpriteEffects effects, float layerDepth) { }
 		public void Draw(Texture2D texture, Vector2 position, Color color) { }
 		public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color) { }
 		public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth) { }
 		public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth) { }
 		public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color) { }
 		public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth) { }
-		public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth) { }
-		public void DrawString(SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color) { }
 	}
 }
 
 namespace Microsoft.Xna.Framework.Graphics.PackedVector
 {
+	/// <summary>Holds the namespace the game's usings name.</summary>
 	public interface IPackedVector
 	{
-		Vector4 ToVector4();
-		void PackFromVector4(Vector4 vector);
 	}
 }

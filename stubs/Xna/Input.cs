@@ -78,7 +78,6 @@ namespace Microsoft.Xna.Framework.Input
 	public static class Keyboard
 	{
 		public static KeyboardState GetState() => new KeyboardState(InputWindow.Down.Union(InputWindow.DownThisFrame).ToArray());
-		public static KeyboardState GetState(PlayerIndex playerIndex) => GetState();
 	}
 
 	public struct MouseState
@@ -95,8 +94,6 @@ namespace Microsoft.Xna.Framework.Input
 		public ButtonState RightButton { get; }
 		public ButtonState XButton1 { get; }
 		public ButtonState XButton2 { get; }
-		public static bool operator ==(MouseState a, MouseState b) => a.Equals(b);
-		public static bool operator !=(MouseState a, MouseState b) => !a.Equals(b);
 		public override bool Equals(object obj) => obj is MouseState m && m.X == X && m.Y == Y && m.ScrollWheelValue == ScrollWheelValue &&
 			m.LeftButton == LeftButton && m.MiddleButton == MiddleButton && m.RightButton == RightButton && m.XButton1 == XButton1 && m.XButton2 == XButton2;
 		public override int GetHashCode() => X ^ (Y << 12) ^ ScrollWheelValue;
@@ -133,18 +130,17 @@ namespace Microsoft.Xna.Framework.Input
 
 	public struct GamePadButtons
 	{
-		public ButtonState A, B, X, Y, Back, Start;
+		public ButtonState A;
 	}
 
 	public struct GamePadDPad
 	{
-		public ButtonState Up, Down, Left, Right;
+		public ButtonState Up, Down;
 	}
 
 	/// <summary>A disconnected pad: every button released.</summary>
 	public struct GamePadState
 	{
-		public bool IsConnected => false;
 		public GamePadButtons Buttons => default;
 		public GamePadDPad DPad => default;
 	}
