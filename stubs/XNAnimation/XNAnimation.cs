@@ -10,9 +10,7 @@ namespace XNAnimation
 {
 	public class SkinnedModelBone
 	{
-		public SkinnedModelBone(string name, int index) { Name = name; Index = index; }
-		public string Name { get; }
-		public int Index { get; }
+		internal SkinnedModelBone() { }
 	}
 
 	public class SkinnedModelBoneCollection : ReadOnlyCollection<SkinnedModelBone>
@@ -22,7 +20,7 @@ namespace XNAnimation
 
 	public class AnimationClip
 	{
-		public AnimationClip(string name, TimeSpan duration) { Name = name; Duration = duration; }
+		internal AnimationClip() { }
 		public string Name { get; }
 		public TimeSpan Duration { get; }
 	}
@@ -42,10 +40,10 @@ namespace XNAnimation
 		public bool TryGetValue(string name, out AnimationClip clip) => _byName.TryGetValue(name, out clip);
 	}
 
-	/// <summary>A skinned model; the placeholder one (what ContentManager gives) has a blank model, no bones and no clips.</summary>
+	/// <summary>A skinned model; the placeholder one (what ContentManager gives) has a blank model (drawn with a SkinnedModelBasicEffect), no bones and no clips.</summary>
 	public class SkinnedModel
 	{
-		internal SkinnedModel() : this(new Model(), new SkinnedModelBoneCollection(new List<SkinnedModelBone>()), new AnimationClipDictionary(new List<AnimationClip>())) { }
+		internal SkinnedModel() : this(new Model(new Effects.SkinnedModelBasicEffect()), new SkinnedModelBoneCollection(new List<SkinnedModelBone>()), new AnimationClipDictionary(new List<AnimationClip>())) { }
 		public SkinnedModel(Model model, SkinnedModelBoneCollection skeletonBones, AnimationClipDictionary animationClips)
 		{
 			Model = model; SkeletonBones = skeletonBones; AnimationClips = animationClips;
@@ -79,7 +77,6 @@ namespace XNAnimation.Controllers
 		public InterpolationMode TranslationInterpolation { get; set; }
 		public InterpolationMode OrientationInterpolation { get; set; }
 		public InterpolationMode ScaleInterpolation { get; set; }
-		public TimeSpan Time => _time;
 
 		public void StartClip(AnimationClip clip)
 		{

@@ -59,7 +59,6 @@ namespace Microsoft.Xna.Framework
 			if (!_initialized) { _initialized = true; LoadContent(); }
 		}
 		protected virtual void LoadContent() { }
-		protected virtual void UnloadContent() { }
 		public virtual void Draw(GameTime gameTime) { }
 	}
 
@@ -82,7 +81,6 @@ namespace Microsoft.Xna.Framework
 		{
 			get { var p = Form.PointToScreen(System.Drawing.Point.Empty); return new Rectangle(p.X, p.Y, Form.ClientSize.Width, Form.ClientSize.Height); }
 		}
-		public string Title { get => Form.Text; set => Form.Text = value; }
 	}
 
 	/// <summary>Runs Initialize, LoadContent, then Update/Draw with a running GameTime until Exit().</summary>
@@ -98,7 +96,7 @@ namespace Microsoft.Xna.Framework
 			form.Deactivate += (s, e) => IsActive = false;
 			Window = new GameWindow(form);
 			Content = new ContentManager(Services);
-			InputWindow.Attach(form);
+			InputWindow.Attach(this, form);
 		}
 
 		public GameWindow Window { get; }
@@ -135,6 +133,7 @@ namespace Microsoft.Xna.Framework
 				last = now;
 				Update(time);
 				if (!_exit && BeginDraw()) { Draw(time); EndDraw(); }
+				InputWindow.EndFrame();
 			}
 			UnloadContent();
 			if (!Window.Form.IsDisposed) Window.Form.Close();
