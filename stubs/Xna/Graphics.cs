@@ -289,7 +289,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public new static Texture2D FromFile(GraphicsDevice graphicsDevice, string filename)
 		{
-			if (!File.Exists(filename)) throw new FileNotFoundException("Texture file not found.", filename);
 			if (Path.GetExtension(filename).Equals(".dds", StringComparison.OrdinalIgnoreCase))
 			{
 				using (var r = new BinaryReader(File.OpenRead(filename)))
