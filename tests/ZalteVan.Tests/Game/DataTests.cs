@@ -48,6 +48,7 @@ namespace ZalteVan.Tests
 				return (CohSquad)p;
 			}).ToList();
 
+			Assert.All(pieces, p => Assert.False(string.IsNullOrEmpty(p.ModelName))); // MakePiece places at least one model
 			CohSquad german = Assert.Single(pieces, p => p.PlayerName == PlayerName.Germans);
 			CohSquad russian = Assert.Single(pieces, p => p.PlayerName == PlayerName.Russians);
 			Assert.Equal(TeamName.Allies, russian.TeamName);
