@@ -43,7 +43,7 @@ namespace XNAnimation
 	/// <summary>A skinned model; the placeholder one (what ContentManager gives) has a blank model (drawn with a SkinnedModelBasicEffect), no bones and no clips.</summary>
 	public class SkinnedModel
 	{
-		internal SkinnedModel() : this(new Model(new Effects.SkinnedModelBasicEffect()), new SkinnedModelBoneCollection(new List<SkinnedModelBone>()), new AnimationClipDictionary(new List<AnimationClip>())) { }
+		internal SkinnedModel(GraphicsDevice device) : this(new Model(new Effects.SkinnedModelBasicEffect(device)), new SkinnedModelBoneCollection(new List<SkinnedModelBone>()), new AnimationClipDictionary(new List<AnimationClip>())) { }
 		public SkinnedModel(Model model, SkinnedModelBoneCollection skeletonBones, AnimationClipDictionary animationClips)
 		{
 			Model = model; SkeletonBones = skeletonBones; AnimationClips = animationClips;
@@ -124,7 +124,7 @@ namespace XNAnimation.Effects
 
 	public class SkinnedModelBasicEffect : Effect
 	{
-		internal SkinnedModelBasicEffect() : base(null, null) { }
+		internal SkinnedModelBasicEffect(GraphicsDevice device) : base(device, null) { }
 		public Matrix World { get; set; } = Matrix.Identity;
 		public Matrix View { get; set; } = Matrix.Identity;
 		public Matrix Projection { get; set; } = Matrix.Identity;

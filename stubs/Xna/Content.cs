@@ -12,9 +12,10 @@ namespace Microsoft.Xna.Framework.Content
 	public class ContentManager : IDisposable
 	{
 		private readonly Dictionary<string, object> _loaded = new Dictionary<string, object>();
+		private readonly IServiceProvider _services;
 
 		public ContentManager(IServiceProvider serviceProvider) : this(serviceProvider, "") { }
-		public ContentManager(IServiceProvider serviceProvider, string rootDirectory) { RootDirectory = rootDirectory; }
+		public ContentManager(IServiceProvider serviceProvider, string rootDirectory) { _services = serviceProvider; RootDirectory = rootDirectory; }
 		public string RootDirectory { get; set; }
 
 		public virtual T Load<T>(string assetName)
@@ -24,7 +25,8 @@ namespace Microsoft.Xna.Framework.Content
 			return (T)asset;
 		}
 
-		/// <summary>A blank T: through the game's ContentTypeReader for T if there is one (reading zeros), else its parameterless constructor.</summary>
+		/// <summary>A blank T: through the game's ContentTypeReader for T if there is one (reading zeros), else its constructor
+		/// that takes the game's graphics device (models, whose effects the game draws with), else its parameterless one.</summary>
 		internal object Placeholder(Type type, string assetName)
 		{
 			if (!Readers.TryGetValue(type, out var readerType))
@@ -34,6 +36,9 @@ namespace Microsoft.Xna.Framework.Content
 			if (readerType != null)
 				using (var input = new ContentReader(this, new ZeroStream(), assetName))
 					return ((ContentTypeReader)Activator.CreateInstance(readerType, true)).ReadObject(input, null);
+			var withDevice = type.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Graphics.GraphicsDevice) }, null);
+			if (withDevice != null)
+				return withDevice.Invoke(new object[] { (_services?.GetService(typeof(IGraphicsDeviceService)) as IGraphicsDeviceService)?.GraphicsDevice });
 			if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 				return Activator.CreateInstance(type, true);
 			return FormatterServices.GetUninitializedObject(type);

@@ -615,7 +615,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	/// <summary>A model; the placeholder one (what ContentManager gives) has a root bone and one mesh, a unit box around the origin drawn with a BasicEffect.</summary>
 	public sealed class Model
 	{
-		internal Model() : this(new BasicEffect(null, null)) { }
+		internal Model(GraphicsDevice device) : this(new BasicEffect(device, null)) { }
 		internal Model(Effect effect)
 		{
 			Root = new ModelBone("Root", 0, null, Matrix.Identity);
@@ -633,9 +633,9 @@ namespace Microsoft.Xna.Framework.Graphics
 				vertices[i] = new VertexPositionNormalTexture(corner, Vector3.Normalize(corner), Vector2.Zero);
 			}
 			short[] indices = { 0, 2, 6, 0, 6, 4, 1, 5, 7, 1, 7, 3, 0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5 };
-			var vertexBuffer = new VertexBuffer(null, vertices.Length * VertexPositionNormalTexture.SizeInBytes, BufferUsage.None);
+			var vertexBuffer = new VertexBuffer(effect.GraphicsDevice, vertices.Length * VertexPositionNormalTexture.SizeInBytes, BufferUsage.None);
 			vertexBuffer.SetData(vertices);
-			var indexBuffer = new IndexBuffer(null, indices.Length * 2, BufferUsage.None, IndexElementSize.SixteenBits);
+			var indexBuffer = new IndexBuffer(effect.GraphicsDevice, indices.Length * 2, BufferUsage.None, IndexElementSize.SixteenBits);
 			indexBuffer.SetData(indices);
 			var part = new ModelMeshPart { Effect = effect, NumVertices = vertices.Length, PrimitiveCount = indices.Length / 3, VertexStride = VertexPositionNormalTexture.SizeInBytes };
 			return new ModelMesh

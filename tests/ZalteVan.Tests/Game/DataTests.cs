@@ -70,6 +70,10 @@ namespace ZalteVan.Tests
 				scenario = (Scenario)new XmlSerializer(scenario.GetType()).Deserialize(stream);
 			Assert.Equal(new[] { PlayerName.Germans, PlayerName.Russians }, scenario.ReinforcementList.Select(r => r.PlayerName).ToArray());
 			Assert.All(scenario.ReinforcementList, r => Assert.True(r.ForTurn == 1 && Directory.Exists("Data/Units/" + r.MasterName)));
+			// CohAttacker.PerformCombatKill scores each kill by the scenario's kill values
+			var scores = new CohPlayerScores(new PlayerManager(new ContentManager(null)));
+			scores.ScoreKill(scenario.VictoryData, TeamName.Axis, "Russian Rifle Squad");
+			Assert.Equal(new[] { 1, 0 }, new[] { scores.GetScore(TeamName.Axis), scores.GetScore(TeamName.Allies) });
 
 			// MapController.DoOpenMap and RestoreMap (which need the 3D world): the binary SaveMapData restored into a HexMap,
 			// then LineOfSight.OpenLOSFile on the .los beside it

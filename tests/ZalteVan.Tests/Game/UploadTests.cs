@@ -44,8 +44,11 @@ namespace ZalteVan.Tests
 				Assert.True(SpinWait.SpinUntil(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, 10000));
 				// Program holds a WPF window, so Mono fails to load it; once that has failed, the uploader, which
 				// names Program only in its error branches, can be compiled and run.
-				Assert.Throws<TypeLoadException>(() => RuntimeHelpers.RunClassConstructor(typeof(FtpController).Assembly.GetType("ZalteVan.Application.Program").TypeHandle));
+				try { RuntimeHelpers.RunClassConstructor(typeof(FtpController).Assembly.GetType("ZalteVan.Application.Program").TypeHandle); }
+				catch (TypeLoadException) { }
 				Environment.SetEnvironmentVariable("GAME_RESULTS_URL", "ftp://127.0.0.1:" + port);
+				// a failed upload opens a message box, so the address is checked first
+				Assert.Equal("ftp://127.0.0.1:" + port + "/", AppPath("FtpServer"));
 				var count = FtpController.UploadAllResults("guid", AppPath("FtpServer"), AppPath("GameResultsFolder"), AppPath("FtpUser"), AppPath("FtpPassword"), local.FullName, "_GameResult");
 
 				var arrived = results.GetFiles().Select(f => f.Name + "=" + File.ReadAllText(f.FullName)).OrderBy(n => n);

@@ -10,7 +10,7 @@ namespace ZalteVan.Controllers.EditorForms
 {
     /// <summary>
     /// Editor dialog: picks which shrub billboards the noise placer uses, at what noise level, and
-    /// which only turn up rarely. Cancel keeps the list it was given.
+    /// which only turn up rarely. The output list is made on OK only; on Cancel it stays null.
     /// </summary>
     public class ShrubCreator : Form
     {
@@ -22,7 +22,6 @@ namespace ZalteVan.Controllers.EditorForms
         public ShrubCreator(BillboardManagerManager bbmm, Context context, NoiseObjectList_Command.PlacerAndLevel[] placerList)
         {
             Input = placerList;
-            OutputPlacerList = placerList.ToList();
             Text = "Shrub Creator";
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new System.Drawing.Size(460, 400);

@@ -292,6 +292,7 @@ namespace ZalteVan.Controllers.GameStates
           {
             ShrubCreator_Command shrubCreator = new ShrubCreator_Command(Context, ShrubPlacerList);
             shrubCreator.Execute();
+            if (shrubCreator.OutputShrubPlacerList == null) return;
             ShrubPlacerList = shrubCreator.OutputShrubPlacerList;
             Controllers.EditorForms.ShrubMaker.ClearAllShrubs(GameScene.GameWorld.BillboardManagerManager);
             Controllers.EditorForms.ShrubMaker.AddShrubs(GameScene, ShrubPlacerList);
