@@ -612,7 +612,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		internal ModelMeshCollection(IList<ModelMesh> meshes) : base(meshes) { }
 	}
 
-	/// <summary>A model; the placeholder one (what ContentManager gives) has a root bone and one mesh, a unit box around the origin drawn with a BasicEffect.</summary>
+	/// <summary>A model; the placeholder one (what ContentManager gives) has a root bone and one mesh, a unit box around the origin drawn with a BasicEffect on the device it is given.</summary>
 	public sealed class Model
 	{
 		internal Model(GraphicsDevice device) : this(new BasicEffect(device, null)) { }
