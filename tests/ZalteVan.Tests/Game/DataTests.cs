@@ -7,15 +7,19 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.Application.SaveGame;
+using ZalteVan.Controllers.EditorForms;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
+using ZalteVan.ModelSpace.Map.TerrainStuff;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.ModelSpace.Scenarios;
+using ZalteVan.ViewSpace.Billboards;
 using ZalteVan.ViewSpace.Models3d;
 using Xunit;
 
@@ -75,15 +79,9 @@ namespace ZalteVan.Tests
 			scores.ScoreKill(scenario.VictoryData, TeamName.Axis, "Russian Rifle Squad");
 			Assert.Equal(new[] { 1, 0 }, new[] { scores.GetScore(TeamName.Axis), scores.GetScore(TeamName.Allies) });
 
-			// MapController.DoOpenMap and RestoreMap (which need the 3D world): the binary SaveMapData restored into a HexMap,
-			// then LineOfSight.OpenLOSFile on the .los beside it
-			HexProperty.InitTypeDictionary(new ContentManager(null), new ModelManager()); // as GameScene.LoadContent does
-			var map = new HexMap(null, null);
-			MapCoord.InitMapAndTerrain(map, null);
-			WorldCoord.hexMap = map;
+			// the map, then LineOfSight.OpenLOSFile on the .los beside it
 			string mapFile = @"Data\Maps\" + scenario.MapFilename;
-			using (Stream stream = File.OpenRead(mapFile))
-				((SaveMapData)new BinaryFormatter().Deserialize(stream)).Restore(map, null, null, null, true);
+			var map = OpenShippedMap(mapFile);
 			MapCoord wood = scenario.VictoryData.HexList.Single().Coord;
 			Assert.IsType<ForestTile>(map.GetTile(wood));
 			Assert.Equal(80, map.GetNumberCoords());
@@ -91,14 +89,49 @@ namespace ZalteVan.Tests
 			// Context's and GameScene's constructors need WPF; Build reads only the scene's map
 			var los = new LineOfSight();
 			los.OpenLOSFile(mapFile.Replace(".hexmap", ".los"), map);
-			var scene = (GameScene)FormatterServices.GetUninitializedObject(typeof(GameScene));
-			typeof(GameScene).GetField("m_HexMap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, map);
-			var context = (Context)FormatterServices.GetUninitializedObject(typeof(Context));
-			typeof(Context).GetField("GameScene").SetValue(context, scene);
+			var context = MapTests.ContextOn(map);
 			MapCoord north = wood + Directions.n + Directions.n + Directions.n, south = wood + Directions.s + Directions.s + Directions.s;
 			los.Build(context, false, north, null, true, false, null);
 			Assert.True(los.FireHexes.ContainsKey(north + Directions.se + Directions.se + Directions.se + Directions.se + Directions.s + Directions.s));
 			Assert.False(los.FireHexes.ContainsKey(south));
+		}
+
+		[Fact]
+		public void LoadingThePartisansMapPlacesBushesOnItsClearHexesAndNoneInTheWood()
+		{
+			var map = OpenShippedMap(@"Data\Maps\Partisans.hexmap");
+			// MapController.RestoreMap's terrain (Terrain's constructor needs the game): the shipped height map and map picture
+			var terrain = (Terrain)FormatterServices.GetUninitializedObject(typeof(Terrain));
+			typeof(Terrain).GetField("WaterProperty", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(terrain, new WaterProperty());
+			terrain.InitializeHeightMap(@"Data\Maps\Partisans_height.bmp");
+			terrain.OverlayTexture = Texture2D.FromFile(null, @"Data\Maps\Partisans.png");
+			TexCoord.terrain = terrain; // as GameScene's constructor does
+			var scene = MapTests.ContextOn(map).GameScene;
+			typeof(GameScene).GetProperty("Terrain").SetValue(scene, terrain);
+			typeof(GameScene).GetField("m_Scenario", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, new Scenario());
+			// as BillboardManagerManager.LoadContent loads each scenery billboard (Mono's File.Exists misses its backslash path to the options)
+			var billboards = new BillboardManagerManager(new Microsoft.Xna.Framework.Game());
+			billboards.LoadManagerFromFile(new ContentManager(null), "Data/Billboards/Scenery/Bush.png", null);
+
+			ShrubMaker.AddAllShrubs(scene, billboards);
+
+			var bushes = Assert.Single(billboards.List, b => b.BillboardOptions.IsShrub).ToList();
+			Assert.NotEmpty(bushes);
+			Assert.All(bushes.Select(b => map.GetIMapTiles(b.MapViewAssociation.Coord)), tiles =>
+			{
+				Assert.Contains(tiles, t => t is ClearTile);
+				Assert.DoesNotContain(tiles, t => t is ForestTile);
+			});
+		}
+
+		// MapController.DoOpenMap and RestoreMap (which need the 3D world): the binary SaveMapData restored into a HexMap
+		private static HexMap OpenShippedMap(string file)
+		{
+			HexProperty.InitTypeDictionary(new ContentManager(null), new ModelManager()); // as GameScene.LoadContent does
+			var map = MapTests.NewMap();
+			using (Stream stream = File.OpenRead(file))
+				((SaveMapData)new BinaryFormatter().Deserialize(stream)).Restore(map, null, null, null, true);
+			return map;
 		}
 	}
 }

@@ -14,13 +14,23 @@ namespace ZalteVan.Tests
 	public class MapTests
 	{
 		// A map without terrain (terrain and Context's constructor need WPF); the coordinate statics point at it.
-		private static HexMap NewMap()
+		internal static HexMap NewMap()
 		{
 			var map = new HexMap(null, null);
 			MapCoord.InitMapAndTerrain(map, null);
 			WorldCoord.hexMap = map;
 			TexCoord.hexMap = map;
 			return map;
+		}
+
+		// A context whose scene holds only the map (Context's and GameScene's constructors need WPF and the game).
+		internal static Context ContextOn(HexMap map)
+		{
+			var scene = (GameScene)FormatterServices.GetUninitializedObject(typeof(GameScene));
+			typeof(GameScene).GetField("m_HexMap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, map);
+			var context = (Context)FormatterServices.GetUninitializedObject(typeof(Context));
+			typeof(Context).GetField("GameScene").SetValue(context, scene);
+			return context;
 		}
 
 		[Fact]
@@ -105,10 +115,7 @@ namespace ZalteVan.Tests
 			MapCoord a = new MapCoord(12, 10), between = a + Directions.s, far = between + Directions.s;
 
 			// The table builder's steps are private and reached only through BuildLOSTable, which writes a file.
-			var scene = (GameScene)FormatterServices.GetUninitializedObject(typeof(GameScene));
-			typeof(GameScene).GetField("m_HexMap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, map);
-			var context = (Context)FormatterServices.GetUninitializedObject(typeof(Context));
-			typeof(Context).GetField("GameScene").SetValue(context, scene);
+			var context = ContextOn(map);
 			var los = new LineOfSight();
 			MethodInfo build = typeof(LineOfSight).GetMethod("BuildFromScratch", BindingFlags.NonPublic | BindingFlags.Instance);
 			typeof(LineOfSight).GetMethod("BuildIndexToMapCoord", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(los, new object[] { map });

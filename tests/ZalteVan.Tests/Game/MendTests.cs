@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Graphics;
-using ZalteVan.Application.SaveGame;
-using ZalteVan.Controllers.EditorForms;
 using ZalteVan.Application;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates;
@@ -22,8 +17,6 @@ using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.ModelSpace.Scenarios;
-using ZalteVan.ViewSpace.Billboards;
-using ZalteVan.ViewSpace.Models3d;
 using Xunit;
 
 namespace ZalteVan.Tests
@@ -33,10 +26,7 @@ namespace ZalteVan.Tests
 		[Fact]
 		public void EditorHeightChangeRaisesTheHexByThatManyHeightMapLevels()
 		{
-			var map = new HexMap(null, null);
-			MapCoord.InitMapAndTerrain(map, null);
-			WorldCoord.hexMap = map;
-			TexCoord.hexMap = map;
+			MapTests.NewMap();
 			// Terrain's constructor needs the game; the editor's change reads the height data and size, the mesh rebuild the water too.
 			var terrain = (Terrain)FormatterServices.GetUninitializedObject(typeof(Terrain));
 			typeof(Terrain).GetProperty("HeightData").SetValue(terrain, new float[128, 128]);
@@ -51,42 +41,6 @@ namespace ZalteVan.Tests
 			WorldCoord centre = hex.ToCenterOfHexWorldCoord();
 			Assert.Equal(50, terrain.HeightData[(int)centre.x, (int)-centre.z] / Terrain.HeightScale, 3);
 			Assert.Equal(0f, terrain.HeightData[0, 0]);
-		}
-
-		[Fact]
-		public void LoadingThePartisansMapPlacesBushesOnItsClearHexesAndNoneInTheWood()
-		{
-			Environment.CurrentDirectory = Path.GetDirectoryName(typeof(GameScene).Assembly.Location);
-			HexProperty.InitTypeDictionary(new ContentManager(null), new ModelManager());
-			var map = new HexMap(null, null);
-			MapCoord.InitMapAndTerrain(map, null);
-			WorldCoord.hexMap = map;
-			TexCoord.hexMap = map;
-			using (Stream stream = File.OpenRead(@"Data\Maps\Partisans.hexmap"))
-				((SaveMapData)new BinaryFormatter().Deserialize(stream)).Restore(map, null, null, null, true);
-			// MapController.RestoreMap's terrain (Terrain's constructor needs the game): the shipped height map and map picture
-			var terrain = (Terrain)FormatterServices.GetUninitializedObject(typeof(Terrain));
-			typeof(Terrain).GetField("WaterProperty", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(terrain, new WaterProperty());
-			terrain.InitializeHeightMap(@"Data\Maps\Partisans_height.bmp");
-			terrain.OverlayTexture = Texture2D.FromFile(null, @"Data\Maps\Partisans.png");
-			TexCoord.terrain = terrain; // as GameScene's constructor does
-			var scene = (GameScene)FormatterServices.GetUninitializedObject(typeof(GameScene));
-			typeof(GameScene).GetField("m_HexMap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, map);
-			typeof(GameScene).GetProperty("Terrain").SetValue(scene, terrain);
-			typeof(GameScene).GetField("m_Scenario", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, new Scenario());
-			// as BillboardManagerManager.LoadContent loads each scenery billboard (Mono's File.Exists misses its backslash path to the options)
-			var billboards = new BillboardManagerManager(new Microsoft.Xna.Framework.Game());
-			billboards.LoadManagerFromFile(new ContentManager(null), "Data/Billboards/Scenery/Bush.png", null);
-
-			ShrubMaker.AddAllShrubs(scene, billboards);
-
-			var bushes = Assert.Single(billboards.List, b => b.BillboardOptions.IsShrub).ToList();
-			Assert.NotEmpty(bushes);
-			Assert.All(bushes.Select(b => map.GetIMapTiles(b.MapViewAssociation.Coord)), tiles =>
-			{
-				Assert.Contains(tiles, t => t is ClearTile);
-				Assert.DoesNotContain(tiles, t => t is ForestTile);
-			});
 		}
 
 		[Fact]

@@ -48,8 +48,9 @@ namespace ZalteVan.Tests
 				catch (TypeLoadException) { }
 				Environment.SetEnvironmentVariable("GAME_RESULTS_URL", "ftp://127.0.0.1:" + port);
 				// a failed upload opens a message box, so the address is checked first
-				Assert.Equal("ftp://127.0.0.1:" + port + "/", AppPath("FtpServer"));
-				var count = FtpController.UploadAllResults("guid", AppPath("FtpServer"), AppPath("GameResultsFolder"), AppPath("FtpUser"), AppPath("FtpPassword"), local.FullName, "_GameResult");
+				var address = AppPath("FtpServer");
+				Assert.Equal("ftp://127.0.0.1:" + port + "/", address);
+				var count = FtpController.UploadAllResults("guid", address, AppPath("GameResultsFolder"), AppPath("FtpUser"), AppPath("FtpPassword"), local.FullName, "_GameResult");
 
 				var arrived = results.GetFiles().Select(f => f.Name + "=" + File.ReadAllText(f.FullName)).OrderBy(n => n);
 				var left = local.GetFiles().Select(f => f.Name).OrderBy(n => n);
