@@ -109,9 +109,8 @@ namespace ZalteVan.Tests
 			var scene = MapTests.ContextOn(map).GameScene;
 			typeof(GameScene).GetProperty("Terrain").SetValue(scene, terrain);
 			typeof(GameScene).GetField("m_Scenario", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, new Scenario());
-			// as BillboardManagerManager.LoadContent loads each scenery billboard (Mono's File.Exists misses its backslash path to the options)
 			var billboards = new BillboardManagerManager(new Microsoft.Xna.Framework.Game());
-			billboards.LoadManagerFromFile(new ContentManager(null), "Data/Billboards/Scenery/Bush.png", null);
+			billboards.LoadContent(new ContentManager(null)); // as GameWorld.LoadContent does: each billboard in Data\Billboards\Scenery
 
 			ShrubMaker.AddAllShrubs(scene, billboards);
 

@@ -67,7 +67,7 @@ namespace ZalteVan.ViewSpace.Billboards
         {
             Texture = Texture2D.FromFile(Device, TextureFilename);
             string optionsFile = Path.ChangeExtension(TextureFilename, ".xml");
-            if (File.Exists(optionsFile))
+            if (File.Exists(optionsFile.Replace('\\', Path.DirectorySeparatorChar)))
                 BillboardOptions = new XmlSerializer<BillboardOptions>().Read(optionsFile) ?? BillboardOptions;
         }
 
