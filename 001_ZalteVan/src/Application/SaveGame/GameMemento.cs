@@ -141,7 +141,6 @@ namespace ZalteVan.Application.SaveGame
 
             if (!string.IsNullOrEmpty(filename))
             {
-                context.GameScene.Clear();
                 try
                 {
                     var formatter = new BinaryFormatter();
@@ -150,6 +149,8 @@ namespace ZalteVan.Application.SaveGame
                     {
                         data = (SaveGameData)formatter.Deserialize(stream);
                     }
+
+                    context.GameScene.Clear();
 
                     if (false == data.Restore(context.GameScene.ZalteVan, ref context, ref hexMap, ref playerManager,
                                               ref pieceManager, ref deadPieceManager, ref billboardManagerManager, ref scenario, ref cardManager,
@@ -172,6 +173,18 @@ namespace ZalteVan.Application.SaveGame
                     return false;
                 }
                 catch (FileNotFoundException)
+                {
+                    MessageBox.Show(string.Format(Resources.GameMemento_OpenGame_Error_loading_save_file___0_, filename), Resources.GameMemento_OpenGame_Error,
+                                    MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    return false;
+                }
+                catch (IOException)
+                {
+                    MessageBox.Show(string.Format(Resources.GameMemento_OpenGame_Error_loading_save_file___0_, filename), Resources.GameMemento_OpenGame_Error,
+                                    MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    return false;
+                }
+                catch (UnauthorizedAccessException)
                 {
                     MessageBox.Show(string.Format(Resources.GameMemento_OpenGame_Error_loading_save_file___0_, filename), Resources.GameMemento_OpenGame_Error,
                                     MessageBoxButtons.OK, MessageBoxIcon.Hand);
