@@ -500,6 +500,15 @@ namespace ZalteVan.Application
             Drawing = true;
             if (SaveNextRenderToDisk)
             {
+                if (Menu.IsRunning())
+                {
+                    Menu.Draw(gameTime, Device, SpriteBatch);
+                }
+                else
+                {
+                    ActiveScene.Draw(gameTime);
+                }
+
                 ResolveTexture2D target = new ResolveTexture2D(
                     GraphicsDevice,
                     Device.PresentationParameters.BackBufferWidth,
@@ -538,6 +547,7 @@ namespace ZalteVan.Application
                     SaveNextRenderToDisk = false;
                     SaveNextRenderToDiskHiDef = false;
                 }
+                target.Dispose();
 
             }
             else if (Menu.IsRunning())
