@@ -471,6 +471,20 @@ namespace ZalteVan.Controllers.GameScene
 // ReSharper restore LocalizableElement
 				return false;
 			}
+			catch ( SerializationException e )
+			{
+// ReSharper disable LocalizableElement
+				MessageBox.Show(Properties.Resources.GameScene_OpenScenario_Invalidly_formatted_scenario_file___ + filename + " Exception: " + e.Message);
+// ReSharper restore LocalizableElement
+				return false;
+			}
+			catch ( InvalidOperationException e )
+			{
+// ReSharper disable LocalizableElement
+				MessageBox.Show(Properties.Resources.GameScene_OpenScenario_Invalidly_formatted_scenario_file___ + filename + " Exception: " + e.Message);
+// ReSharper restore LocalizableElement
+				return false;
+			}
 			try
 			{
 				if ( Scenario != null )
@@ -693,8 +707,6 @@ namespace ZalteVan.Controllers.GameScene
 
 		internal bool OpenGameFromWithinGame(string filePathAndName)
 		{
-			Clear();
-
 			GraphicsDeviceManager manager = ZalteVan.Services.GetService(typeof(GraphicsDeviceManager)) as GraphicsDeviceManager;
 
 			MapController.ExtraEndTaskHandler = null;
