@@ -209,11 +209,15 @@ namespace ZalteVan.Controllers.GameScene
             if (this.Message != null)
             {
                 FontMeasurer fontMeasurer = new FontMeasurer(this.Font);
-                // The whole message goes in as a single entry and comes back split into lines no
-                // wider than the texture width less 30 pixels; the returned list replaces List.
+                // The whole message goes in as a single entry and, when there is an image, comes back
+                // split into lines no wider than the texture width less 30 pixels; the returned list
+                // replaces List.
                 this.List.Add(this.Message);
-                List<string> list = fontMeasurer.CreateWrappedList(this.List, this.Texture.Width - 30, "");
-                this.List = list;
+                if (this.Texture != null)
+                {
+                    List<string> list = fontMeasurer.CreateWrappedList(this.List, this.Texture.Width - 30, "");
+                    this.List = list;
+                }
             }
 
             // Box sizes and TextPos are only set when there is an image and at least one line;
