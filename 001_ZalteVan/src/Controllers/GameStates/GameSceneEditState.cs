@@ -327,6 +327,7 @@ namespace ZalteVan.Controllers.GameStates
             this.GameScene.PlaceMapTags();
             toggler.Done();
           });
+        nextButton.Step();
         tempButton = this.GameScene.Button4Manager.AddButton("Buttons\\MenuButton", nextButton, 0.85f);
         scenarioButton.AddVerticalChild(tempButton);
         tempButton.ButtonText = Resources.GameSceneEditState_Refresh_Victory_Editor;
@@ -338,6 +339,7 @@ namespace ZalteVan.Controllers.GameStates
             window.ShowDialog();
             toggler.Done();
           });
+        nextButton.Step();
         tempButton = this.GameScene.Button4Manager.AddButton("Buttons\\MenuButton", nextButton, 0.85f);
         scenarioButton.AddVerticalChild(tempButton);
         tempButton.ButtonText = Resources.GameSceneEditState_Refresh_Region_Editor;
@@ -349,6 +351,7 @@ namespace ZalteVan.Controllers.GameStates
             window.ShowDialog();
             toggler.Done();
           });
+        nextButton.Step();
         tempButton = this.GameScene.Button4Manager.AddButton("Buttons\\MenuButton", nextButton, 0.85f);
         scenarioButton.AddVerticalChild(tempButton);
         tempButton.ButtonText = Resources.GameSceneEditState_Refresh_Artillery_Editor;
@@ -360,6 +363,7 @@ namespace ZalteVan.Controllers.GameStates
             window.ShowDialog();
             toggler.Done();
           });
+        nextButton.Step();
         tempButton = this.GameScene.Button4Manager.AddButton("Buttons\\MenuButton", nextButton, 0.85f);
         scenarioButton.AddVerticalChild(tempButton);
         tempButton.ButtonText = Resources.GameSceneEditState_Refresh_Reinf__Editor;
@@ -371,6 +375,7 @@ namespace ZalteVan.Controllers.GameStates
             window.ShowDialog();
             toggler.Done();
           });
+        nextButton.Step();
         tempButton = this.GameScene.Button4Manager.AddButton("Buttons\\MenuButton", nextButton, 0.85f);
         scenarioButton.AddVerticalChild(tempButton);
         tempButton.ButtonText = Resources.GameSceneEditState_Refresh_Placement_Editor;
@@ -382,6 +387,7 @@ namespace ZalteVan.Controllers.GameStates
             window.ShowDialog();
             toggler.Done();
           });
+        nextButton.Step();
         tempButton = this.GameScene.Button4Manager.AddButton("Buttons\\MenuButton", nextButton, 0.85f);
         scenarioButton.AddVerticalChild(tempButton);
         tempButton.ButtonText = Resources.GameSceneEditState_Refresh_Point_Buy_Editor;
@@ -639,7 +645,7 @@ namespace ZalteVan.Controllers.GameStates
         delegate 
         {
           Context.GameScene.ZalteVan.SuspendUpdate = true;
-          string s = GameScene.Terrain.GetWaterHeight().ToString();
+          string s = this.GameScene.GameWorld.InstancedSceneryManagerManager.ReferenceAlpha.ToString();
           DORVADEX.Forms.InputBox.Show(Resources.GameSceneEditState_Refresh_Set_Alpha_Cutout_For_Instanced_Objects, Resources.GameSceneEditState_Refresh_Enter_0_255_, ref s );
           try
           {
@@ -963,7 +969,7 @@ namespace ZalteVan.Controllers.GameStates
 
         if (input.MouseState.RightButton == ButtonState.Pressed)
         {
-          if ( input.LastMouseState.LeftButton != ButtonState.Pressed )
+          if ( input.LastMouseState.RightButton != ButtonState.Pressed )
           {
             foreach ( MapCoord mc in GameScene.HexMap.GetNeighborList( GameScene.Terrain.PointerMapCoord, radius ) )
             {
