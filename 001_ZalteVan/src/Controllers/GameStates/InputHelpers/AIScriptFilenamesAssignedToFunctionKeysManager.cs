@@ -87,6 +87,9 @@ namespace ZalteVan.Controllers.GameStates.InputHelpers
                catch ( System.NotImplementedException )
                   {
                   }
+               catch ( System.InvalidOperationException )
+                  {
+                  }
                if (blob == null)
                   {
                   return;
