@@ -98,7 +98,7 @@ namespace ZalteVan.Controllers.GameStates
         public override void Update(GameTime gameTime, XnaInput input)
         {
             // Start up the thread
-            if (this.TaskThread.ThreadState == ThreadState.Unstarted)
+            if ((this.TaskThread.ThreadState & ThreadState.Unstarted) != 0)
             {
                 this.TaskThread.Start();
             }
