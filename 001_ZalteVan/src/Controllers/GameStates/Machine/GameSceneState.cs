@@ -709,6 +709,13 @@ namespace ZalteVan.Controllers.GameStates.Machine {
             GamerQuitSessionSoGameIsOver = false;
         }
 
+        internal void ReleaseHandlers() {
+            PieceManager.PieceAddingHandler -= PieceManager_PieceAddingHandler;
+            PieceManager.PieceDyingHandler -= PieceManager_PieceDyingHandler;
+            NextPlayer_Command.ExecutingHandler -= NextPlayer_Command_ExecutingHandler;
+            UserInterface.GamerLeavingHandler -= UserInterface_GamerLeavingHandler;
+        }
+
         private bool IsActive(Piece piece) {
             return Context.ActivePieces.Contains(piece);
         }

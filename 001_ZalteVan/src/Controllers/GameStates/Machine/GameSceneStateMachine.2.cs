@@ -102,6 +102,7 @@ namespace ZalteVan.Controllers.GameStates.Machine
             }
             set
             {
+                m_LongTaskState?.ReleaseHandlers();
                 m_LongTaskState = value;
                 // Keeps the table in step with the property, so a push of the LongTask id finds
                 // the new instance.
