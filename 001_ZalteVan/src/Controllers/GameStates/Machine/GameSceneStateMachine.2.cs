@@ -86,7 +86,7 @@ namespace ZalteVan.Controllers.GameStates.Machine
             {
                 foreach (var entry in StateDict)
                 {
-                    if (entry.Value == GameSceneState)
+                    if (entry.Value != null && entry.Value == GameSceneState)
                         return entry.Key;
                 }
                 return 0;
