@@ -109,6 +109,12 @@ namespace ZalteVan.Controllers.GameStates
             KeyboardManager.Clear();
             KeyboardManager.Add(new PressAction(Keys.PrintScreen, new SaveNextRenderToDisk_Command(GameScene)));
 
+            Network.UserInterface.SomethingPlacingHandler -= UserInterface_PlaceSomething;
+            Network.UserInterface.SomethingUnPlacingHandler -= UserInterface_UnPlaceSomething;
+            Network.UserInterface.PlacementDoneingHandler -= UserInterface_PlacementDoneingHandler;
+            Network.UserInterface.SomethingPlacingHandler += UserInterface_PlaceSomething;
+            Network.UserInterface.SomethingUnPlacingHandler += UserInterface_UnPlaceSomething;
+            Network.UserInterface.PlacementDoneingHandler += UserInterface_PlacementDoneingHandler;
             Context.RebuildLOS(null);
             GameSceneStateMachine.StateSubject.Report(Resources.PlaceSomethingState_SwitchTo_Placing);
             NeedToInitialize = true;
@@ -149,6 +155,9 @@ namespace ZalteVan.Controllers.GameStates
 
         private void DoneWithState()
         {
+            Network.UserInterface.SomethingPlacingHandler -= UserInterface_PlaceSomething;
+            Network.UserInterface.SomethingUnPlacingHandler -= UserInterface_UnPlaceSomething;
+            Network.UserInterface.PlacementDoneingHandler -= UserInterface_PlacementDoneingHandler;
             CursorManager.Instance.Select = false;
             CursorManager.Instance.Invalid = false;
             Context.Machine.SwitchCommand(NextStateWhenDone).Execute();
@@ -233,7 +242,10 @@ namespace ZalteVan.Controllers.GameStates
                 {
                     MapPlacer.Place(new MapCoord(plan.X, plan.Y));
                 }
-                GetNextArgsOrQuit();
+                if (GetNextArgsOrQuit())
+                {
+                    RefreshButtons();
+                }
 
             }
             else
@@ -297,7 +309,10 @@ namespace ZalteVan.Controllers.GameStates
 
         void UserInterface_PlacementDoneingHandler()
         {
-            GetNextArgsOrQuit();
+            if (GetNextArgsOrQuit())
+            {
+                RefreshButtons();
+            }
         }
 
         public override void Draw(GameTime gameTime, GraphicsDevice device, QuakeCamera fpsCam, SpriteBatch spriteBatch, ViewSpace.Billboards.BillboardManagerManager billboardManagerManager, bool drawUnitTooltip)
