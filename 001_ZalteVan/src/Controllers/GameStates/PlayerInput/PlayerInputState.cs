@@ -1985,7 +1985,10 @@ namespace ZalteVan.Controllers.GameStates.PlayerInput
                     if (AreVisibleEnemiesInHex(coordUnderMouse, PlayerInputState.Context.ActivePlayer.TeamName) &&
                         !PlayerInputState.PerformingBonusMove)
                     {
-                        PerformAttack(coordUnderMouse);
+                        if (PerformAttack(coordUnderMouse))
+                        {
+                            return true;
+                        }
                     }
 
                     if (leftButtonReleaseDelay.Value.TotalMilliseconds < DoubleClickTime)
