@@ -407,7 +407,8 @@ namespace ZalteVan.Controllers.GameStates
                 Piece newPiece = CreatePieceForCurrentReinforcement();
                 if (newPiece == null) return; // Erroneous data.
                 var cohPiece = newPiece as CohPiece;
-                if (cohPiece != null && (cohPiece.Attack <= 0 && cohPiece.AttackVsArmor <= 0))
+                if (RnfList[ReinforcementIndex].ExactPiece != null || string.IsNullOrEmpty(RnfList[ReinforcementIndex].MasterName) ||
+                    (cohPiece != null && (cohPiece.Attack <= 0 && cohPiece.AttackVsArmor <= 0)))
                 {
                     limit = 1;
                 }
