@@ -351,7 +351,7 @@ namespace ZalteVan.Controllers.GameStates
 
                         if (newStrike != null)
                         {
-                            ar.StrikeList[i] = newStrike.Value;
+                            ar.StrikeList[j] = newStrike.Value;
                             i++;
                         }
                     }
@@ -587,6 +587,7 @@ namespace ZalteVan.Controllers.GameStates
             }
 
             // Decide which adjacent hexes to damage from 1 shell
+            var strikeResult = 0;
             foreach (var targetCoord in this.Context.HexMap.GetNeighborList(c, 1))
             {
                 switch (art.Type)
@@ -596,15 +597,17 @@ namespace ZalteVan.Controllers.GameStates
                         bool hitPull = this.GameScene.PieceManager.Any(x => x.MapPos == targetCoord);
                         var cohArtilleryAttacker = new CohArtilleryAttacker(Properties.Resources.TurnSetupState_DoArtilleryStrikes_Artillery, art.StrikeStrength, art.StrikeStrength / 2, art.PlayerName);
                         cohArtilleryAttacker.AttackLocation(gameTime, Context, 0, targetCoord, RandGen.GetRandom());
-                        return hitPull ? 1 : 2;  
+                        strikeResult = hitPull || strikeResult == 1 ? 1 : 2;
+                        break;
                     case ArtilleryType.Smoke:
                         this.Context.HexMap.SetProp(targetCoord, HexProperty.Types.Smoke2);
                         this.Context.HexMap.ClearProp(targetCoord, HexProperty.Types.Smoke1);
-                        return 2;
+                        strikeResult = 2;
+                        break;
                 }
             }
 
-            return 0;
+            return strikeResult;
         }
 
         public override void Draw(GameTime gameTime, GraphicsDevice device, QuakeCamera fpsCam, SpriteBatch spriteBatch, BillboardManagerManager billboardManagerManager, bool drawUnitTooltip)
