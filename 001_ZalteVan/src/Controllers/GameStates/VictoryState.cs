@@ -78,6 +78,7 @@ namespace ZalteVan.Controllers.GameStates
         private int HighScoresListStart;
 
         private int UnitListStartIndex;
+        private int UnitListRowCount;
 
         private float ReplayIndex;
         private Vector2 ReplayTopLeft;
@@ -468,7 +469,7 @@ namespace ZalteVan.Controllers.GameStates
                 scale);
             button.Command.AddExecutor(delegate
             {
-                HighScoresListStart = (int)MathHelper.Clamp(HighScoresListStart - HistoryListPageSize, 0.0f, GameScene.Scenario.CohPlayerScores.HistoryList.Count - HistoryListPageSize);
+                HighScoresListStart = (int)MathHelper.Clamp(HighScoresListStart - HistoryListPageSize, 0.0f, HighScoreCount() - HistoryListPageSize);
             });
 
             button = GameScene.Button4Manager.AddButton("Buttons\\PlayerInput\\ListBoxDown",
@@ -476,8 +477,14 @@ namespace ZalteVan.Controllers.GameStates
                 scale);
             button.Command.AddExecutor(delegate
             {
-                HighScoresListStart = (int)MathHelper.Clamp(HighScoresListStart + HistoryListPageSize, 0.0f, GameScene.Scenario.CohPlayerScores.HistoryList.Count - HistoryListPageSize);
+                HighScoresListStart = (int)MathHelper.Clamp(HighScoresListStart + HistoryListPageSize, 0.0f, HighScoreCount() - HistoryListPageSize);
             });
+        }
+
+        private int HighScoreCount()
+        {
+            var victories = VictoryManagerSerializer.GetHighScoreList(this.GameScene.Scenario.Name);
+            return victories == null ? 0 : victories.Count();
         }
 
         private void RefreshUnitListUpDownButtons(float scale,
@@ -489,7 +496,7 @@ namespace ZalteVan.Controllers.GameStates
             button.Command.AddExecutor(delegate
             {
                 UnitListStartIndex = (int)MathHelper.Clamp(UnitListStartIndex - UnitListPageSize, 
-                    0.0f, GameScene.Scenario.CohPlayerScores.HistoryList.Count - UnitListPageSize);
+                    0.0f, UnitListRowCount - UnitListPageSize);
             });
 
             button = GameScene.Button4Manager.AddButton("Buttons\\PlayerInput\\ListBoxDown",
@@ -498,7 +505,7 @@ namespace ZalteVan.Controllers.GameStates
             button.Command.AddExecutor(delegate
             {
                 UnitListStartIndex = (int)MathHelper.Clamp(UnitListStartIndex + UnitListPageSize, 
-                    0.0f, GameScene.Scenario.CohPlayerScores.HistoryList.Count - UnitListPageSize);
+                    0.0f, UnitListRowCount - UnitListPageSize);
             });
         }
 
@@ -696,9 +703,9 @@ namespace ZalteVan.Controllers.GameStates
                             }
 
                             a += BigRowSize;
-                            pieceAndPlayers.RemoveAll(x => x.Name == killer.KillingName);
                         }
 
+                        pieceAndPlayers.RemoveAll(x => x.Name == killer.KillingName);
                         index++;
                     }
                 }
@@ -723,6 +730,8 @@ namespace ZalteVan.Controllers.GameStates
 
                 index++;
             }
+
+            UnitListRowCount = index;
 
             spriteBatch.End();
         }
