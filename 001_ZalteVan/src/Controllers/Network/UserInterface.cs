@@ -434,7 +434,8 @@ namespace ZalteVan.Controllers.Network
             var coord = MapCoord.Parse(tokens[0], tokens[1]);
             if (PickSomethingStateHexPickingHandler == null)
                 MessageBox.Show(@"PickSomethingStateHexPickingHandler not set.");
-            PickSomethingStateHexPickingHandler(coord);
+            else
+                PickSomethingStateHexPickingHandler(coord);
         }
 
         [NetworkMethod]
@@ -444,7 +445,8 @@ namespace ZalteVan.Controllers.Network
             Piece piece = FindPiece(tokens[0]);
             if (PickSomethingStatePiecePickingHandler == null)
                 MessageBox.Show(@"PickSomethingStatePiecePickingHandler not set.");
-            PickSomethingStatePiecePickingHandler(piece);
+            else
+                PickSomethingStatePiecePickingHandler(piece);
         }
 
         [NetworkMethod]
