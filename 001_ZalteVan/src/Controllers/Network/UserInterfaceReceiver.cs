@@ -98,6 +98,10 @@ namespace ZalteVan.Controllers.Network {
             }
             catch (System.FormatException) {
             }
+            catch (IndexOutOfRangeException) {
+            }
+            catch (OverflowException) {
+            }
 
             tokenArguments = toks.ToArray();
 
