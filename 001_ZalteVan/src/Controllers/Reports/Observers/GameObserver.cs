@@ -106,8 +106,22 @@ namespace ZalteVan.Controllers.Reports.Observers
 
     private void UpdateNoWrap(string s, Color color)
     {
-      List.Add(new ColorString(s, color));
-      ReverseViewList.Insert(0, new ColorString(s, color));
+      lock (List)
+      {
+        List.Add(new ColorString(s, color));
+        while (List.Count > MaxListSize)
+        {
+          List.RemoveAt(0);
+        }
+      }
+      lock (ReverseViewList)
+      {
+        ReverseViewList.Add(new ColorString(s, color));
+        while (ReverseViewList.Count > MaxListSize)
+        {
+          ReverseViewList.RemoveAt(0);
+        }
+      }
     }
 
     protected virtual void sub_TextureSettingHandler(Texture2D texture)
