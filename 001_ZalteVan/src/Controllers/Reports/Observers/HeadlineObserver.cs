@@ -63,7 +63,10 @@ namespace ZalteVan.Controllers.Reports.Observers
         public override void Draw(GameTime gameTime, GraphicsDevice device, SpriteBatch batch)
         {
             if (List.Count == 0)
+            {
+                StartTime = null;
                 return;
+            }
 
             if (StartTime == null)
                 StartTime = new GameTime(gameTime.TotalRealTime, gameTime.ElapsedRealTime, gameTime.TotalGameTime, gameTime.ElapsedGameTime, false);
