@@ -69,9 +69,9 @@ namespace ZalteVan.Controllers
         public static float HeightAt(WorldCoord start, WorldCoord end, float maxHeight, float param)
         {
             WorldCoord actual = (end - start) * param + start;
-            float definiteDistance = (end - start).Length();
+            float definiteDistance = (float)System.Math.Sqrt((end.x - start.x) * (end.x - start.x) + (end.z - start.z) * (end.z - start.z));
             float currentDistance = (float)System.Math.Sqrt((actual.x - start.x) * (actual.x - start.x) + (actual.z - start.z) * (actual.z - start.z));
-            float controlParameter = currentDistance / definiteDistance;
+            float controlParameter = definiteDistance > 0 ? currentDistance / definiteDistance : param;
             param = 2 * System.Math.Abs(0.5f - controlParameter);
             float dif = maxHeight * param * param;
             float height = maxHeight - dif;
