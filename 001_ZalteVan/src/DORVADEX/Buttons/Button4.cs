@@ -292,7 +292,6 @@ namespace ZalteVan.DORVADEX.Buttons
                         if (!ValidButtonRect.IsEmpty && !ValidButtonRect.Contains((int)Position.X, (int)y))
                         {
                             y = Position.Y + Height * Scale;
-                            y += b.Height*b.Scale;
                             x += b.Width*b.Scale;
                         }
 
