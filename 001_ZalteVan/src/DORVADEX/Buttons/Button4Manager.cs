@@ -90,6 +90,7 @@ namespace ZalteVan.DORVADEX.Buttons
 
         public Button4 AddButton(Button4 btn, Vector2 position)
         {
+            btn.Position = position;
             btn.Initialize(Content);
             ButtonList.Add(btn);
             return btn;
