@@ -68,6 +68,7 @@ namespace ZalteVan.DORVADEX.Buttons
             StepSize = stepSize;
             GroupStepSize = groupStepSize;
             ButtonRegion = buttonRegion;
+            Layout = System.Math.Abs(stepSize.X) > System.Math.Abs(stepSize.Y) ? LayoutType.Horizontal : LayoutType.Vertical;
         }
 
         #endregion
