@@ -15,8 +15,14 @@ namespace ZalteVan.DORVADEX.Collections
 
             var dict = new Dictionary<T, int>();
             int c;
+            int nulls = 0;
             foreach (var item in a)
             {
+                if (item == null)
+                {
+                    nulls++;
+                    continue;
+                }
                 if (dict.TryGetValue(item, out c))
                 {
                     dict[item] = c + 1;
@@ -30,6 +36,11 @@ namespace ZalteVan.DORVADEX.Collections
             int d;
             foreach (var item in b)
             {
+                if (item == null)
+                {
+                    nulls--;
+                    continue;
+                }
                 if (dict.TryGetValue(item, out d))
                 {
                     if (d == 0)
@@ -47,7 +58,7 @@ namespace ZalteVan.DORVADEX.Collections
                 if (value != 0)
                     return false;
             }
-            return true;
+            return nulls == 0;
         }
 
         #endregion
