@@ -8,11 +8,17 @@ namespace ZalteVan.DORVADEX.Euclid {
       public void Consider(float x, float y) {
          if (MinX == null || x < (float)MinX) {
             MinX = x;
+         }
+
+         if (MinY == null || y < (float)MinY) {
             MinY = y;
          }
 
          if (MaxX == null || x > (float)MaxX) {
             MaxX = x;
+         }
+
+         if (MaxY == null || y > (float)MaxY) {
             MaxY = y;
          }
       }
