@@ -57,6 +57,7 @@ namespace ZalteVan.DORVADEX.Forms
             // Copied back even on Cancel, so callers must check the returned result before
             // trusting the value.
             value = textBox.Text;
+            form.Dispose();
             return dialogResult;
         }
     }
