@@ -117,9 +117,11 @@ namespace ZalteVan.DORVADEX.Noise
                 }
             }
 
-            var t = new Texture2D(device, RANDOM_SIZE, RANDOM_SIZE);
-            t.SetData(colors);
-            t.Save(filename, ImageFileFormat.Bmp);
+            using (var t = new Texture2D(device, RANDOM_SIZE, RANDOM_SIZE))
+            {
+                t.SetData(colors);
+                t.Save(filename, ImageFileFormat.Bmp);
+            }
         }
 
         private static float Fade(float t)
