@@ -68,7 +68,7 @@ namespace ZalteVan.DORVADEX.RandomNumbers
         /// </summary>
         public MersenneTwister(uint seed)
         {
-            this.mt[0] = seed & uint.MaxValue;      // set initial seed for mt[0]
+            this.mt[0] = (seed == 0 ? ~seed : seed) & uint.MaxValue;      // set initial seed for mt[0]; zero would keep the vector all zero
             this.mti = 1;                           // set number of bytes written in mt vector
             // Each word is the previous word times 69069, wrapping modulo 2^32, so the seed alone
             // fixes the whole vector.
@@ -233,7 +233,13 @@ namespace ZalteVan.DORVADEX.RandomNumbers
             }
 
             // For Next(3, 7) this adds 3 to Next(4), giving 3 to 6.
-            return Next(maxValue - minValue) + minValue;
+            long range = (long)maxValue - minValue;
+            if (range > int.MaxValue)
+            {
+                return (int)((long)(NextDouble() * range) + minValue);
+            }
+
+            return Next((int)range) + minValue;
         }
 
         /// <summary>
