@@ -201,7 +201,12 @@ namespace ZalteVan.DORVADEX.Script
                         ConstructorInfo constructorOnType = type.GetConstructor(Type.EmptyTypes);
                         if (constructorOnType != null && constructorOnType.IsPublic)
                         {
-                            constructorOnType.Invoke(null);
+                            IScriptType1 instance =
+                                constructorOnType.Invoke(null) as IScriptType1;
+                            if (instance != null)
+                            {
+                                MessageBox.Show(instance.RunScript(1));
+                            }
                         }
                     }
                 }
