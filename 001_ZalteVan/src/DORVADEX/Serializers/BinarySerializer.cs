@@ -7,21 +7,25 @@ namespace ZalteVan.DORVADEX.Serializers
     {
         public void Write(string filename, object obj)
         {
-            Stream stream = File.Open(filename, FileMode.Create);
-            var formatter = new BinaryFormatter();
-            formatter.Serialize(stream, obj);
-            stream.Close();
+            using (Stream stream = File.Open(filename, FileMode.Create))
+            {
+                var formatter = new BinaryFormatter();
+                formatter.Serialize(stream, obj);
+                stream.Close();
+            }
         }
 
         public T Read(string filename)
         {
             try
             {
-                Stream stream = File.Open(filename, FileMode.Open);
-                var formatter = new BinaryFormatter();
-                var container = formatter.Deserialize(stream) as T;
-                stream.Close();
-                return container;
+                using (Stream stream = File.Open(filename, FileMode.Open))
+                {
+                    var formatter = new BinaryFormatter();
+                    var container = formatter.Deserialize(stream) as T;
+                    stream.Close();
+                    return container;
+                }
             }
             catch( FileNotFoundException )
             {
