@@ -71,9 +71,7 @@ namespace ZalteVan.DORVADEX.Sorting
 
                 if (char.IsDigit(space1[0]) && char.IsDigit(space2[0]))
                 {
-                    int thisNumericChunk = int.Parse(thisChunk);
-                    int thatNumericChunk = int.Parse(thatChunk);
-                    result = thisNumericChunk.CompareTo(thatNumericChunk);
+                    result = CompareNumeric(thisChunk, thatChunk);
                 }
                 else
                 {
@@ -86,6 +84,17 @@ namespace ZalteVan.DORVADEX.Sorting
                 }
             }
             return (len1 - len2);
+        }
+
+        private static int CompareNumeric(string a, string b)
+        {
+            a = a.TrimEnd('\0').TrimStart('0');
+            b = b.TrimEnd('\0').TrimStart('0');
+            if (a.Length != b.Length)
+            {
+                return a.Length.CompareTo(b.Length);
+            }
+            return string.CompareOrdinal(a, b);
         }
     }
 }
