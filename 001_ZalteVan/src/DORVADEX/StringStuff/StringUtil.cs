@@ -47,23 +47,24 @@ namespace ZalteVan.DORVADEX.StringStuff
             ArrayList arrayList = new ArrayList();
 
             int i;
-            for (i = 0; i < expression.Length - 1; i++)
+            for (i = 0; i < expression.Length; i++)
             {
-                if (((qualifier != null) && (String.Compare(expression.Substring(i, qualifier.Length), qualifier, ignoreCase) == 0)))
+                if (((qualifier != null) && (String.Compare(expression, i, qualifier, 0, qualifier.Length, ignoreCase) == 0)))
                 {
                     insideQualifier = !insideQualifier;
                 }
                 else
                 {
-                    if ((((!insideQualifier) && (delimiter != null)) && (String.Compare(expression.Substring(i, delimiter.Length), delimiter, ignoreCase) == 0)))
+                    if ((((!insideQualifier) && (delimiter != null)) && (String.Compare(expression, i, delimiter, 0, delimiter.Length, ignoreCase) == 0)))
                     {
                         arrayList.Add(expression.Substring(startPos, i - startPos));
-                        startPos = i + 1;
+                        startPos = i + delimiter.Length;
+                        i = Math.Max(i, startPos - 1);
                     }
                 }
             }
 
-            if (startPos < expression.Length)
+            if (startPos < expression.Length || arrayList.Count > 0)
             {
                 arrayList.Add(expression.Substring(startPos, expression.Length - startPos));
             }
