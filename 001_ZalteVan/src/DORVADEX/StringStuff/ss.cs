@@ -86,7 +86,9 @@ namespace ZalteVan.DORVADEX.StringStuff
         {
             CanAddNewEntries = false;
             string stringTableFilename = String.Format("Data\\StringTable.{0}.xml", languageName);
-            using (FileStream fin = File.Open(stringTableFilename, FileMode.OpenOrCreate))
+            if (!File.Exists(stringTableFilename))
+                return;
+            using (FileStream fin = File.Open(stringTableFilename, FileMode.Open))
             {
                 var ser = new XmlSerializer(GetType());
                 var manager = ser.Deserialize(XmlReader.Create(fin, new XmlReaderSettings { XmlResolver = null })) as StringManager;
