@@ -25,7 +25,15 @@ namespace ZalteVan.DORVADEX.TCP
             {
                 return null;
             }
-            IPAddress ip = IPAddress.Parse(ipString);
+            finally
+            {
+                w.Dispose();
+            }
+            IPAddress ip;
+            if (!IPAddress.TryParse(ipString.Trim(), out ip))
+            {
+                return null;
+            }
             return ip;
         }
 
