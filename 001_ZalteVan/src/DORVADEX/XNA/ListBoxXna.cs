@@ -209,7 +209,7 @@ namespace ZalteVan.DORVADEX.XNA
                 if (input.MouseState.LeftButton == ButtonState.Pressed && input.MouseState.X > UpperLeft.X + LeftMargin && input.MouseState.X < LowerRight.X - 300)
                 {
                     var i = CurrentRow + (int)((input.MouseState.Y - GetStartY()) / RowHeight);
-                    if (i >= 0 && i < List.Count)
+                    if (i >= 0 && i < List.Count && i >= CurrentRow && i < CurrentRow + PageSizeInRows)
                     {
                         SelectedRow = i;
                     }
