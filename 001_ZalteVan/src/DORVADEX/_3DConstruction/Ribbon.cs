@@ -263,6 +263,8 @@ namespace ZalteVan.DORVADEX._3DConstruction
         public void Draw(GraphicsDevice device, GameTime gameTime, 
                          QuakeCamera fpsCam, Vector3 skyLightDirection)
         {
+            if (TrackVertices.Length < 3)
+                return;
             BasicEffect.World = Matrix.Identity;
             BasicEffect.View = fpsCam.ViewMatrix;
             BasicEffect.Projection = fpsCam.ProjectionMatrix;
