@@ -107,6 +107,10 @@ namespace ZalteVan.Editor
             {
                 return 0;
             }
+            catch (System.OverflowException)
+            {
+                return 0;
+            }
             
         }
 
