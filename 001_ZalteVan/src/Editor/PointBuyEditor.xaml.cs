@@ -106,13 +106,15 @@ namespace ZalteVan.Editor
 
 		private void CloseButton_Click(object sender, RoutedEventArgs e)
 		{
-			// Convert.ToInt32 throws FormatException on empty or non-numeric text, which ends the
-			// handler before Window.Close; the German total is written before the Russian text is
-			// parsed.
+			// Both totals are parsed before either is written; empty or non-numeric text leaves
+			// the dialog open with nothing changed.
+			int germanPoints, russianPoints;
+			if (!int.TryParse(GermanPointsTextBox.Text, out germanPoints) ||
+				!int.TryParse(RussianPointsTextBox.Text, out russianPoints)) return;
 			Scenario.DataForPlayer(PlayerName.Germans).PointsToSpend =
-				Convert.ToInt32(GermanPointsTextBox.Text);
+				germanPoints;
 			Scenario.DataForPlayer(PlayerName.Russians).PointsToSpend =
-				Convert.ToInt32(RussianPointsTextBox.Text);
+				russianPoints;
 			Window.Close();
 		}
 
