@@ -92,7 +92,8 @@ namespace ZalteVan.ModelSpace.AI
                         if (MapCoord.Dist(movingpiece.MapPos, otherpiece.MapPos) == 1f && !otherpiece.Hider.Hidden)
                         {
                             Directions dir = HexDir.CalcDir(movingpiece.MapPos, otherpiece.MapPos);
-                            if (Math.Abs((int) dir - movingpiece.Face) <= 1)
+                            int faceDiff = Math.Abs((int) dir - movingpiece.Face);
+                            if (faceDiff <= 1 || faceDiff >= 5)
                             {
                                 spotted = true;
                             }
