@@ -315,7 +315,11 @@ namespace ZalteVan.ModelSpace.AI
                 {
                     return false;
                 }
-                catch (AccessViolationException)
+                catch (UnauthorizedAccessException)
+                {
+                    return false;
+                }
+                catch (IOException)
                 {
                     return false;
                 }
