@@ -27,7 +27,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts
             float myDistToEnemy = GetPieceDistToEnemy(piece, Context.PieceManager);
 
             var awayfromenemy = from co in unoccterrain
-                                where enemycoords.Any(x => MapCoord.Dist(x, co) > myDistToEnemy)
+                                where enemycoords.Any() && enemycoords.All(x => MapCoord.Dist(x, co) > myDistToEnemy)
                                 select co;
 
             awayfromenemy = awayfromenemy.Except(avoidlist);
