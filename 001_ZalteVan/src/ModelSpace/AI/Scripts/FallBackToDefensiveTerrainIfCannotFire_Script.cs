@@ -31,9 +31,9 @@ namespace ZalteVan.ModelSpace.AI.Scripts
             if (piece.Mover.GetAPs() >= piece.Attacker.GetAttackCost())
                 return; // I can fire this turn, nothing need to be done
 
-            IEnumerable<int> rowIntList = Enumerable.Range((int)(piece.MapPos.U - 3), 12);
+            IEnumerable<int> rowIntList = Enumerable.Range((int)(piece.MapPos.U - NearbyRadius), 2 * NearbyRadius + 1);
 
-            IEnumerable<int> colIntList = Enumerable.Range((int)(piece.MapPos.V - 3), 12);
+            IEnumerable<int> colIntList = Enumerable.Range((int)(piece.MapPos.V - NearbyRadius), 2 * NearbyRadius + 1);
 
             //      get all the int pairs
             IEnumerable<Tuple<int,int>> rowColPairList = rowIntList.SelectMany((y) => colIntList, (x,y) => new Tuple<Int32,Int32>(x,y));
