@@ -25,18 +25,18 @@ namespace ZalteVan.ModelSpace.AI.Scripts
             if (HasCover(piece) && HasGoodTarget(piece))
                 return;
 
-            // The argument is ignored, so every U value is paired with the same four V values,
-            // from V−1 to V+2.
+            // The argument is ignored, so every U value is paired with the same five V values,
+            // from V−2 to V+2.
             Func<int, IEnumerable<int>> squareRange = (x) => Enumerable.Range(
-                (int)(piece.MapPos.V - 1),
-                4
+                (int)(piece.MapPos.V - NearbyRadius),
+                2 * NearbyRadius + 1
             );
 
-            // A 4×4 block from U−1 to U+2 by V−1 to V+2. For a piece at (5,5) that is U and V from
-            // 4 to 7; the distance test then keeps only hexes within 2.
+            // A 5×5 block from U−2 to U+2 by V−2 to V+2. For a piece at (5,5) that is U and V from
+            // 3 to 7; the distance test then keeps only hexes within 2.
             var coordTuples = Enumerable.Range(
-                (int)(piece.MapPos.U - 1),
-                4
+                (int)(piece.MapPos.U - NearbyRadius),
+                2 * NearbyRadius + 1
             )
             .SelectMany(
                 squareRange,
