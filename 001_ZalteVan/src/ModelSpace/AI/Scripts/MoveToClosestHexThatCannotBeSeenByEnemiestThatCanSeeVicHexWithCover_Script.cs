@@ -30,9 +30,9 @@ namespace ZalteVan.ModelSpace.AI.Scripts
                 return;
             } // if I already can see my enemy *and* am hidden, no scripts need to execute
 
-            IEnumerable<int> rowIntList = Enumerable.Range((int)(piece.MapPos.U - 3), 12);
+            IEnumerable<int> rowIntList = Enumerable.Range((int)(piece.MapPos.U - NearbyRadius), 2 * NearbyRadius + 1);
 
-            IEnumerable<int> colIntList = Enumerable.Range((int)(piece.MapPos.V - 3), 12);
+            IEnumerable<int> colIntList = Enumerable.Range((int)(piece.MapPos.V - NearbyRadius), 2 * NearbyRadius + 1);
 
             //      get all the int pairs
             IEnumerable<Tuple<int,int>> rowColPairList = rowIntList.SelectMany((y) => colIntList, (x,y) => new Tuple<Int32,Int32>(x,y));
@@ -54,8 +54,8 @@ namespace ZalteVan.ModelSpace.AI.Scripts
             //     Get the avoid list for a piece - make a unique List.
             IEnumerable<MapCoord> avoidList = GetAbsoluteAvoidList(piece);
 
-             //     Find all the hexes that can see an enemy - then subtract the avoid list.
-            IEnumerable<MapCoord> moveList =  nearbyHexes.Where(hex => enemyList.Any(x => Context.GameScene.LineOfSight.CanSee(Context, x, hex)))
+             //     Find all the hexes that no enemy can see - then subtract the avoid list.
+            IEnumerable<MapCoord> moveList =  nearbyHexes.Where(hex => !enemyList.Any(x => Context.GameScene.LineOfSight.CanSee(Context, x, hex)))
                                                        .Select(hex => new Tuple<MapCoord, int>(hex, 
                                                             GetVictoryHexList(Context.GameScene.Scenario).Sum(x => (Context.GameScene.LineOfSight.CanSee(Context, hex, x) ? 1 : 0)))) // find out how many of the victory hexes the person standing here would be able to see
                                                             .Where(a => a.Item2 > 0) // only keep the victory hexes which the observer could see one of those victory hexes
