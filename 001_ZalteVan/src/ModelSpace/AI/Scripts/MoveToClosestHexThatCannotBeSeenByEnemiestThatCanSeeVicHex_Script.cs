@@ -22,13 +22,13 @@ namespace ZalteVan.ModelSpace.AI.Scripts
 			{
 				return;
 			}
-			var rangeRange = Enumerable.Range((int)(piece.MapPos.U - 3), 12).SelectMany(x => Enumerable.Range((int)(piece.MapPos.V - 3), 12),(x, y) => new { x, y })
+			var rangeRange = Enumerable.Range((int)(piece.MapPos.U - NearbyRadius), 2 * NearbyRadius + 1).SelectMany(x => Enumerable.Range((int)(piece.MapPos.V - NearbyRadius), 2 * NearbyRadius + 1),(x, y) => new { x, y })
 				.Select(a => new { a, hex = new MapCoord((float)a.x, (float)a.y) })
 				.Where(a => Context.HexMap.IsWithinMapLimits(a.hex) && MapCoord.Dist(a.hex, piece.MapPos) <= NearbyRadius && Context.HexMap.GetTile(a.hex).GetMoveCost(piece) < CohConstants.InfiniteCost).Select(a => a.hex);
 			var enemyList = GetEnemyCoordList(Context.PieceManager, piece.TeamName);
 			IEnumerable<MapCoord> list = GetAbsoluteAvoidList(piece);
 
-			var possibleVictoryHexes = rangeRange.Where(hex => enemyList.Any(x => Context.GameScene.LineOfSight.CanSee(Context, x, hex))).Select(hex => new
+			var possibleVictoryHexes = rangeRange.Where(hex => !enemyList.Any(x => Context.GameScene.LineOfSight.CanSee(Context, x, hex))).Select(hex => new
 				{
 					hex,
 					count = GetVictoryHexList(Context.GameScene.Scenario).Sum(x => Context.GameScene.LineOfSight.CanSee(Context, hex, x) ? 1 : 0)
