@@ -332,8 +332,10 @@ namespace ZalteVan.ModelSpace.AI.Scripts
                 {
                     ICommand cmd = new PivotPieceAsAction_Command(piece, dir);
                     if (cmd.CanDo())
+                    {
                         ICommand.AddAi(cmd);
-                    return true;
+                        return true;
+                    }
                 }
             }
             return false;
