@@ -12,8 +12,8 @@ namespace ZalteVan.ModelSpace.AI.Scripts
       /// </summary>
       public override void Execute( Piece piece , ref bool isDone , ref bool happyHere )
          {
-         // If not damaged this one is not a candidate
-         if ( piece.Hp() >= piece.MaxHp() )
+         // If damaged this one is not a candidate
+         if ( piece.Hp() < piece.MaxHp() )
             {
             return;
             }
