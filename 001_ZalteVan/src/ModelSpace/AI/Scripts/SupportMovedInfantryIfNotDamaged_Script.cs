@@ -7,7 +7,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts
     {
         public override void Execute(Piece piece, ref bool isDone, ref bool happyHere)
         {
-            if (piece.Hp() < piece.MaxHp()) base.Execute(piece, ref isDone, ref happyHere);
+            if (piece.Hp() >= piece.MaxHp()) base.Execute(piece, ref isDone, ref happyHere);
         }
     }
 }
