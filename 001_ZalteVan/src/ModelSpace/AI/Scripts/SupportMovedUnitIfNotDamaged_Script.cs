@@ -4,7 +4,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts
     {
         public override void Execute(Pieces.Piece piece, ref bool isDone, ref bool happyHere)
         {
-            if (piece.Hp() >= piece.MaxHp())
+            if (piece.Hp() < piece.MaxHp())
                 return;
 
             base.Execute(piece, ref isDone, ref happyHere);
