@@ -6,7 +6,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts {
 		#region Overrides of SupportMovedVehicle_Script
 
 		public override void Execute(Piece piece, ref bool isDone, ref bool happyHere) {
-			if (piece.Hp() >= piece.MaxHp()) return;
+			if (piece.Hp() < piece.MaxHp()) return;
 			base.Execute(piece, ref isDone, ref happyHere);
 		}
 
