@@ -48,7 +48,7 @@ namespace ZalteVan.ModelSpace.Command {
             List<TexCoord> adds = new List<TexCoord>();
             foreach (TexCoord founder in water) {
               foreach (TexCoord tc in UnderWaterList) {
-                if (Vector2.DistanceSquared(founder,tc) <= sqrDist) {
+                if (Vector2.DistanceSquared(founder,tc) <= sqrDist && !adds.Contains(tc)) {
                   adds.Add(tc);
                 }
               }
@@ -93,7 +93,7 @@ namespace ZalteVan.ModelSpace.Command {
       MakingShore.Add(here);
       region.Remove(here);
       TexCoord next = region.SafeAggregate((agg,next2) =>
-        Vector2.DistanceSquared(here,next2) < Vector2.DistanceSquared(here,agg) && next2 == here ? next2 : agg);
+        Vector2.DistanceSquared(here,next2) < Vector2.DistanceSquared(here,agg) ? next2 : agg);
       if (!next.IsEmpty()) {
         MakeRibbon(next,region);
       }
