@@ -58,8 +58,8 @@ namespace ZalteVan.ModelSpace.Command {
 					var random = new Random();
 					var noise = new PerlinNoise(random.Next());
 
-					for (float timesz = 0; timesz > -scene.Terrain.GetTextureWidth(); timesz -= step) {
-						for (float timesx = 0; timesx < scene.Terrain.GetTextureHeight(); timesx += step) {
+					for (float timesz = 0; timesz > -scene.Terrain.GetTextureHeight(); timesz -= step) {
+						for (float timesx = 0; timesx < scene.Terrain.GetTextureWidth(); timesx += step) {
 							var texCoord = (WorldCoord) new TexCoord(timesx, -timesz);
 							if (!scene.HexMap.IsWithinMapLimits((MapCoord) texCoord)) continue;
 
@@ -134,9 +134,9 @@ namespace ZalteVan.ModelSpace.Command {
 								placer.Place(distortedWorldCoord,
 								             new MapViewAssociation(mapCoord, null, null));
 								if (nudgeZ <= 0
-								    && nudgeZ > -scene.Terrain.GetTextureWidth()
+								    && nudgeZ > -scene.Terrain.GetTextureHeight()
 								    && nudgeX >= 0
-								    && nudgeX < scene.Terrain.GetTextureHeight()) {
+								    && nudgeX < scene.Terrain.GetTextureWidth()) {
 									image[(int) nudgeX + -((int) nudgeZ)*scene.Terrain.GetTextureWidth()] = color;
 								}
 							}
