@@ -24,6 +24,7 @@ namespace ZalteVan.ModelSpace.Command
                                              new ScriptListForPiece(piece.UnitName, piece.TeamName);
                             AIEditor editor = new AIEditor(piece, scriptList, aIScriptFilenamesAssignedToFunctionKeysManager);
                             editor.ShowDialog();
+                            editor.Dispose();
                             piece.ScriptList = scriptList.List.Count > 0 ? scriptList : null;
                             Context.GameScene.ZalteVan.SuspendUpdate = false;
                         }
@@ -32,6 +33,7 @@ namespace ZalteVan.ModelSpace.Command
                             Context.GameScene.ZalteVan.SuspendUpdate = true;
                             AIEditor editor = new AIEditor(null, null, aIScriptFilenamesAssignedToFunctionKeysManager);
                             editor.ShowDialog();
+                            editor.Dispose();
                             Context.GameScene.ZalteVan.SuspendUpdate = false;
                         }
                     });
