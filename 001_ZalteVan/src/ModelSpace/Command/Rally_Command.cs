@@ -102,6 +102,7 @@ namespace ZalteVan.ModelSpace.Command
                             int terrain = CohAttacker.GetTotalDefenseModf(Context.HexMap, pc.MapPos)>0?1:0;
                             roll2 += terrain;
                             int qualityMod = cPiece.RallyBonus;
+                            roll2 += qualityMod;
                             var bonusDesc = "";
                             if (capsBonus > 0) bonusDesc += String.Format(Properties.Resources.Rally_Command_Rally_Command____0__CAPS_Bonus, capsBonus);
                             if (stackingBonus > 0) bonusDesc += String.Format(Properties.Resources.Rally_Command_Rally_Command____0__Friendly_Units, stackingBonus);
