@@ -19,10 +19,10 @@ namespace ZalteVan.ModelSpace.Command
 
 			Executor = new Invoker(() =>
 				{
-					amt = Math.Min(amt, Context.NextRollBonus);
-					Context.Caps += amt;
-					Context.SisterCaps += amt;
-					Context.NextRollBonus -= amt;
+					int take = Math.Min(amt, Context.NextRollBonus);
+					Context.Caps += take;
+					Context.SisterCaps += take;
+					Context.NextRollBonus -= take;
 				}
 				);
 		}
