@@ -12,10 +12,18 @@ namespace ZalteVan.ModelSpace.Command
             Executor = new Invoker(() =>
             {
                 Context.GameScene.ZalteVan.SuspendUpdate = true;
-                var f = new ShrubCreator(Context.GameScene.GameWorld.BillboardManagerManager, context, shrubPlacerList.ToArray());
-                f.ShowDialog();
-                OutputShrubPlacerList = f.OutputPlacerList;
-                Context.GameScene.ZalteVan.SuspendUpdate = false;
+                try
+                {
+                    using (var f = new ShrubCreator(Context.GameScene.GameWorld.BillboardManagerManager, context, shrubPlacerList.ToArray()))
+                    {
+                        f.ShowDialog();
+                        OutputShrubPlacerList = f.OutputPlacerList;
+                    }
+                }
+                finally
+                {
+                    Context.GameScene.ZalteVan.SuspendUpdate = false;
+                }
             });
         }
     }
