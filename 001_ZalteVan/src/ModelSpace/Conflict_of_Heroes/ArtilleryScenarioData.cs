@@ -41,7 +41,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes{
 		public string Description{
 			get{
 				return string.Format(
-					"{0}\\t{1}\\t{2}\\t{3}\\t{4}\\t{5}",
+					"{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
 					PlanForTurn, NumberOfStrikes, StrikeStrength, CanSmoke, CanAttack, ChanceOfDelay);
 			}
 		}
