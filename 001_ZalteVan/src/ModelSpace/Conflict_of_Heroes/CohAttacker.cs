@@ -67,8 +67,8 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 		
 		public override double CalcPower() {
 			double Att = (ThisPiece.Attack + ThisPiece.AttackVsArmor) / 2;
-			double Def = ThisPiece.FrontDefense + (ThisPiece.FrontDefenseIsArmored != 0 ? 3 : 0) + 
-                    ThisPiece.FlankDefense + (ThisPiece.FlankDefenseIsArmored != 0 ? 2 : 0) / 2;
+			double Def = (ThisPiece.FrontDefense + (ThisPiece.FrontDefenseIsArmored != 0 ? 3 : 0) + 
+                    ThisPiece.FlankDefense + (ThisPiece.FlankDefenseIsArmored != 0 ? 2 : 0)) / 2;
 			double FireQty = 12.0 / ThisPiece.FireCost;
 			double val = Att * 3 * FireQty + Def;
 			return val;
@@ -76,8 +76,8 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 
 		public override double CalcPowerToDefenseRatio() {
 			double Att = (ThisPiece.Attack + ThisPiece.AttackVsArmor) / 2;
-			double Def = ThisPiece.FrontDefense + (ThisPiece.FrontDefenseIsArmored != 0 ? 3 : 0) +
-							ThisPiece.FlankDefense + (ThisPiece.FlankDefenseIsArmored != 0 ? 2 : 0) / 2;
+			double Def = (ThisPiece.FrontDefense + (ThisPiece.FrontDefenseIsArmored != 0 ? 3 : 0) +
+							ThisPiece.FlankDefense + (ThisPiece.FlankDefenseIsArmored != 0 ? 2 : 0)) / 2;
 			double FireQty = 12.0 / ThisPiece.FireCost;
 			double val = Att * FireQty / Def;
 			return val;
@@ -418,7 +418,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 						if(defender.GetDamage().FlankDefense != 0 ||
 							defender.GetDamage().FlankDefenseIsArmored != 0 ||
 							defender.GetDamage().FrontDefense != 0 ||
-							defender.GetDamage().FlankDefenseIsArmored != 0) {
+							defender.GetDamage().FrontDefenseIsArmored != 0) {
 
 						 	defender.HiddenDamage = false;
 						 	CombatSubject.Report(string.Format(Properties.Resources.CohAttacker_AttackPiece__0__damage_is_revealed___1_
@@ -699,7 +699,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 				}
 			}
 
-			if(targetPiece.MovedUncautiously && context.GameScene.OptionManager.CautiousMovementRule && terrainModf <= 0 && !targetPiece.Carrier.IsCarried() && vehicleBonus <= 0) {
+			if(targetPiece.MovedUncautiously && context.GameScene.OptionManager.CautiousMovementRule && terrainModf <= 0 && !targetPiece.Carrier.IsCarried() && vehicleBonus == 0) {
 				att++;
 				if(modfDescription != null)
 					modfDescription += Properties.Resources.CohAttacker_GetAttackStats__1_Moved_Recklessly__;
