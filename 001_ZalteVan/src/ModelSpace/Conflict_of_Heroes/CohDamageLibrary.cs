@@ -199,8 +199,15 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
             // FileMode.Open throws if the file is missing; nothing here falls back to
             // CreateLibraryTemplateFile.
             var fs = new FileStream("Data\\DamageLibrary.xml", FileMode.Open);
-            var temp = (CohDamageLibrary) xs.Deserialize(fs);
-            fs.Close();
+            CohDamageLibrary temp;
+            try
+            {
+                temp = (CohDamageLibrary) xs.Deserialize(fs);
+            }
+            finally
+            {
+                fs.Close();
+            }
 
             // Replaces the list references, so lists fetched from this library before the call
             // still hold the old entries.
