@@ -69,7 +69,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
                     string.Format(
                         "{0}: {1}",
                         ex.Message,
-                        ex.InnerException.Message
+                        ex.InnerException != null ? ex.InnerException.Message : string.Empty
                     )
                 );
                 return null;
