@@ -24,6 +24,9 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
         void HexMapModifyingPropertyHandler(MapCoord coord, HexProperty prop, 
             HexProperty.Types type, Players.PlayerName? playerViewLimitation, 
                           Players.TeamName? teamViewLimitation) {
+            if (!coord.Equals(ThisPiece.MapPos)) {
+                return;
+            }
             if (ThisPiece.InBunker && !prop[HexProperty.Types.Bunker].Exists() &&
                                      !prop[HexProperty.Types.HvBunker].Exists() &&
                                      !prop[HexProperty.Types.WoodBunker].Exists()) {
@@ -39,6 +42,9 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
         }
 
         void HexMapClearingPropertyHandler(MapCoord coord, IHexMap map) {
+            if (!coord.Equals(ThisPiece.MapPos)) {
+                return;
+            }
             HexProperty prop = map.GetProp(coord);
             if (ThisPiece.InBunker && !prop[HexProperty.Types.Bunker].Exists() &&
                                      !prop[HexProperty.Types.HvBunker].Exists() &&
