@@ -71,6 +71,10 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
         public void AddTeam(TeamName name)
         {
             TotalScoreList.Add(new TeamAndValue(name, 0));
+            HexScoreList.Add(new TeamAndValue(name, 0));
+            KillScoreList.Add(new TeamAndValue(name, 0));
+            SpecialScoreList.Add(new TeamAndValue(name, 0));
+            CapsScoreList.Add(new TeamAndValue(name, 0));
         }
 
         public int GetScore(TeamName teamName)
@@ -274,7 +278,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
                 // owningTeamName holds the current owner of vichex
                 TeamName owningTeamName = VictoryOwnerList[index].OwnerTeamName;
 
-                int count = pieceManager.PieceList.Where(p => p.MapPos == vicHex.Coord && p.TeamName == owningTeamName && (vicHex.UnitMasterNamesThatCanScoreList == null || vicHex.UnitMasterNamesThatCanScoreList.Contains(p.MasterName))).Count();
+                int count = pieceManager.PieceList.Where(p => p.MapPos == vicHex.Coord && p.TeamName == owningTeamName && (vicHex.UnitMasterNamesThatCanScoreList == null || vicHex.UnitMasterNamesThatCanScoreList.Count == 0 || vicHex.UnitMasterNamesThatCanScoreList.Contains(p.MasterName))).Count();
                 if (count == 0)
                 {
                     var occEnum = playerManager.TeamNames.Select(teamName => new { teamName = teamName, count = pieceManager.PieceList.Where(p => p.MapPos == vicHex.Coord && teamName == p.TeamName).Select(p => teamName).Count() })
