@@ -57,7 +57,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes {
 				return serializer.Deserialize( stream ) as CohTank;
 			}
 			catch( Exception e ) {
-				MessageBox.Show( string.Format( "{0}: {1}", e.Message, e.InnerException.Message ) );
+				MessageBox.Show( string.Format( "{0}: {1}", e.Message, e.InnerException != null ? e.InnerException.Message : string.Empty ) );
 				return null;
 			}
 		}
