@@ -189,7 +189,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
             // addd cost of any walls
             // walls block movement both ways, so a tank leaving a wall hex must pay the price
             HexDir wall = map.GetWall(fromHex);
-            Directions sideOut = HexDir.CalcDir(toHex, fromHex);
+            Directions sideOut = HexDir.CalcDir(fromHex, toHex);
             if (wall.HasDir(sideOut))
             {
                 cost += GetAPCostToCrossAWall();
