@@ -82,7 +82,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
 
         public int GetValue(TeamName teamName, int turn)
         {
-            if (!TurnsScored.Contains(turn))
+            if (!DoesScoreOnTurn(turn))
                 return 0;
             return TeamValuesList.Where(x => x.TeamName == teamName).Sum(x => x.Value);
         }
@@ -156,17 +156,17 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
         /// </summary>
         public int GetValueOnOrAfterTurn(int turn)
         {
-            return (!TurnsScored.Any(x => x >= turn)) ? 0 :
+            return (TurnsScored.Any() && !TurnsScored.Any(x => x >= turn)) ? 0 :
                 TeamValuesList.Sum(x => x.Value);
         }
         public int GetValueOnOrAfterTurn(TeamName teamName, int turn)
         {
-            return (!TurnsScored.Any(x => x >= turn)) ? 0 :
+            return (TurnsScored.Any() && !TurnsScored.Any(x => x >= turn)) ? 0 :
                 TeamValuesList.Where(x => x.TeamName == teamName).Sum(x => x.Value);
         }
         public int GetValueOnOrAfterTurnToEnemy(TeamName teamName, int turn)
         {
-            return (!TurnsScored.Any(x => x >= turn)) ? 0 :
+            return (TurnsScored.Any() && !TurnsScored.Any(x => x >= turn)) ? 0 :
                 TeamValuesList.Where(x => x.TeamName != teamName).Sum(x => x.Value);
         }
     }
