@@ -56,7 +56,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
                     SwitchOrderMode(Type.Normal);
                     break;
                 case Type.CAP:
-                    context.Caps -= Math.Min(cost, cost - CapModeMaxCost);
+                    context.Caps -= Math.Max(0, cost - CapModeMaxCost);
                     CapModeMaxCost = Math.Max(cost, CapModeMaxCost);
                     context.GetPlayerContext(context.ActivePlayer).Sister.Caps = context.Caps;
                     // For bonus move, order mode stays the same.
@@ -144,7 +144,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
                     SwitchOrderMode(Type.Normal);
                     break;
                 case Type.CAP:
-                    context.Caps -= Math.Min(cost, cost - CapModeMaxCost);
+                    context.Caps -= Math.Max(0, cost - CapModeMaxCost);
                     CapModeMaxCost = Math.Max(cost, CapModeMaxCost);
                     context.GetPlayerContext(context.ActivePlayer).Sister.Caps = context.Caps;
                     context.ClearActivePieces();
@@ -190,7 +190,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
                     }
                     return true;
                 case Type.CAP:
-                    return (context.Caps >= Math.Min(cost, cost - CapModeMaxCost));
+                    return (context.Caps >= Math.Max(0, cost - CapModeMaxCost));
                 case Type.SpendCard:
                     return true;
                 default:
@@ -209,7 +209,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
                         return false;
                     return true;
                 case Type.CAP:
-                    return (context.Caps >= Math.Min(cost, cost - CapModeMaxCost));
+                    return (context.Caps >= Math.Max(0, cost - CapModeMaxCost));
                 case Type.SpendCard:
                     return true;
                 default:
