@@ -91,7 +91,7 @@ namespace ZalteVan.ModelSpace.Map
 
         string IMapTile.GetTooltip()
         {
-            return Resources.ForestTile_GetTooltip_Woods__Heavy_____2_Defense__Foot__1_AP__Wheeled_N_A__Tracked__2_AP;
+            return Name + ": +0 Defense, Foot 1 AP, Wheeled 1 AP, Tracked 1 AP";
         }
 
         string IMapTile.GetDecalName( MapCoord coord, IHexMap map )
