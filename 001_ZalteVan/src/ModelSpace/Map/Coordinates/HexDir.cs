@@ -199,7 +199,8 @@ namespace ZalteVan.ModelSpace.Map.Coordinates
             }
             set
             {
-                Dir |= (1 << (int)d);
+                if (value) Dir |= (1 << (int)d);
+                else Dir &= ~(1 << (int)d);
             }
         }
 
