@@ -68,7 +68,7 @@ namespace ZalteVan.ModelSpace.Map
         cut += downToUp;
       }
 
-      cut = new Vector2(wcCenter.x - downToUp.X * 5, wcCenter.z - downToUp.Y * 5);
+      cut = new Vector2(wcCenter.x - downToUp.X * 5 - leftToRight.X, wcCenter.z - downToUp.Y * 5 - leftToRight.Y);
       for (int row = 0; row < 10; row++)
       {
         v1 = cut;
