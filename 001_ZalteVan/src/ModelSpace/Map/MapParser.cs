@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.Controllers.Reports;
@@ -198,6 +199,8 @@ namespace ZalteVan.ModelSpace.Map
                 Terrain.SetHeight(u, v, height);
             }
 
+            Input.Dispose();
+
             Terrain.HeightBlur(1);
             Terrain.HeightBlur(1);
 
@@ -210,7 +213,7 @@ namespace ZalteVan.ModelSpace.Map
             ParserSubject.Report(Resources.MapParser_Parse_Saving_Output_Height_Map);
 
             string heightMapName = InputTextureName.Replace("_input", "_height");
-            heightMapName = heightMapName.Replace(".jpg", ".bmp");
+            heightMapName = Regex.Replace(heightMapName, @"\.jpg", ".bmp", RegexOptions.IgnoreCase);
             Terrain.SaveHeightMap(heightMapName);
 
             if (growingRect.MinX != null && growingRect.MinY != null)
