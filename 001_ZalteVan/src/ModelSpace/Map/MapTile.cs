@@ -492,7 +492,7 @@ namespace ZalteVan.ModelSpace.Map
         {
             number = 15;
             scale = ((FluffyRandGen.NextFloat() + FluffyRandGen.NextFloat() + FluffyRandGen.NextFloat()) * 0.33f ) * 0.05f;
-            tint = new Color((float)(FluffyRandGen.Next(155) + 100), (float)(FluffyRandGen.Next(155) + 100), (float)(FluffyRandGen.Next(25) + 230));
+            tint = new Color((byte)(FluffyRandGen.Next(155) + 100), (byte)(FluffyRandGen.Next(155) + 100), (byte)(FluffyRandGen.Next(25) + 230));
         }
 
         bool IMapTile.SetInParser()
@@ -603,7 +603,7 @@ namespace ZalteVan.ModelSpace.Map
             }
 
             // Go back to the Center of Map
-            unitIncrements = new Vector2(wcCenter.x - unitDistanceBeforeIncrement.X * 5, wcCenter.z - (unitDistanceBeforeIncrement.Y * 5));
+            unitIncrements = new Vector2(wcCenter.x - unitDistanceBeforeIncrement.X * 5 - unitDistance.X, wcCenter.z - (unitDistanceBeforeIncrement.Y * 5) - unitDistance.Y);
             // The distance to move up the grid
             for (int v = 0; v < 10; v++)
             {
