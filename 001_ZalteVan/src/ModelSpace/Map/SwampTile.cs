@@ -28,11 +28,11 @@ namespace ZalteVan.ModelSpace.Map
             switch (piece.Mover.GetTerrainMoveType())
             {
                 case TerrainMoveType.InfantryTerrain:
-                    return 0;
-                case TerrainMoveType.WheelTerrain:
                     return 2;
+                case TerrainMoveType.WheelTerrain:
+                    return CohConstants.InfiniteCost;
                 case TerrainMoveType.TankTerrain:
-                    return 1;
+                    return 2;
                 default:
                     return 1;
             }
@@ -109,9 +109,9 @@ namespace ZalteVan.ModelSpace.Map
                      FluffyRandGen.NextFloat() * 0.33f +
                      FluffyRandGen.NextFloat() * 0.33f) * 0.05f;
 
-            tint = new Color(FluffyRandGen.Next(155) + 100,
-                             FluffyRandGen.Next(155) + 100,
-                             FluffyRandGen.Next(25) + 230);
+            tint = new Color((byte)(FluffyRandGen.Next(155) + 100),
+                             (byte)(FluffyRandGen.Next(155) + 100),
+                             (byte)(FluffyRandGen.Next(25) + 230));
         }
 
         IEnumerable<WorldCoord> IMapTile.GetInstancedSceneryCoordinates(IHexMap map, WorldCoord center)
