@@ -548,6 +548,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Matrix View { get; set; } = Matrix.Identity;
 		public Matrix Projection { get; set; } = Matrix.Identity;
 		public bool TextureEnabled { get; set; }
+		public bool LightingEnabled { get; set; }
 		public bool VertexColorEnabled { get; set; }
 		public Texture2D Texture { get; set; }
 		public float Alpha { get; set; } = 1;
@@ -559,7 +560,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public BasicDirectionalLight DirectionalLight0 { get; } = new BasicDirectionalLight();
 		public BasicDirectionalLight DirectionalLight1 { get; } = new BasicDirectionalLight();
 		public BasicDirectionalLight DirectionalLight2 { get; } = new BasicDirectionalLight();
-		public void EnableDefaultLighting() => DirectionalLight0.Enabled = DirectionalLight1.Enabled = DirectionalLight2.Enabled = true;
+		public void EnableDefaultLighting() => LightingEnabled = DirectionalLight0.Enabled = DirectionalLight1.Enabled = DirectionalLight2.Enabled = true;
 	}
 
 	public sealed class ModelBone

@@ -176,7 +176,7 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
             BasicEffect.Projection = projectionMatrix;
             BasicEffect.Texture = Texture;
             BasicEffect.TextureEnabled = true;
-            BasicEffect.EnableDefaultLighting();
+            BasicEffect.LightingEnabled = false;
             Vector3 light = new Vector3(1.0f, -1.0f, 1.0f);
             light.Normalize();
             BasicEffect.DirectionalLight0.Direction = light;
