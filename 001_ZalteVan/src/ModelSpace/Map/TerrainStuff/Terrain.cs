@@ -608,7 +608,7 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
         }
         public void HeightBlur(int kernel)
         {
-            float[,] tempData = new float[HeightMapWidth, HeightMapHeight];
+            float[,] tempData = (float[,])HeightData.Clone();
             for (int x = kernel; x < HeightMapWidth - kernel; x++)
             {
                 for (int z = kernel; z < HeightMapHeight - kernel; z++)
@@ -641,6 +641,7 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
             }
             texture.SetData(colors);
             texture.Save(filename, ImageFileFormat.Bmp);
+            texture.Dispose();
         }
 
         private void LoadHeightData(Texture2D heightMap)
@@ -708,22 +709,22 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
 
             TerrainVertexDeclaration = new VertexDeclaration(Device, VertexPositionNormalTexture.VertexElements);
 
-            int x = HeightMapWidth / 16;
-            int y = HeightMapHeight / 16;
+            int x = (HeightMapWidth + 14) / 16;
+            int y = (HeightMapHeight + 14) / 16;
 
             SubGrids = new SubGrid[x, y];
 
             int i = 0;
-            for (int a = 0; a < HeightMapWidth; a += 16)
+            for (int a = 0; a < HeightMapWidth - 1; a += 16)
             {
                 int j = 0;
-                for (int b = 0; b < HeightMapHeight; b += 16)
+                for (int b = 0; b < HeightMapHeight - 1; b += 16)
                 {
                     SubGrids[i, j] = new SubGrid(Device,
                                                  a,
                                                  b,
-                                                 a + 16 + 1 > HeightMapWidth ? 16 : 17,
-                                                 b + 16 + 1 > HeightMapHeight ? 16 : 17,
+                                                 a + 16 + 1 > HeightMapWidth ? HeightMapWidth - a : 17,
+                                                 b + 16 + 1 > HeightMapHeight ? HeightMapHeight - b : 17,
                                                  HeightData,
                                                  terrainVertices2D,
                                                  TerrainVertexDeclaration);
@@ -1129,7 +1130,7 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
             WaterEffect.Parameters["xWindForce2"].SetValue(WaterProperty.WindForce2);
             WaterEffect.Parameters["xWindDirection"].SetValue(WaterProperty.WindDirection);
             WaterEffect.Parameters["xWindDirection2"].SetValue(Vector3
-                .Transform(WaterProperty.WindDirection, new Quaternion(new Vector3(0, 1, 0), 1.57f / 3)));
+                .Transform(WaterProperty.WindDirection, Quaternion.CreateFromAxisAngle(new Vector3(0, 1, 0), 1.57f / 3)));
             WaterEffect.Parameters["xLightDirection"].SetValue(new Vector3(0f, -1f, -1f));
             WaterEffect.Parameters["xWaterDullness"].SetValue(WaterProperty.Dullness);
             WaterEffect.Parameters["xWaterColor"].SetValue(new Vector4(WaterProperty.WaterColor.R,
@@ -2098,7 +2099,7 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
                 // Setup alpha blending as we will need this for shadows
                 graphicsDevice.RenderState.AlphaBlendEnable = true;
                 graphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                graphicsDevice.RenderState.DestinationBlend = Blend.BothInverseSourceAlpha;
+                graphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
             }
 
             public void DrawShadows(Model model, Matrix projection, Matrix view, Matrix worldMatrix)
