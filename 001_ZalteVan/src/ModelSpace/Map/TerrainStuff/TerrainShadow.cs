@@ -163,6 +163,8 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
 
             tex.SetData<Color>(data);
 
+            if (shadowMap != null)
+                shadowMap.Dispose();
             shadowMap = tex;
 #if (!XBOX360)
 
@@ -175,7 +177,7 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
                 try
                 {
                     
-                    shadowMap.Save(Environment.CurrentDirectory + filename, ImageFileFormat.Png);
+                    shadowMap.Save(folder + filename, ImageFileFormat.Png);
                     
                 }
                 catch (Exception exception)
