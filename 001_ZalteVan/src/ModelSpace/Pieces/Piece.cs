@@ -717,9 +717,9 @@ public class Piece : IncludePiece, IPrototype<Piece>, IFlavorPieceParent, ISpace
    public static void WriteXml(Piece obj, string path)
    {
       //Write the piece as individual file
-      string pieceFile = obj.MasterName + ".xml";
+      string pieceFile = string.Format("{0}\\{1}.xml", path, obj.MasterName);
 
-      FileStream fs = System.IO.File.Open(pieceFile, FileMode.Create);
+      using FileStream fs = System.IO.File.Open(pieceFile, FileMode.Create);
 
       XmlSerializer xmls = new XmlSerializer(obj.GetType());
 
@@ -750,7 +750,7 @@ public class Piece : IncludePiece, IPrototype<Piece>, IFlavorPieceParent, ISpace
       {
          string pieceFile = string.Format("{0}\\{1}.xml", path, obj.MasterName);
 
-         FileStream fs = System.IO.File.Open(pieceFile, FileMode.OpenOrCreate);
+         using FileStream fs = System.IO.File.Open(pieceFile, FileMode.Open);
 
          XmlSerializer xmls = new XmlSerializer(temp.GetType());
 
