@@ -77,6 +77,14 @@ namespace ZalteVan.ModelSpace.Pieces
         public string GetRandomDecalNotSlogan(string playerName, bool side, bool top)
         {
             string result;
+            if (!this.DecalDict.Keys.Any(d => (playerName == null || d.Contains(playerName))
+                && (side == false || !d.Contains("Top"))
+                && (top == false || !d.Contains("Side"))
+                && !d.Contains("Slogan")))
+            {
+                return null;
+            }
+
             do
             {
                 result = this.GetRandomDecal(playerName, side, top);
