@@ -47,13 +47,13 @@ namespace ZalteVan.ModelSpace.Pieces
             FluffyRandGen.Seed(seed);
             string bdecal = _decalManager.GetRandomDecalNotSlogan(playerName, false, false);
             string tdecal =  _decalManager.GetRandomDecal(playerName, false, false);
-            bool tIsSlogan = tdecal.Contains("Slogan");
+            bool tIsSlogan = tdecal != null && tdecal.Contains("Slogan");
             string tSide =  SloganLocationList.GetSingleRandom<string>(FluffyRandGen.GetRandom());
             int num = 0;
             // create number
             string tempUnit = unitName.Trim();
             int pound = tempUnit.LastIndexOfAny(new char[] { '#' });
-            if (pound > 0)
+            if (pound >= 0)
             {
                 tempUnit = tempUnit.Substring(pound);
                 Match match = Regex.Match(tempUnit, "[-+]?[0-9]*\\.?[0-9]+");
