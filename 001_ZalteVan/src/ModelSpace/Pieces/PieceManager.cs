@@ -421,7 +421,13 @@ namespace ZalteVan.ModelSpace.Pieces
 				if (DrawKills)
 				{
 					screenPosition = device.Viewport.Project(Vector3.Zero, fpsCam.ProjectionMatrix, fpsCam.ViewMatrix, Matrix.CreateTranslation(pc.WorldPos + TagOffset));
-					string killMsg = string.Format(Resources.PieceManager_DrawAps_Kills___0_, KillDict[pc].ToString(CultureInfo.InvariantCulture));
+					int kills;
+					if (!KillDict.TryGetValue(pc, out kills))
+					{
+						kills = CombatStats.Instance.GetKillData().Count(kd => kd.KillingName == pc.UnitName);
+						KillDict[pc] = kills;
+					}
+					string killMsg = string.Format(Resources.PieceManager_DrawAps_Kills___0_, kills.ToString(CultureInfo.InvariantCulture));
 					stringScreenPosition.X = screenPosition.X;
 					stringScreenPosition.Y = screenPosition.Y;
 					textSize = FontManager.SmallSimple.MeasureString(killMsg) * 0.5f;
