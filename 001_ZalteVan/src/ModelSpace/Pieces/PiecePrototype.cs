@@ -255,7 +255,11 @@ public static class PiecePrototype {
         LoadModels(p2);
       }
       string mug2 = ((p2.IsSosPiece) ? @"Data\UnitDecals\SOS_Chits\{0}.png" : @"Data\UnitDecals\Chits\{0}.png");
-      p2.LoadMugshot(null, Device, mug2);
+      string mugshotoption = ((p2.IsSosPiece) ? @"Data\SOS_Units\{0}\{0}_Mugshot.png" : @"Data\Units\{0}\{0}_Mugshot.png");
+      if (OptionManager.Instance.IsUsing2DCounters()) {
+        mugshotoption = mug2;
+      }
+      p2.LoadMugshot(null, Device, mugshotoption);
       p2.LoadChitImage(null, Device, mug2);
       return p2;
     }
