@@ -61,6 +61,8 @@ namespace ZalteVan.ModelSpace.Scenarios
         private Vector3 m_SkyLightDirection;
         private WaterProperty m_WaterProperty = new WaterProperty();
 
+        private static Scenario s_RegionHandlerOwner;
+
         public Scenario()
         {
             GermanOfficerTextureName = "GermanOfficer001.png";
@@ -257,6 +259,12 @@ namespace ZalteVan.ModelSpace.Scenarios
                 PlayerCardsForTurnList = new List<PlayerCardsForTurn>();
             }
 
+            if (s_RegionHandlerOwner != null)
+            {
+                HexRegionDescription.GetReferencedRegionHandler -=
+                    s_RegionHandlerOwner.HexRegionDescription_GetReferencedRegionHandler;
+            }
+            s_RegionHandlerOwner = this;
             HexRegionDescription.GetReferencedRegionHandler +=
                 HexRegionDescription_GetReferencedRegionHandler;
         }
@@ -441,6 +449,10 @@ namespace ZalteVan.ModelSpace.Scenarios
 
         public void LoadIntros(string path, string filename, GraphicsDevice device)
         {
+            foreach (Texture2D intro in Intros)
+            {
+                intro.Dispose();
+            }
             Intros.Clear();
 
             var directoryInfo = new DirectoryInfo(path);
