@@ -819,6 +819,7 @@ namespace ZalteVan.ModelSpace.Tutor
 			{
 				if ( CurrentTutor.Done || ( CurrentTutor.ReadyToFinish != null && CurrentTutor.ReadyToFinish(Context) ) )
 				{
+					if ( !CurrentTutor.Done ) { DoneTutors.Push( CurrentTutor ); }
 					CurrentTutor.Done = true;
 					CurrentTutor = null;
 
