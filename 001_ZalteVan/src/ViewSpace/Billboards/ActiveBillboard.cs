@@ -118,7 +118,7 @@ namespace ZalteVan.ViewSpace.Billboards
                 }
                 if (terrainHeight > position.Y)
                 {
-                    position.Y = terrainHeight + PieceSelectorDy;
+                    position.Y = terrainHeight;
                 }
             }
 
