@@ -157,7 +157,7 @@ namespace ZalteVan.ViewSpace.Billboards
                     {
                         if (fi.Name.Contains("_normal") || fi.Name.Contains("_Normal"))
                         {
-                            if (fi.Name.StartsWith(filename))
+                            if (fi.Name.StartsWith(filename + "_normal") || fi.Name.StartsWith(filename + "_Normal"))
                             {
                                 normalFileName = fi.Name;
                             }
