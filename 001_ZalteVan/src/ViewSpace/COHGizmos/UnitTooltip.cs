@@ -480,7 +480,7 @@ namespace ZalteVan.ViewSpace.COHGizmos
                             }
                             if (needNewTipShapes)
                             {
-                                TipList.Add(new RectangleTip(pos - ap,60,string.Format(Resources.UnitTooltip_Draw_Damage_Marker___0_, cpiece.GetDamage().Name)));
+                                TipList.Add(new RectangleTip(new Vector2(pos.X - ap.X, pos.Y),60,string.Format(Resources.UnitTooltip_Draw_Damage_Marker___0_, cpiece.GetDamage().Name)));
                             }
                             pos += itemSpace;
                         }
@@ -743,7 +743,7 @@ namespace ZalteVan.ViewSpace.COHGizmos
                         }
                         if (needNewTipShapes)
                         {
-                            TipList.Add(new RectangleTip(pos - ap, 60, string.Format(Resources.UnitTooltip_Draw_Damage_Marker___0_, cpiece.GetDamage().Name)));
+                            TipList.Add(new RectangleTip(new Vector2(pos.X - ap.X, pos.Y), 60, string.Format(Resources.UnitTooltip_Draw_Damage_Marker___0_, cpiece.GetDamage().Name)));
                         }
                         pos += itemSpace;
                     }
