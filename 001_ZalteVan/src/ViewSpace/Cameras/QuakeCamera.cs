@@ -183,8 +183,8 @@ namespace ZalteVan.ViewSpace.Cameras {
                     //User may be using keyboard to zoom
                     if (LastKeyState.HasValue)
                     {
-                        if (keyState.IsKeyDown(Keys.PageUp)){if (!LastKeyState.Value.IsKeyDown(Keys.PageUp)) { zoomDelta = 120; } }
-                        if (keyState.IsKeyDown(Keys.PageDown)) { if (!LastKeyState.Value.IsKeyDown(Keys.PageDown)) { zoomDelta = -120; } }
+                        if (keyState.IsKeyDown(Keys.PageUp)){if (!LastKeyState.Value.IsKeyDown(Keys.PageUp)) { zoomDelta = -120; } }
+                        if (keyState.IsKeyDown(Keys.PageDown)) { if (!LastKeyState.Value.IsKeyDown(Keys.PageDown)) { zoomDelta = 120; } }
                     }
                     if (zoomDelta != 0)
                     {
@@ -386,6 +386,7 @@ namespace ZalteVan.ViewSpace.Cameras {
                             UpdateTiltAndHeightParameters();
                         }
                     }
+                }
 
                 #endregion
                     #region Calculate isDraggingWithRMB
@@ -430,7 +431,6 @@ namespace ZalteVan.ViewSpace.Cameras {
                         CursorManager.Instance.Camera = false;
                     }
                     #endregion
-                }
             }
             #region camera Pan on mouse at edge
             if (OptionManager.Instance.CameraPanAtScreensEdge())
@@ -633,10 +633,12 @@ namespace ZalteVan.ViewSpace.Cameras {
             foreach (double d in AngleCursorDirDict.Keys)
             {
                 double d2 = d;
-                if (Math.Abs(d2 - angle) < minAngleDelta)
+                double delta = Math.Abs(d2 - angle);
+                if (delta > Math.PI) { delta = 2d * Math.PI - delta; }
+                if (delta < minAngleDelta)
                 {
                     closestDir = AngleCursorDirDict[d2];
-                    minAngleDelta = Math.Abs(d2 - angle);
+                    minAngleDelta = delta;
                 }
             }
             return closestDir;
