@@ -26,7 +26,8 @@ namespace ZalteVan.ViewSpace.Decals {
 			return new DecalObject(WorldCoord, Radius) {
 				SpinRate = SpinRate,
 				UnitName = UnitName,
-				Angle = Angle
+				Angle = Angle,
+				VisibleCoord = VisibleCoord
 			};
 		}
 	}
