@@ -170,6 +170,7 @@ namespace ZalteVan.ViewSpace.Decals
         {
             private Texture2D m_Texture;
             private static Effect _decalEffect;
+            private static VertexDeclaration _vertexDeclaration;
             public Decal(string name)
             {
                 Name = name;
@@ -221,7 +222,11 @@ namespace ZalteVan.ViewSpace.Decals
             {
                 device.RenderState.CullMode = CullMode.None;
                 device.RenderState.DepthBufferEnable = false;
-                device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+                if (_vertexDeclaration == null)
+                {
+                    _vertexDeclaration = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+                }
+                device.VertexDeclaration = _vertexDeclaration;
 
                 // Setup the decal effect's parameters.
                 _decalEffect.Parameters["xDecalTexture"].SetValue(Texture);
