@@ -62,7 +62,7 @@ namespace ZalteVan.ViewSpace.Drawers {
         }
 
         public Texture2D GetNumber(Colors color, int number) {
-            int idx = System.Math.Min(number, DoubleDashIndex);
+            int idx = number < MaxNumberIndex ? number : DoubleDashIndex;
             if (idx < 0 || color == Colors.Transparent) {
                 return null;
             }
