@@ -489,8 +489,8 @@ namespace ZalteVan.ViewSpace.Drawers
 					{
 						effect.Parameters["Texture"].SetValue(decal);
 						effect.Parameters["xAlpha"].SetValue(0);
-						shininess = .01f;
-						specularPower = 1f;
+						effect.Parameters["Shininess"].SetValue(.01f);
+						effect.Parameters["SpecularPower"].SetValue(1f);
 						device.RenderState.AlphaBlendEnable = false;
 						device.RenderState.AlphaTestEnable = true;
 						device.RenderState.ReferenceAlpha = 128;
@@ -934,10 +934,10 @@ namespace ZalteVan.ViewSpace.Drawers
 			var hB = terrain.GetExactHeightAtOrJustUnderWater((float)backwardX, (float)backwardZ) + nudge;
 			var hFr = terrain.GetExactHeightAtOrJustUnderWater((float)rightX, (float)rightZ) + nudge;
 			var hBr = terrain.GetExactHeightAtOrJustUnderWater((float)leftX, (float)leftZ) + nudge;
-			var corner1 = terrain.GetExactHeightAtOrJustUnderWater((float)leftX, (float)forwardZ) + nudge;
-			var corner2 = terrain.GetExactHeightAtOrJustUnderWater((float)rightX, (float)forwardZ) + nudge;
-			var corner3 = terrain.GetExactHeightAtOrJustUnderWater((float)leftX, (float)backwardZ) + nudge;
-			var corner4 = terrain.GetExactHeightAtOrJustUnderWater((float)rightX, (float)backwardZ) + nudge;
+			var corner1 = terrain.GetExactHeightAtOrJustUnderWater((float)(forwardX - sinOfFFRight), (float)(forwardZ - cosOfFFRight)) + nudge;
+			var corner2 = terrain.GetExactHeightAtOrJustUnderWater((float)(forwardX + sinOfFFRight), (float)(forwardZ + cosOfFFRight)) + nudge;
+			var corner3 = terrain.GetExactHeightAtOrJustUnderWater((float)(backwardX - sinOfFFRight), (float)(backwardZ - cosOfFFRight)) + nudge;
+			var corner4 = terrain.GetExactHeightAtOrJustUnderWater((float)(backwardX + sinOfFFRight), (float)(backwardZ + cosOfFFRight)) + nudge;
 
 			var forward = new Vector3((float)(forwardX - backwardX), (corner1 + corner2) / 2f - (corner3 + corner4) / 2f, (float)(forwardZ - backwardZ));
 			forward.Normalize();
