@@ -145,7 +145,7 @@ namespace ZalteVan.ViewSpace.GUI
                                FinalScale = 2.5f,
                                Velocity = new Vector2(0, -100),
                                PosStartOffset = offset,
-                               Pos = offset,
+                               Pos = pos + offset,
                                Birth = new GameTime(
                                    birth.TotalRealTime, birth.ElapsedRealTime,
                                    birth.TotalGameTime, birth.ElapsedGameTime),
