@@ -300,6 +300,7 @@ namespace ZalteVan.ViewSpace.Menus {
         ItemList[i].Height = 35 * entryScale;
         verPosition += 42 * entryScale;
       }
+      float menuItemsEnd = verPosition;
 
       if (!string.IsNullOrEmpty(BottomMessage)) {
 
@@ -358,7 +359,7 @@ namespace ZalteVan.ViewSpace.Menus {
         }
       }
 
-      MenuHeight = verPosition - verOrigPosition;
+      MenuHeight = menuItemsEnd - menuTextVerPosition;
     }
 
     void PrintTitle(GraphicsDevice device, float verPosition, float alphaValue, Color titleColor, SpriteBatch spriteBatch,
