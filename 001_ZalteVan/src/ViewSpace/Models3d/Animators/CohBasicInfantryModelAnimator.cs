@@ -207,7 +207,6 @@ namespace ZalteVan.ViewSpace.Models3d.Animators
             {
                 var list = new List<string>() {CrouchIdle1Name, CrouchIdle2Name, CrouchIdle3Name};
                 animationString = list.GetSingleRandom(FluffyRandGen.GetRandom());
-                animationString = CrouchIdle2Name;
             }
             else
             {
