@@ -121,7 +121,11 @@ namespace ZalteVan.ViewSpace.Models3d.Animators
 
             if (Attacking)
             {
-                return !AnimationController.AnimationClip.Name.Contains(FireBaseName);
+                var clipName = AnimationController.AnimationClip.Name;
+                if (!clipName.Contains(FireBaseName) && !clipName.Contains(CrouchIdle1Name) && !clipName.Contains(CrouchIdle2Name) && !clipName.Contains(RunName))
+                {
+                    return true;
+                }
             }
 
             var noChange = (Piece.FlyPiece.IsMoving || Piece.Animator.IsAnimating()) != Running;
