@@ -71,6 +71,10 @@ namespace ZalteVan.ViewSpace.Models3d.Animators
         private
             void IPieceMover_PieceMovedEvent(Piece piece, MapCoord from)
         {
+            if (piece != Piece)
+            {
+                return;
+            }
             if (FluffyRandGen.Next(100) < 50)
             {
                 IsTurretForward = true;
