@@ -110,15 +110,15 @@ namespace ZalteVan.ViewSpace.Models3d
             if (name.Contains("ResizeTo"))
             {
                 string namee = name.Trim();
-                // Takes the first number anywhere in the name, not necessarily the one after the
-                // tag: "TankResizeTo3.5" gives 3.5, while "T34ResizeTo2" gives 34.
-                Match matchNumInString = Regex.Match(namee, @"[-+]?[0-9]*\.?[0-9]+");
-                if (matchNumInString.Value != "")
+                // Takes the number that directly follows the tag: "TankResizeTo3.5" gives 3.5,
+                // and "T34ResizeTo2" gives 2.
+                Match matchNumInString = Regex.Match(namee, @"ResizeTo([-+]?[0-9]*\.?[0-9]+)");
+                if (matchNumInString.Groups[1].Value != "")
                 {
                     // en-US parsing keeps "." as the decimal point whatever the machine's regional
                     // settings are.
                     var numFormat = new CultureInfo("en-US");
-                    float size = (float)Convert.ToDecimal(matchNumInString.Value, numFormat);
+                    float size = (float)Convert.ToDecimal(matchNumInString.Groups[1].Value, numFormat);
                     normalModel.ModelTransforms = AutoScale((Model)normalModel, size);
                 }
                 else
