@@ -236,9 +236,9 @@ namespace ZalteVan.ViewSpace.Models3d
 				// There's possibly a collision, check all faces (triangles)
 				foreach (ModelMesh mesh in Model.Meshes)
 				{
-					Matrix worldAbsTf = bonetransforms[mesh.ParentBone.Index] * modelWorld;
+					Matrix worldAbsTf = modelWorld;
 					Matrix invWorldAbsTf = Matrix.Invert(worldAbsTf);
-					// Convert ray to local space of bone
+					// Convert ray to model space
 					var raypos = Vector3.Transform(ray.Position, invWorldAbsTf);
 					// We don't need to normalize...any computations using this ray -
 					// will be in units of "how many times the direction
@@ -373,7 +373,7 @@ namespace ZalteVan.ViewSpace.Models3d
 						"Model {0} uses 32-bit indices, which are not supported.", name));
 			}
 
-			short[] indexElements = new short[mmp.PrimitiveCount * 3];
+			ushort[] indexElements = new ushort[mmp.PrimitiveCount * 3];
 			mm.IndexBuffer.GetData(
 				mmp.StartIndex * 2, indexElements, 0, mmp.PrimitiveCount * 3);
 
