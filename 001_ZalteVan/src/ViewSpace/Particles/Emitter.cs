@@ -80,6 +80,7 @@ namespace ZalteVan.ViewSpace.Particles
         {
             Name = name;
             TextureName = texture;
+            mapPos = mapCoord;
             // A null calculator falls back to the random default, which uses Rand and so works
             // only once Initialize has created it.
             VelocityCalculatorHandler = velocityCalculator ?? DefaultVelocityCalculator;
