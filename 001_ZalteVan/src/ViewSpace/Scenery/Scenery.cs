@@ -254,7 +254,7 @@ namespace ZalteVan.ViewSpace.Scenery
     
     private void UpdateWorldMatrix()
     {
-      m_WorldMatrix = Matrix.CreateRotationY( Rotation );
+      m_WorldMatrix = Matrix.CreateScale( Scale ) * Matrix.CreateRotationY( Rotation );
       this.m_WorldMatrix *= Matrix.CreateTranslation( ( Vector3 )this.Position );
     }
     #endregion // Public: Update and Draw
