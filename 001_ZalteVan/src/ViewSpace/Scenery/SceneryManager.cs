@@ -48,7 +48,7 @@ namespace ZalteVan.ViewSpace.Scenery
                 if (item.MapViewAssociation == null)
                 {
                     newSceneryManager.AddScenery(
-                        item.ModelName, item.Position);
+                        item.ModelName, item.Position, null, item.Rotation);
                 }
             }
 
