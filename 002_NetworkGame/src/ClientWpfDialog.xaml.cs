@@ -103,7 +103,7 @@ namespace NetworkGame
                 ConnectCheckBox.Visibility = Visibility.Hidden;
             }
 
-            PlayableNations = playableNations as List<string>;
+            PlayableNations = new List<string>(playableNations);
             UpdatePlayableNationsListBox(PlayableNations);
 
             // Subscribe to event handlers.
@@ -132,8 +132,10 @@ namespace NetworkGame
                 {
                     string hostName = System.Environment.MachineName;
                     foreach (DirectoryEntry entry in localMachine.Children)
+                    using (entry)
                     {
                         foreach (DirectoryEntry child in entry.Children)
+                        using (child)
                         {
                             if (child.Name == "Schema")
                                 continue;
@@ -249,6 +251,10 @@ namespace NetworkGame
                 AddOurGamerTimer.Stop();
 
             NetworkFacade.Game.UnsubscribeFromGame(ChatInvoker, PacketListBoxInvoker);
+            NetworkFacade.Game.GamerListUpdatingHandler -= GamerListBoxInvoker;
+            NetworkFacade.Game.ScenarioNameUpdatingHandler -= NetworkSession_ScenarioNameUpdatingHandler;
+            NetworkFacade.Game.FacadeGamePacketParser.ServerCancelingHandler -= PacketParser_ServerCancelingHandler;
+            NetworkFacade.Game.FacadeGamePacketParser.ServerReadyingHandler -= PacketParser_ServerReadyingHandler;
 
             Window.Close();
 
@@ -501,6 +507,8 @@ namespace NetworkGame
             //
             // Disconnect
             //
+            if (AddOurGamerTimer != null)
+                AddOurGamerTimer.Stop();
             NetworkFacade.Game.CloseGame();
             SetReadOnlyOnConnectionChanged(false);
             UpdateGamerListBox();
@@ -659,6 +667,10 @@ namespace NetworkGame
 
             NetworkFacade.Game.UnsubscribeFromGame(ChatInvoker, PacketListBoxInvoker);
             NetworkFacade.Game.CloseGame();
+            NetworkFacade.Game.GamerListUpdatingHandler -= GamerListBoxInvoker;
+            NetworkFacade.Game.ScenarioNameUpdatingHandler -= NetworkSession_ScenarioNameUpdatingHandler;
+            NetworkFacade.Game.FacadeGamePacketParser.ServerCancelingHandler -= PacketParser_ServerCancelingHandler;
+            NetworkFacade.Game.FacadeGamePacketParser.ServerReadyingHandler -= PacketParser_ServerReadyingHandler;
 
             Window.Close();
 
