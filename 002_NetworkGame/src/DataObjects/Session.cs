@@ -16,6 +16,7 @@ namespace NetworkGame.DataObjects
     abstract class Session : ISession
     {
         protected PacketBuilder PacketBuilder = new PacketBuilder();
+        private readonly Decoder receiveDecoder = Encoding.Unicode.GetDecoder();
         protected Socket RemoteSocket;
         public abstract IAsyncResult OpenServerSocket(int port);
         public abstract IAsyncResult OpenClientSocket(string address, int port);
@@ -77,13 +78,14 @@ namespace NetworkGame.DataObjects
             try
             {
                 var data = Encoding.Unicode.GetBytes(text);
-                clientState.ClientSocket.BeginSend(data, 0, data.Length, 0, OnSend, clientState);
-                // Sending is set once BeginSend has been issued and is cleared by OnSend after
+                // Sending is set before BeginSend is issued and is cleared by OnSend after
                 // EndSend completes.
                 Sending = true;
+                clientState.ClientSocket.BeginSend(data, 0, data.Length, 0, OnSend, clientState);
             }
             catch(SocketException)
             {
+                Sending = false;
                 // assume connection closed
                 var uh = UpdateNetworkMessageHandler;
                 if(uh != null)
@@ -112,6 +114,12 @@ namespace NetworkGame.DataObjects
                 InvokeUpdateNetworkMessageHandler("ON SEND ERROR: CONNECTION CLOSED" + Environment.NewLine);
                 clientState.ClientSocket.Close();
             }
+            catch(ObjectDisposedException)
+            {
+                // assume connection closed
+                InvokeUpdateNetworkMessageHandler("ON SEND ERROR: CONNECTION CLOSED" + Environment.NewLine);
+                clientState.ClientSocket.Close();
+            }
         }
 
         protected void OnReceive(IAsyncResult ar)
@@ -129,7 +137,9 @@ namespace NetworkGame.DataObjects
                     return;
                 }
 
-                var received = Encoding.Unicode.GetString(clientState.RecieveBuffer, 0, count);
+                var chars = new char[receiveDecoder.GetCharCount(clientState.RecieveBuffer, 0, count)];
+                receiveDecoder.GetChars(clientState.RecieveBuffer, 0, count, chars, 0);
+                var received = new string(chars);
                 // NUL characters are removed before the text reaches PacketBuilder.
                 received = received.Replace("\0", "");
                 PacketBuilder.AddText(received);
