@@ -62,8 +62,8 @@ namespace NetworkGame.DataObjects
 				header.CopyTo(buffer, 0);
 				data.CopyTo(buffer, header.Length);
 
-				cs.ClientSocket.BeginSend(buffer, 0, buffer.Length, 0, OnSend, cs);
 				Sending = true;
+				cs.ClientSocket.BeginSend(buffer, 0, buffer.Length, 0, OnSend, cs);
 
 			}
 			catch(SocketException)
@@ -116,6 +116,12 @@ namespace NetworkGame.DataObjects
 			try
 			{
 				int numberOfBytesReceived = cs.ClientSocket.EndReceive(ar);
+				if(numberOfBytesReceived == 0)
+				{
+					InvokeUpdateNetworkMessageHandler($"ON RECEIVE ERROR: CONNECTION CLOSED{System.Environment.NewLine}");
+					cs.ClientSocket.Close();
+					return;
+				}
 				cs.WorkingBuffer.AddRange(cs.RecieveBuffer.Take(numberOfBytesReceived));
 
 				bool keepUnpackingBuffer;
