@@ -204,6 +204,7 @@ namespace NetworkGame.LobbyAndForum
             if (!PeerManager.ConnectToLobby(us, UpdateNetworkMessage, PacketPoppingHandler))
             {
                 EndSplash();
+                return false;
             }
   
             Timers.InitializeAndStart();
