@@ -99,6 +99,8 @@ namespace NetworkGame.LobbyAndForum
         }
         catch (SocketException SE)
         {
+          ListenSocket.Close();
+          ListenSocket = null;
           MessageBox.Show("This socket needs to time-out.  Please wait one or two minutes and try connecting again.");
           throw new SocketException();
         }
@@ -184,6 +186,7 @@ namespace NetworkGame.LobbyAndForum
           {
             ListenSocket.Close();
             ListenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            Remote = new IPEndPoint(IPAddress.Any, ListenLobbyPort);
             ListenSocket.Bind(Remote);
           }
           if (recv > 0)
@@ -218,13 +221,13 @@ namespace NetworkGame.LobbyAndForum
       {
         if (Socket != null)
         {
-          Socket.Shutdown(SocketShutdown.Both);
+          if (Socket.Connected) Socket.Shutdown(SocketShutdown.Both);
           Socket.Close();
           Socket = null;
         }
         if (ListenSocket != null)
         {
-          ListenSocket.Shutdown(SocketShutdown.Both);
+          if (ListenSocket.Connected) ListenSocket.Shutdown(SocketShutdown.Both);
           ListenSocket.Close();
           ListenSocket = null;
         }
