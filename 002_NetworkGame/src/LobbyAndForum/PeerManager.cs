@@ -73,8 +73,11 @@ namespace NetworkGame.LobbyAndForum
             if (ipEndPointOfRejectedOrConfirmed != null)
             {
                 LobbyPeerConnector.Instance.Send(msg, ipEndPointOfRejectedOrConfirmed);
-                NetworkFacade.Game.SendPacketForGame(
-                                new Packet(new[] { "AddGamer", NetworkFacade.Game.OurGamerName }));
+                if (confirmed)
+                {
+                    NetworkFacade.Game.SendPacketForGame(
+                                    new Packet(new[] { "AddGamer", NetworkFacade.Game.OurGamerName }));
+                }
                 if (statusMessaging != null)
                 {
                     statusMessaging(String.Format(
