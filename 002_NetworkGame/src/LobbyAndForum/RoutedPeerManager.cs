@@ -78,8 +78,8 @@ namespace NetworkGame.LobbyAndForum {
             if (gameServers.Count == 0) {
                 return (OfficialConnector.GetRoutingServer());
             }
-            var hc = Math.Abs( hashString.GetHashCode());
-            // Worked example: a hash of -7 with three servers gives Abs 7, then 7 % 3 = 1, which
+            var hc = Math.Abs( hashString.GetHashCode() % gameServers.Count);
+            // Worked example: a hash of -7 with three servers gives -7 % 3 = -1, then Abs 1, which
             // selects the second server.
             var selector = hc % gameServers.Count;
             var selectedServer = gameServers[selector];
