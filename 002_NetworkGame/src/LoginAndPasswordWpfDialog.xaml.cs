@@ -40,9 +40,13 @@ namespace NetworkGame {
         private void OkButton_Click( object sender, RoutedEventArgs e) {
             Login     = LoginTextBox.Text;
             Password  = PasswordTextBox.Password;
-            // Convert.ToInt32 throws on non-numeric text or values outside the int range, and in
+            // Non-numeric text or values outside the int range are not accepted, and in
             // that case the properties are partly set and the window stays open.
-            LobbyPort = Convert.ToInt32( LobbyPortTextBox.Text);
+            int port;
+            if (int.TryParse( LobbyPortTextBox.Text, out port) == false) {
+                return;
+            }
+            LobbyPort = port;
             Window.Close();
         }
 
