@@ -63,6 +63,7 @@ namespace NetworkGame
             Closeable = closeable;
             Window = window;
             InitializeComponent();
+            m_Message = msg;
             TextBox.Text = msg;
             if (!Closeable)
             {
