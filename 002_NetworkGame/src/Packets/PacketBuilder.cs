@@ -27,7 +27,8 @@ namespace NetworkGame.Packets {
                 ReceivedText = ReceivedText.Remove(0, head.Length + Packet.EndOfPacket.Length);
                 return head;
             } else {
-                return null;
+                ReceivedText = ReceivedText.Remove(0, Packet.EndOfPacket.Length);
+                return PopPacket();
             }
         }
     }
