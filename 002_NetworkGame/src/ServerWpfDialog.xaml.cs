@@ -457,7 +457,7 @@ namespace NetworkGame
             }
             Game.CloseGame();
             NameTextBox.IsReadOnly = false;
-            PortTextBox.IsReadOnly = true;
+            PortTextBox.IsReadOnly = false;
             UpdateGamerAndFactionListBoxes();
 
         }
@@ -620,6 +620,8 @@ namespace NetworkGame
             }
             Game.SendPacketForGame(new[] { "ServerReady" });
             Game.UnsubscribeFromGame(ChatInvoker, PacketListBoxInvoker);
+            Game.GamerListUpdatingHandler -= GamerListBoxInvoker;
+            Game.ScenarioNameUpdatingHandler -= NetworkSession_ScenarioNameUpdatingHandler;
             if (Launcher != null)
             {
                 if (!String.IsNullOrEmpty(MustUseScenarioFilename))
@@ -672,6 +674,8 @@ namespace NetworkGame
             // Wait for a while for the command to go through and the client to process the cancel.
             Thread.Sleep(3000);
             Game.CloseGame();
+            Game.GamerListUpdatingHandler -= GamerListBoxInvoker;
+            Game.ScenarioNameUpdatingHandler -= NetworkSession_ScenarioNameUpdatingHandler;
             Window.Close();
         }
 
