@@ -38,11 +38,11 @@ namespace NetworkGame.Sessions
 			IAsyncResult ret = null;
 			try
 			{
-				RemoteSocket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
 				IPHostEntry hostEntry = Dns.GetHostEntry( address );
 				// Uses the last resolved address; an empty list throws an exception that the
 				// SocketException handler does not catch.
 				IPAddress ip = hostEntry.AddressList[hostEntry.AddressList.Length-1];
+				RemoteSocket = new Socket( ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp );
 				IPEndPoint remoteEP = new IPEndPoint( ip, port );
 				RemoteSocket.Connect( remoteEP );
 				InvokeUpdateNetworkMessageHandler( "Connected" + Environment.NewLine);
