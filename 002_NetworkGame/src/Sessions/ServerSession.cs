@@ -84,8 +84,11 @@ namespace NetworkGame.Sessions
             catch(SocketException)
             {
                 InvokeUpdateNetworkMessageHandler("ON ACCEPT ERROR: CONNECTION CLOSED" + Environment.NewLine);
-                RemoteSocket.Close();
-                RemoteSocket = null;
+                if(RemoteSocket != null)
+                {
+                    RemoteSocket.Close();
+                    RemoteSocket = null;
+                }
             }
             catch(ObjectDisposedException)
             {
