@@ -58,11 +58,11 @@ namespace NetworkGame.Sessions
 			IAsyncResult ret = null;
 			try
 			{
-				RemoteSocket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
 				IPHostEntry hostEntry = Dns.GetHostEntry( address );
 				// Takes the last resolved address; an empty list throws IndexOutOfRangeException,
 				// which the SocketException handler below does not catch.
 				IPAddress ip = hostEntry.AddressList[hostEntry.AddressList.Length-1];
+				RemoteSocket = new Socket( ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp );
 				IPEndPoint remoteEP = new IPEndPoint( ip, port );
 				RemoteSocket.Connect( remoteEP );
 				InvokeUpdateNetworkMessageHandler( "Connected" + Environment.NewLine);
