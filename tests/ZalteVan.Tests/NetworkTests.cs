@@ -87,6 +87,69 @@ namespace ZalteVan.Tests
 			return port;
 		}
 
+		[Fact]
+		public void APacketAfterAnEmptyOneStillComesOut()
+		{
+			var builder = new PacketBuilder();
+			builder.AddText(Packet.EndOfPacket + new Packet("Chat", "hi"));
+			Assert.Equal("Chat|hi", builder.PopPacket());
+		}
+
+		[Fact]
+		public void ACharacterSplitBetweenTwoReadsReachesThePacketWhole()
+		{
+			var got = new ConcurrentQueue<string>();
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var session = new ClientSession();
+			session.PacketPoppingHandler += got.Enqueue;
+			try
+			{
+				session.OpenClientSocket("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+				using (var peer = listener.AcceptSocket())
+				{
+					peer.NoDelay = true;
+					var data = System.Text.Encoding.Unicode.GetBytes(new Packet("Chat", "hello"));
+					peer.Send(data, 0, 7, SocketFlags.None);
+					Thread.Sleep(300);
+					peer.Send(data, 7, data.Length - 7, SocketFlags.None);
+					Assert.True(WaitFor(() => got.Contains("Chat|hello")));
+				}
+			}
+			finally
+			{
+				session.Close();
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void ARelayThatClosesIsReportedAsAClosedConnection()
+		{
+			var messages = new ConcurrentQueue<string>();
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var session = new TorletroClientSession(new Suid(3));
+			session.UpdateNetworkMessageHandler += messages.Enqueue;
+			try
+			{
+				session.OpenClientSocket("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+				using (var relay = listener.AcceptSocket())
+				{
+					// The session's 80-byte hello is read first, so that the close is not a reset.
+					var hello = new byte[80];
+					for (var n = 0; n < hello.Length; )
+						n += relay.Receive(hello, n, hello.Length - n, SocketFlags.None);
+				}
+				Assert.True(WaitFor(() => messages.Any(m => m.Contains("CONNECTION CLOSED"))));
+			}
+			finally
+			{
+				session.Close();
+				listener.Stop();
+			}
+		}
+
 		// The connector's own Fetch and URLs: its public callers name WPF types, which fail under Mono.
 		private static string[] Fetch(string urlBase, string page, string json = null)
 		{

@@ -1,13 +1,21 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ZalteVan.Controllers;
 using ZalteVan.DORVADEX._3DConstruction;
 using ZalteVan.DORVADEX.XNA.Console;
 using ZalteVan.ModelSpace.Map.Coordinates;
+using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ViewSpace.Billboards;
+using ZalteVan.ViewSpace.Decals;
+using ZalteVan.ViewSpace.Drawers;
+using ZalteVan.ViewSpace.Models3d;
 using Xunit;
 
 namespace ZalteVan.Tests
@@ -48,6 +56,34 @@ namespace ZalteVan.Tests
 			Assert.Equal(new[] { 9f, 20f }, manager.Select(b => b.Position.X));
 			Assert.Equal(1, manager.Remove(b => b.Position.X > 10));
 			Assert.Equal(9f, manager.Single().Position.X);
+		}
+
+		[Fact]
+		public void TankTracksSavedAndRestoredKeepTheHexThatHidesThemInFogOfWar()
+		{
+			var saved = new PersistentDecals();
+			new DecalManager().AddPersistentDecal("TankTrack", new DecalObject(new WorldCoord(5, 0, -7), 1f) { VisibleCoord = new MapCoord(3, 4) }, saved);
+			var stream = new MemoryStream();
+			new BinaryFormatter().Serialize(stream, saved); // as SaveMapData and SaveGameData store them
+			stream.Position = 0;
+
+			var restored = new DecalManager();
+			((PersistentDecals)new BinaryFormatter().Deserialize(stream)).Restore(restored);
+
+			Assert.Equal(new MapCoord(3, 4), restored.DecalDict["TankTrack"].DecalList.Single().VisibleCoord);
+		}
+
+		[Fact]
+		public void ChitNumbersFromFortyUpShowTheDoubleDash()
+		{
+			// the chit reads Data\UnitDecals\... relative to the working directory, i.e. next to the game
+			Environment.CurrentDirectory = Path.GetDirectoryName(typeof(PiecePrototype).Assembly.Location);
+			var chit = new PieceChit(new ModelManager(), new ContentManager(null), null);
+
+			Assert.Same(chit.BlkNumbers[39], chit.GetNumber(PieceChit.Colors.Black, 39));
+			Assert.Same(chit.BlkNumbers[PieceChit.DoubleDashIndex], chit.GetNumber(PieceChit.Colors.Black, 40));
+			Assert.Same(chit.BlkNumbers[PieceChit.DoubleDashIndex], chit.GetNumber(PieceChit.Colors.Black, 41));
+			Assert.NotNull(chit.BlkNumbers[PieceChit.DoubleDashIndex]);
 		}
 
 		[Fact]
