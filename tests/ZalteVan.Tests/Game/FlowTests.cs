@@ -104,6 +104,7 @@ namespace ZalteVan.Tests
 				}
 				Assert.Equal(new[] { "hello", "hello" }, chat);
 				Assert.False(receiver.Parse(new Packet("NotANetworkMethod", "1")));
+				Assert.False(receiver.Parse(new Packet("ServerReady")));
 			}
 			finally
 			{

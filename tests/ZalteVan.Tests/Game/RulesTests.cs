@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework.Content;
+using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.ModelSpace.AI;
 using ZalteVan.ModelSpace.AI.Scripts;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
@@ -83,6 +84,15 @@ namespace ZalteVan.Tests
 			Assert.Equal(new[] { ScriptId.HideIfPossible, ScriptId.Rally }, scripts["good"].List.Select(s => s.Id).ToArray());
 			Assert.Null(scripts["bad"]);
 			Assert.Contains(scripts.StandardScriptList, l => l.PieceName == "bad");
+		}
+
+		[Fact]
+		public void DiceFromSeedZeroVaryAndAFullIntRangeIsDrawn()
+		{
+			// a network packet can carry seed 0 (RandGen.GetSeed draws it from 0 up)
+			var dice = new MersenneTwister(0);
+			Assert.Contains(Enumerable.Range(0, 20).Select(i => dice.Next(6)), n => n != 0);
+			new MersenneTwister(1).Next(int.MinValue, int.MaxValue);
 		}
 	}
 }
