@@ -68,6 +68,33 @@ namespace ZalteVan.Tests
 		}
 
 		[Fact]
+		public void HexWithNoListedTurnsIsWorthItsValueOnEveryTurn()
+		{
+			var hex = new VictoryHex(new MapCoord(3, 3),
+				new List<TeamAndValue> { new TeamAndValue(TeamName.Axis, 2), new TeamAndValue(TeamName.Allies, 1) }, TeamName.Axis);
+			// Scenario.Describe and the AI's victory-hex goals read these
+			Assert.Equal(2, hex.GetValue(TeamName.Axis, 4));
+			Assert.Equal(3, hex.GetValueOnOrAfterTurn(4));
+			Assert.Equal(1, hex.GetValueOnOrAfterTurnToEnemy(TeamName.Axis, 4));
+			hex.TurnsScored.Add(2);
+			Assert.Equal(0, hex.GetValue(TeamName.Axis, 4));
+			Assert.Equal(0, hex.GetValueOnOrAfterTurn(4));
+		}
+
+		[Fact]
+		public void TankLeavingItsHexThroughAWallPaysForTheWallOnlyOnThatSide()
+		{
+			var map = MapTests.NewMap();
+			MapCoord from = new MapCoord(10, 5), to = from + Directions.n, back = from + Directions.s;
+			// a wall between from and to, marked on both hexes as WallTile.SetProperty does
+			map.SetWall(from, new HexDir(Directions.n));
+			map.SetWall(to, new HexDir(Directions.s));
+			var tank = new CohTank { MoveCost = 1 };
+			int open = tank.Mover.CalcMoveCost(map, from, back, false, false);
+			Assert.Equal(open + tank.Mover.GetAPCostToCrossAWall(), tank.Mover.CalcMoveCost(map, from, to, false, false));
+		}
+
+		[Fact]
 		public void ScriptListFileIsReadInOrderAndABadLineFallsBackToTheStandardList()
 		{
 			// the game looks in <cwd>\Data\Scenarios\Scripts\AI_ScriptLists\ (MONO_IOMAP maps the backslashes)
