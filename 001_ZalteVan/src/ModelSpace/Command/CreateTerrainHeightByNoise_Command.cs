@@ -23,7 +23,7 @@ namespace ZalteVan.ModelSpace.Command {
 					scene.Terrain.RefreshTerrainMesh();
 					var path = scene.HexMap.HeightMapFilename != null
 	                               ? scene.HexMap.HeightMapFilename.Replace(".bmp", "_height_out.bmp")
-	                               : ZalteVan.Application.AppPath.CustomMapsPath + @"(Unnamed_height_out.bmp";
+	                               : ZalteVan.Application.AppPath.CustomMapsPath + @"Unnamed_height_out.bmp";
 					scene.Terrain.SaveHeightMap(path);
 				}
 			});
