@@ -36,7 +36,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
             }
             catch (Exception error)
             {
-                MessageBox.Show(string.Format("{0}: {1}", error.Message, error.InnerException.Message));
+                MessageBox.Show(string.Format("{0}: {1}", error.Message, error.InnerException != null ? error.InnerException.Message : string.Empty));
             }
             return null;
         }

@@ -494,7 +494,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
             }
             catch (System.Exception e)
             {
-                MessageBox.Show(string.Format("{0}: {1}", e.Message, e.InnerException.Message));
+                MessageBox.Show(string.Format("{0}: {1}", e.Message, e.InnerException != null ? e.InnerException.Message : string.Empty));
                 return null;
             }
         }
@@ -742,7 +742,7 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
             }
             catch (System.Exception e)
             {
-                MessageBox.Show(string.Format("{0}: {1}", e.Message, e.InnerException.Message));
+                MessageBox.Show(string.Format("{0}: {1}", e.Message, e.InnerException != null ? e.InnerException.Message : string.Empty));
                 return null;
             }
         }
