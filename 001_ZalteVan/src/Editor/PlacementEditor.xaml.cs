@@ -81,6 +81,10 @@ namespace ZalteVan.Editor
             {
                 data.Number = 0;
             }
+            catch (System.OverflowException)
+            {
+                data.Number = 0;
+            }
 
             if (this.RegionComboBox.SelectedIndex > -1)
             {
