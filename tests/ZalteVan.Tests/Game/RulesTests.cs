@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework.Content;
+using ZalteVan.Controllers.GameScene;
 using ZalteVan.DORVADEX.RandomNumbers;
 using ZalteVan.ModelSpace.AI;
 using ZalteVan.ModelSpace.AI.Scripts;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
+using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
@@ -120,6 +123,72 @@ namespace ZalteVan.Tests
 			var dice = new MersenneTwister(0);
 			Assert.Contains(Enumerable.Range(0, 20).Select(i => dice.Next(6)), n => n != 0);
 			new MersenneTwister(1).Next(int.MinValue, int.MaxValue);
+		}
+
+		// The scripts' move is left out: it runs the A* search and the move command on the whole game.
+		private class SupportIfNotDamaged : SupportMovedUnitIfNotDamaged_Script
+		{
+			public MapCoord Target;
+			protected override void MoveTowardBest(Piece piece, ref bool isDone) { Target = BestCoord; }
+		}
+
+		private class FallBack : FallBackToDefensiveTerrainIfCannotFire_Script
+		{
+			public MapCoord Target;
+			protected override void MoveTowardBest(Piece piece, ref bool isDone) { Target = BestCoord; }
+		}
+
+		private static PieceManager ScriptsOnNewMap(out HexMap map)
+		{
+			map = MapTests.NewMap();
+			var context = MapTests.ContextOn(map);
+			var pieces = new PieceManager();
+			typeof(GameScene).GetField("m_PieceManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context.GameScene, pieces);
+			ScriptBase.InitializeContext(context);
+			return pieces;
+		}
+
+		// AddPiece sets MapPos, whose setter places the piece's model through the scene's drawer.
+		private static void Place(PieceManager pieces, Piece piece, MapCoord at)
+		{
+			const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+			typeof(Piece).GetField("m_MapPos", field).SetValue(piece, at);
+			((List<Piece>)typeof(PieceManager).GetField("m_PieceList", field).GetValue(pieces)).Add(piece);
+		}
+
+		[Fact]
+		public void SupportIfNotDamagedMovesAnUndamagedSquadNextToAMovedOneAndLeavesADamagedOne()
+		{
+			var pieces = ScriptsOnNewMap(out _);
+			var moved = new CohSquad { TeamName = TeamName.Axis }; // no APs left: done moving
+			var squad = new CohSquad { TeamName = TeamName.Axis, APs = 7 };
+			Place(pieces, moved, new MapCoord(14, 10));
+			Place(pieces, squad, new MapCoord(14, 7));
+
+			bool isDone = false, happyHere = false;
+			var script = new SupportIfNotDamaged();
+			script.Execute(squad, ref isDone, ref happyHere);
+			Assert.Equal(1f, MapCoord.Dist(script.Target, moved.MapPos));
+
+			squad.AddDamage(new CohDamage());
+			script = new SupportIfNotDamaged();
+			script.Execute(squad, ref isDone, ref happyHere);
+			Assert.True(script.Target.IsClear());
+		}
+
+		[Fact]
+		public void FallBackFindsAWoodFiveHexesAwayTowardTheEnemy()
+		{
+			var pieces = ScriptsOnNewMap(out HexMap map);
+			var squad = new CohSquad { TeamName = TeamName.Axis, FireCost = 2 };
+			Place(pieces, squad, new MapCoord(14, 10));
+			Place(pieces, new CohSquad { TeamName = TeamName.Allies }, new MapCoord(14, 4));
+			map.SetTile(new MapCoord(14, 5), new ForestTile());
+
+			bool isDone = false, happyHere = false;
+			var script = new FallBack();
+			script.Execute(squad, ref isDone, ref happyHere);
+			Assert.Equal(new MapCoord(14, 5), script.Target);
 		}
 	}
 }
