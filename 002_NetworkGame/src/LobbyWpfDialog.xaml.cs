@@ -388,6 +388,14 @@ namespace NetworkGame
         {
             IsWindowClosed = true;
             LeaveTheLobby();
+            ServerWpfDialog.Canceling -= ServerWpfDialog_CancelHandler;
+            ClientWpfDialog.Canceling -= ClientWpfDialog_Canceling;
+            ClientWpfDialog.WindowClosing -= ClientWpfDialogOnWindowClosing;
+            LobbyOfficialConnector.ForumViewing -= LobbyOfficialConnector_ForumViewing;
+            LobbyOfficialConnector.ForumReplying -= LobbyOfficialConnector_ForumReplying;
+            LobbyOfficialConnector.TopicInfoGetting -= LobbyOfficialConnector_TopicInfoGetting;
+            Game.FacadeGamePacketParser.ServerReadyingHandler -= FacadeGamePacketParserOnServerReadyingHandler;
+            Lobby.ForumInDemoModeMessaging -= ForumInDemoModeMessaging;
             cancelEventArgs.Cancel = false;
         }
 
