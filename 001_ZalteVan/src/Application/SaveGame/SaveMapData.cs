@@ -69,7 +69,7 @@ namespace ZalteVan.Application.SaveGame
 						foreach (Scenery s in SceneryManager.SceneryList)
 						{
 							lock(s)
-								sceneryManager.AddScenery(s.ModelName, s.Position, s.MapViewAssociation);
+								sceneryManager.AddScenery(s.ModelName, s.Position, s.MapViewAssociation, s.Rotation);
 						}
 					}
 				}
