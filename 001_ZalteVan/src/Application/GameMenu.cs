@@ -363,11 +363,11 @@ namespace ZalteVan.Application
             GameScene.GameSceneStateMachine.SwitchCommand(1005).Execute();
 
             {
-                var lbsothe = new ListBoxXna(lines,
+                var listBox = new ListBoxXna(lines,
                     new Vector2(Device.Viewport.Width*0.05f, Device.Viewport.Height*0.05f),
                     new Vector2(Device.Viewport.Width*0.9f, Device.Viewport.Height*0.9f), GameScene.ZalteVan, false,
                     listboxFont);
-                IModalGizmo lbso = lbsothe;
+                IModalGizmo lbso = listBox;
                 GameScene.GameSceneStateMachine.GameSceneState.AddModalGizmo(lbso);
 
                 GameMenuWindows.MenusRunning = false;
@@ -420,8 +420,8 @@ namespace ZalteVan.Application
                 {
                     if (choice != null)
                     {
-                        var qq = choice.Split('\t');
-                        var t = qq[0];
+                        var fields = choice.Split('\t');
+                        var t = fields[0];
 
                         bool loadedGame = GameScene.OpenGameFromWithinGame(Path.Combine(AppPath.SaveGamePath, t + AppPath.SaveExtension));
                         if (loadedGame)

@@ -161,7 +161,7 @@ namespace ZalteVan.Application
     #region Test: Victory WPF
     public static void TestVictoryWpf()
     {
-      Window wasd = new Window()
+      Window window = new Window()
       {
         Title = "Victory Editor",
         WindowStyle = System.Windows.WindowStyle.None,
@@ -362,9 +362,9 @@ namespace ZalteVan.Application
     </KillsValueList>
     <PieceAndValueList />
   </CohScenarioVictoryData>";
-      var xlk = (CohScenarioVictoryData)XmlStringerizer.ToObject(smallVictory, typeof(CohScenarioVictoryData));
-      wasd.Content = new VictoryEditor( wasd, xlk );
-      wasd.ShowDialog();
+      var victoryData = (CohScenarioVictoryData)XmlStringerizer.ToObject(smallVictory, typeof(CohScenarioVictoryData));
+      window.Content = new VictoryEditor( window, victoryData );
+      window.ShowDialog();
     }
     #endregion
   } // end class Program

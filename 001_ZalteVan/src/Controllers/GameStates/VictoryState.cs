@@ -120,10 +120,10 @@ namespace ZalteVan.Controllers.GameStates
             Player humanPlayer = Context.PlayerManager[PlayerName.Germans];
             Player robotPlayer = Context.PlayerManager[PlayerName.Russians];
             
-            String ationalitySuffix = String.Empty;
+            String nationalitySuffix = String.Empty;
             String victoryOrStalemate = String.Empty;
 
-            ationalitySuffix = Convert.ToString(humanPlayer.IsHumanAndLocal ? PlayerName.Germans : PlayerName.Russians);
+            nationalitySuffix = Convert.ToString(humanPlayer.IsHumanAndLocal ? PlayerName.Germans : PlayerName.Russians);
 
             if (AxisScore > AlliesScore)
             {
@@ -138,7 +138,7 @@ namespace ZalteVan.Controllers.GameStates
             else
             {
                 victoryOrStalemate = "Stalemate";
-                ationalitySuffix = String.Empty;
+                nationalitySuffix = String.Empty;
                 GameScene.MusicManager.VictoryTeam = null;
             }
 
@@ -151,7 +151,7 @@ namespace ZalteVan.Controllers.GameStates
                                 Color.Red;
 
             ResultBannerTexture = content.Load<Texture2D>(
-                String.Format("Textures\\Players\\{0}{1}", victoryOrStalemate, ationalitySuffix));
+                String.Format("Textures\\Players\\{0}{1}", victoryOrStalemate, nationalitySuffix));
 
             var device = this.GameScene.ZalteVan.Services.GetService(typeof(GraphicsDevice)) as GraphicsDevice;
             BannerScale = (float)device.Viewport.Width / ResultBannerTexture.Width;

@@ -95,10 +95,10 @@ namespace ZalteVan.DORVADEX.Buttons
 
         public void LittleStep()
         {
-            Vector2 bur = new Vector2(StepSize.X, StepSize.Y);
-            bur.Normalize();
-            bur *= 10;
-            Pos += bur * Scale;
+            Vector2 direction = new Vector2(StepSize.X, StepSize.Y);
+            direction.Normalize();
+            direction *= 10;
+            Pos += direction * Scale;
             if (ButtonRegion.Width > 0)
                 if (!ButtonRegion.Contains((int)Pos.X, (int)Pos.Y))
                     GroupStep();

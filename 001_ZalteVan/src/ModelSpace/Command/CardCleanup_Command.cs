@@ -25,14 +25,14 @@ namespace ZalteVan.ModelSpace.Command
                         var startTime = Context.GameTime.TotalGameTime;
                         var endTime = Context.GameTime.TotalGameTime + new TimeSpan(0, 0, 0, 5);
                         var t = Context.GameScene.CardManager.Process.CardResolvingNow.GetTexture();
-                        var twt = string.Format(Resources.CardCleanup_Command_CardCleanup_Command__0__play__1_, Context.GameScene.CardManager.Process.CardResolvingNow.PlayerName,
+                        var playText = string.Format(Resources.CardCleanup_Command_CardCleanup_Command__0__play__1_, Context.GameScene.CardManager.Process.CardResolvingNow.PlayerName,
                                                 Context.GameScene.CardManager.Process.CardResolvingNow.Name);
                         if (t != null)
                         {
                             var gd = Context.GameScene.ZalteVan.Services.GetService(typeof(GraphicsDevice)) as GraphicsDevice;
                             if (gd != null)
                             {
-                                Context.GameScene.AddFadeout(new GameSceneFadeout(t, twt, new Vector2(120, (gd.Viewport.Height - t.Height) / 2), false, new Vector2(15, 5*t.Height/8), startTime, endTime));
+                                Context.GameScene.AddFadeout(new GameSceneFadeout(t, playText, new Vector2(120, (gd.Viewport.Height - t.Height) / 2), false, new Vector2(15, 5*t.Height/8), startTime, endTime));
                             }
                         }
                     }

@@ -43,12 +43,12 @@ namespace ZalteVan.ModelSpace.Command {
         while (UnderWaterList.Any()) {
           List<TexCoord> water = new List<TexCoord>() {UnderWaterList[0]};
           UnderWaterList.Remove(UnderWaterList[0]);
-          bool founderMatch;
+          bool regionGrew;
           do {
             List<TexCoord> adds = new List<TexCoord>();
-            foreach (TexCoord founder in water) {
+            foreach (TexCoord regionPoint in water) {
               foreach (TexCoord tc in UnderWaterList) {
-                if (Vector2.DistanceSquared(founder,tc) <= sqrDist && !adds.Contains(tc)) {
+                if (Vector2.DistanceSquared(regionPoint,tc) <= sqrDist && !adds.Contains(tc)) {
                   adds.Add(tc);
                 }
               }
@@ -57,8 +57,8 @@ namespace ZalteVan.ModelSpace.Command {
             foreach (TexCoord tc in adds) {
               UnderWaterList.Remove(tc);
             }
-            founderMatch = adds.Any();
-          } while (founderMatch);
+            regionGrew = adds.Any();
+          } while (regionGrew);
           if (water.Any()) {
             WaterRegions.Add(water);
           }

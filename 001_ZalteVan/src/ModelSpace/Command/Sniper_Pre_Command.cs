@@ -36,15 +36,15 @@ namespace ZalteVan.ModelSpace.Command
             Executor = new Invoker(
                     () =>
                 {
-                    int[] satellite1Countermeasure = { 0, 1, 1, 2, 2, 3 };
+                    int[] capsLostByDieRoll = { 0, 1, 1, 2, 2, 3 };
                     int dieRoll = DORVADEX.RandomNumbers.RandGen.Next(6);
 
-                    int countermeasure = satellite1Countermeasure[dieRoll];
+                    int capsLost = capsLostByDieRoll[dieRoll];
                     Player p = Info.Info.GetNearestEnemyPlayer(Context, Context.ActivePlayer);
                     if (p != null)
                     {
-                        Context.GetPlayerContext(p).Caps = Math.Max(0, Context.GetPlayerContext(p).Caps - countermeasure);
-                        string info = string.Format(Resources.Sniper_Pre_Command_Sniper_Pre_Command__0__lose__1__CAPs, p.DisplayName, countermeasure);
+                        Context.GetPlayerContext(p).Caps = Math.Max(0, Context.GetPlayerContext(p).Caps - capsLost);
+                        string info = string.Format(Resources.Sniper_Pre_Command_Sniper_Pre_Command__0__lose__1__CAPs, p.DisplayName, capsLost);
                         CardSubject.Report(info);
                         HeadlineSubject.Report(info);
                         new CardCleanup_Command().Execute();

@@ -138,8 +138,8 @@ namespace ZalteVan.ModelSpace.Conflict_of_Heroes
             cost += map.GetTile(toHex).GetMoveCost(casted);
             HexProperty prop = map.GetProp(toHex);
             if (prop != null) {
-                foreach (IMapTile moneyMaker in prop.ToIMapTiles()) {
-                    cost += moneyMaker.GetMoveCost(casted);
+                foreach (IMapTile tile in prop.ToIMapTiles()) {
+                    cost += tile.GetMoveCost(casted);
                 }
             }
             HexDir sides = map.GetWall(fromHex);

@@ -233,7 +233,7 @@ namespace ZalteVan.ModelSpace.Pieces
 			}
 			foreach (INamed nmd in NamedList)
 			{
-				int evilNumber = 1;
+				int suffixNumber = 1;
 				bool CheckAgain;
 				do
 				{
@@ -243,9 +243,9 @@ namespace ZalteVan.ModelSpace.Pieces
 						if (nmd != nd && nmd.GetName() == nd.GetName())
 						{
 							string[] brokenName = nmd.GetName().Split(new string[] { NumberFormat }, StringSplitOptions.None);
-							string newName = string.Copy(brokenName[0] + NumberFormat + evilNumber);
+							string newName = string.Copy(brokenName[0] + NumberFormat + suffixNumber);
 							nmd.ChangeName(newName);
-							evilNumber++;
+							suffixNumber++;
 							CheckAgain = true;
 						}
 					}

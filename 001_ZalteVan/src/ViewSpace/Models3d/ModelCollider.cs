@@ -80,8 +80,8 @@ namespace ZalteVan.ViewSpace.Models3d
                     // position can be found.
                     Matrix inverseWorldMatrix = Matrix.Invert(worldMatrix);
                     Vector3 transformedRayOrigin = Vector3.Transform(ray.Position, inverseWorldMatrix);
-                    Vector3 ttt = ray.Position + ray.Direction;
-                    Vector3 transformedRayDirection = Vector3.Transform(ttt, inverseWorldMatrix);
+                    Vector3 rayEnd = ray.Position + ray.Direction;
+                    Vector3 transformedRayDirection = Vector3.Transform(rayEnd, inverseWorldMatrix);
 
                     Ray transformedRay = new Ray(transformedRayOrigin, transformedRayDirection - transformedRayOrigin);
 
@@ -119,8 +119,8 @@ namespace ZalteVan.ViewSpace.Models3d
                     // position can be found.
                     Matrix inverseWorldMatrix = Matrix.Invert(worldMatrix);
                     Vector3 transformedRayOrigin = Vector3.Transform(ray.Position, inverseWorldMatrix);
-                    Vector3 ttt = ray.Position + ray.Direction;
-                    Vector3 transformedRayDirection = Vector3.Transform(ttt, inverseWorldMatrix);
+                    Vector3 rayEnd = ray.Position + ray.Direction;
+                    Vector3 transformedRayDirection = Vector3.Transform(rayEnd, inverseWorldMatrix);
 
                     Ray transformedRay = new Ray(transformedRayOrigin, transformedRayDirection - transformedRayOrigin);
 

@@ -109,10 +109,10 @@ namespace ZalteVan.ViewSpace.Models3d
             // moving the plain "Resize" check up would shadow all the others.
             if (name.Contains("ResizeTo"))
             {
-                string namee = name.Trim();
+                string trimmedName = name.Trim();
                 // Takes the number that directly follows the tag: "TankResizeTo3.5" gives 3.5,
                 // and "T34ResizeTo2" gives 2.
-                Match matchNumInString = Regex.Match(namee, @"ResizeTo([-+]?[0-9]*\.?[0-9]+)");
+                Match matchNumInString = Regex.Match(trimmedName, @"ResizeTo([-+]?[0-9]*\.?[0-9]+)");
                 if (matchNumInString.Groups[1].Value != "")
                 {
                     // en-US parsing keeps "." as the decimal point whatever the machine's regional

@@ -224,8 +224,8 @@ namespace ZalteVan.ViewSpace.Models3d
 					modelsphere = BoundingSphere.CreateMerged(modelsphere, mesh.BoundingSphere);
 				}
 				modelsphere = modelsphere.Transform(modelWorld);
-				var nulr = ray.Intersects(modelsphere);
-				if (!nulr.HasValue)
+				var sphereHit = ray.Intersects(modelsphere);
+				if (!sphereHit.HasValue)
 					return false;
 
 				if (SkinnedModel != null)

@@ -26,12 +26,12 @@ namespace ZalteVan.ModelSpace.AI.Scripts
             var hexCoordList = from hex in allButAvoid.Except(noPieceList)
                 select new {hex, totalSee = enemyList.Sum(x => Context.GameScene.LineOfSight.CanSee(Context, hex, x) ? 1 : 0)};
 
-            var grample = from stuff in hexCoordList select new Gramp<MapCoord, int>(stuff.hex, stuff.totalSee);
-            var maxGramp = grample.SafeAggregate((agg, next) => next.Count > agg.Count ? next : agg);
+            var coordCounts = from stuff in hexCoordList select new CoordAndCount<MapCoord, int>(stuff.hex, stuff.totalSee);
+            var maxCoordCount = coordCounts.SafeAggregate((agg, next) => next.Count > agg.Count ? next : agg);
 
-            if (maxGramp.Coord.IsClear())
+            if (maxCoordCount.Coord.IsClear())
                 return;
-            BestCoord = maxGramp.Coord;
+            BestCoord = maxCoordCount.Coord;
             MoveTowardBest(piece, ref isDone);
         }
 

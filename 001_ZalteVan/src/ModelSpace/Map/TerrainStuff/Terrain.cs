@@ -1256,11 +1256,11 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
 
         public float GetClippedHeightAt(float x, float z)
         {
-            bool stupid = x < 0;
-            stupid |= z < 0;
-            stupid |= x > HeightData.GetLength(0) - 1;
-            stupid |= z > HeightData.GetLength(1) - 1;
-            if (stupid) return 10f;
+            bool outOfBounds = x < 0;
+            outOfBounds |= z < 0;
+            outOfBounds |= x > HeightData.GetLength(0) - 1;
+            outOfBounds |= z > HeightData.GetLength(1) - 1;
+            if (outOfBounds) return 10f;
 
             return HeightData[(int)x, (int)z];
         }
@@ -1280,13 +1280,13 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
         {
             if (HeightData == null) return 0;
             if (zCoord < 0) zCoord = -zCoord;
-            bool stupid = xCoord < 0;
-            stupid |= zCoord < 0;
-            stupid |= xCoord >= HeightData.GetLength(0) - 1;
-            stupid |= zCoord >= HeightData.GetLength(1) - 1;
-            stupid |= float.IsNaN(xCoord);
-            stupid |= float.IsNaN(zCoord);
-            if (stupid) return 10f;
+            bool outOfBounds = xCoord < 0;
+            outOfBounds |= zCoord < 0;
+            outOfBounds |= xCoord >= HeightData.GetLength(0) - 1;
+            outOfBounds |= zCoord >= HeightData.GetLength(1) - 1;
+            outOfBounds |= float.IsNaN(xCoord);
+            outOfBounds |= float.IsNaN(zCoord);
+            if (outOfBounds) return 10f;
 
             int ix = (int)xCoord;
             int ix1 = ix + 1;
@@ -1401,11 +1401,11 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
             Texture2D textureToDrawOn = drawOn ?? OverlayTexture;
             float x = tex.u;
             float y = tex.v;
-            bool stupid = x < size;
-            stupid |= y < size;
-            stupid |= x >= textureToDrawOn.Width - size - 1;
-            stupid |= y >= textureToDrawOn.Height - size - 1;
-            if (stupid) return;
+            bool outOfBounds = x < size;
+            outOfBounds |= y < size;
+            outOfBounds |= x >= textureToDrawOn.Width - size - 1;
+            outOfBounds |= y >= textureToDrawOn.Height - size - 1;
+            if (outOfBounds) return;
 
             float posx = x;
             float posy = y;
@@ -1424,11 +1424,11 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
             Texture2D textureToDrawOn = drawOn ?? OverlayTexture;
             float x = textureToDrawOn.Width - 1 - tex.u;
             float y = tex.v;
-            bool stupid = x < size;
-            stupid |= y < size;
-            stupid |= x >= textureToDrawOn.Width - size - 1;
-            stupid |= y >= textureToDrawOn.Height - size - 1;
-            if (stupid) return;
+            bool outOfBounds = x < size;
+            outOfBounds |= y < size;
+            outOfBounds |= x >= textureToDrawOn.Width - size - 1;
+            outOfBounds |= y >= textureToDrawOn.Height - size - 1;
+            if (outOfBounds) return;
 
             float posx = x;
             float posy = y;
@@ -1450,11 +1450,11 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
             Texture2D textureToDrawOn = drawOn ?? OverlayTexture;
             float x = (textureToDrawOn.Width - 1) - tex.u;
             float y = tex.v;
-            bool stupid = x < width;
-            stupid |= y < height;
-            stupid |= x >= textureToDrawOn.Width - width - 1;
-            stupid |= y >= textureToDrawOn.Height - height - 1;
-            if (stupid) return;
+            bool outOfBounds = x < width;
+            outOfBounds |= y < height;
+            outOfBounds |= x >= textureToDrawOn.Width - width - 1;
+            outOfBounds |= y >= textureToDrawOn.Height - height - 1;
+            if (outOfBounds) return;
 
             float posx = x;
             float posy = y;
@@ -1789,16 +1789,16 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
             if (OverlayTexture == null) return;
             if (mapFullName != null && !forceFileCreate)
             {
-                String detailFilenameOruxXXX = mapFullName.Replace(".hexmap", "_Detail.png");
-                if (!File.Exists(detailFilenameOruxXXX))
+                String detailFilename = mapFullName.Replace(".hexmap", "_Detail.png");
+                if (!File.Exists(detailFilename))
                 {
-                    detailFilenameOruxXXX = AppPath.StandardMapsPath +
-                                            Path.GetFileName(detailFilenameOruxXXX);
+                    detailFilename = AppPath.StandardMapsPath +
+                                            Path.GetFileName(detailFilename);
                 }
-                if (File.Exists(detailFilenameOruxXXX))
+                if (File.Exists(detailFilename))
                 {
                     Dispose(ref DisposableDetailMap);
-                    DetailMap = (Texture2D)Texture.FromFile(Device, detailFilenameOruxXXX);
+                    DetailMap = (Texture2D)Texture.FromFile(Device, detailFilename);
                     DisposableDetailMap = DetailMap;
                     SetTerrainGroundEffectParameters();
                     return;
@@ -1914,10 +1914,10 @@ namespace ZalteVan.ModelSpace.Map.TerrainStuff
                 SetTerrainGroundEffectParameters();
                 if (mapFullName != null)
                 {
-                    String detailFilenameOrux = mapFullName.Replace(".hexmap", "_Detail.png");
+                    String detailFilename = mapFullName.Replace(".hexmap", "_Detail.png");
                     try
                     {
-                        detail.Save(detailFilenameOrux, ImageFileFormat.Png);
+                        detail.Save(detailFilename, ImageFileFormat.Png);
                     }
                     catch (InvalidOperationException)
                     {
