@@ -360,7 +360,7 @@ namespace ZalteVan.Application
                     lines.Add(paragraph.Substring(crs[i], crs[i + 1] - crs[i]));
             }
             lines.Add("");
-            GameScene.GameSceneStateMachine.SwitchCommand(1005).Execute();
+            GameScene.GameSceneStateMachine.SwitchCommand((int)CohMachineFactory.States.NicePictureState).Execute();
 
             {
                 var listBox = new ListBoxXna(lines,
@@ -405,7 +405,7 @@ namespace ZalteVan.Application
                 select a.f.Name.Replace(AppPath.SaveExtension, "") + '\t' + a.date;
 
 
-            GameScene.GameSceneStateMachine.SwitchCommand(1005).Execute();
+            GameScene.GameSceneStateMachine.SwitchCommand((int)CohMachineFactory.States.NicePictureState).Execute();
             IModalGizmo lbso =
                 new ListBoxXna(selectionlist.ToList(), new Vector2(256, 128),
                     new Vector2((float)(Math.Round((double)((Device.Viewport.Width - 256)/MsgBoxDrawer.Size))*MsgBoxDrawer.Size),
@@ -426,7 +426,7 @@ namespace ZalteVan.Application
                         bool loadedGame = GameScene.OpenGameFromWithinGame(Path.Combine(AppPath.SaveGamePath, t + AppPath.SaveExtension));
                         if (loadedGame)
                         {
-                            GameScene.GameSceneStateMachine.SwitchCommand(1001).Execute();
+                            GameScene.GameSceneStateMachine.SwitchCommand((int)CohMachineFactory.States.PlayerInput).Execute();
                             GameMenuWindows.MenusRunning = false;
                         }
                         else
@@ -468,7 +468,7 @@ namespace ZalteVan.Application
         public bool OnEditScenario(object sender, MenuEventArgs e)
         {
             GameScene.Clear();
-            GameScene.Context.Machine.SwitchCommand(1000).Execute();
+            GameScene.Context.Machine.SwitchCommand((int)CohMachineFactory.States.GameSceneEdit).Execute();
             GameMenuWindows.MenusRunning = false;
             return true;
         }
@@ -476,7 +476,7 @@ namespace ZalteVan.Application
         public bool OnLoadScenario(object sender, MenuEventArgs e)
         {
             GameMenuWindows.MenusRunning = false;
-            GameScene.Context.Machine.SwitchCommand(1007).Execute();
+            GameScene.Context.Machine.SwitchCommand((int)CohMachineFactory.States.GameSetupState).Execute();
             GameScene.Clear();
             if (!GameScene.OpenScenario(e.Filename, false, false))
             {

@@ -137,7 +137,7 @@ namespace ZalteVan.Controllers.GameStates
                     // ok, start shooting!
                     Context.GameScene.LineOfSight.InvalidHexes.Clear();
                     Context.HexMap.ArtillerySelection.Clear();
-                    Context.Machine.SwitchCommand(1006).Execute();
+                    Context.Machine.SwitchCommand((int)CohMachineFactory.States.ReinforcementSetup).Execute();
                     PlanData = null;
                     return;
                 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
+using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers.GameStates;
 using ZalteVan.Controllers.Reports;
 using ZalteVan.ModelSpace.Map;
@@ -20,7 +21,7 @@ namespace ZalteVan.ModelSpace.Command
                                                                                              Context, Context.Machine,
                                                                                              thread,
                                                                                              new List<Subject>{LineOfSight.LOSSubject}, 0);
-                                           Context.Machine.PushStateCommand(3).Execute();
+                                           Context.Machine.PushStateCommand((int)GameSceneStateMachine.States.LongTask).Execute();
                                            Context.GameScene.LineOfSight.SetContextForBuildLOSTable(Context);
                                            thread.Start();
                                        });

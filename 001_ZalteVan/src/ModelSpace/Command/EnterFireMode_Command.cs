@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers;
 using ZalteVan.Controllers.GameStates;
 using ZalteVan.Controllers.GameStates.PlayerInput;
@@ -49,7 +50,7 @@ namespace ZalteVan.ModelSpace.Command
                                                                                                                   EnterFireMode_Command_EnterFireMode_Command_Choose_Location_to_Attack));
                                            Context.Machine.CommandQueueState.Enqueue(new AttackLocationFromPickState_Command(
                                                                                                               userInterface));
-                                           Context.Machine.PushStateCommand(2).Execute();
+                                           Context.Machine.PushStateCommand((int)GameSceneStateMachine.States.CommandQueue).Execute();
                                        }
                                    };
             Executor = executor;

@@ -1,4 +1,5 @@
 using System;
+using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.ModelSpace.Map.Coordinates;
 
 namespace ZalteVan.ModelSpace.Command
@@ -35,7 +36,7 @@ namespace ZalteVan.ModelSpace.Command
                                                                       Context.GameScene.LineOfSight.InvalidHexes,
                                                                       null, Properties.Resources.EnterSmokeMode_Command_EnterSmokeMode_Command_Place_Smoke));
                                          Context.Machine.CommandQueueState.Enqueue(new DropSmokeFromPickState_Command(userInterface));
-                                         Context.Machine.PushStateCommand(2).Execute();
+                                         Context.Machine.PushStateCommand((int)GameSceneStateMachine.States.CommandQueue).Execute();
                                      });
         }
     }

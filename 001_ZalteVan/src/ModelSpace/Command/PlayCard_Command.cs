@@ -1,5 +1,6 @@
 using System;
 
+using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.ModelSpace.Players;
 using ZalteVan.Controllers;
 using ZalteVan.Controllers.GameStates;
@@ -97,7 +98,7 @@ namespace ZalteVan.ModelSpace.Command
                                // see if we have to do something after the pick, too
                                Context.Machine.CommandQueueState.Enqueue(card.GetPostPickCommand());
                                // tell the command queue to execute this and whatever followed onto the queue
-                               Context.Machine.PushStateCommand(2).Execute();
+                               Context.Machine.PushStateCommand((int)GameSceneStateMachine.States.CommandQueue).Execute();
                            };
         }
     }

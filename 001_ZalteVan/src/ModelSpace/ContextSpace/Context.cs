@@ -90,7 +90,7 @@ namespace ZalteVan.ModelSpace.ContextSpace
 				false,GameScene,this,Machine,modelThread,new List<Subject>{PiecePrototype.ModelLoadSubject},
 				Machine.CurrentState );
 
-			Machine.PushStateCommand( 3 ).Execute();
+			Machine.PushStateCommand( (int)GameSceneStateMachine.States.LongTask ).Execute();
 			modelThread.Start();
 		}
 		#endregion change unit models
