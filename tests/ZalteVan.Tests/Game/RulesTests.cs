@@ -13,6 +13,10 @@ using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
+using System.Runtime.Serialization;
+using Microsoft.Xna.Framework;
+using ZalteVan.Controllers.GameStates;
+using ZalteVan.Controllers.GameStates.Machine;
 using Xunit;
 
 namespace ZalteVan.Tests
@@ -189,6 +193,35 @@ namespace ZalteVan.Tests
 			var script = new FallBack();
 			script.Execute(squad, ref isDone, ref happyHere);
 			Assert.Equal(new MapCoord(14, 5), script.Target);
+		}
+
+		[Fact]
+		public void SmokeStrikeLaysSmokeOnTheTargetHexAndEveryNeighbour()
+		{
+			const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+			var map = MapTests.NewMap();
+			var context = MapTests.ContextOn(map);
+			// The strike looks the camera up in the game's services and asks the player manager who fires.
+			var game = (Application.ZalteVan)FormatterServices.GetUninitializedObject(typeof(Application.ZalteVan));
+			typeof(Game).GetField("<Services>k__BackingField", field).SetValue(game, new GameServiceContainer());
+			typeof(GameScene).GetField("ZalteVan").SetValue(context.GameScene, game);
+			typeof(GameScene).GetField("m_PlayerManager", field).SetValue(context.GameScene, new PlayerManager(new ContentManager(null)));
+			var state = (TurnSetupState)FormatterServices.GetUninitializedObject(typeof(TurnSetupState));
+			typeof(GameSceneState).GetField("GameScene", field).SetValue(state, context.GameScene);
+			typeof(GameSceneState).GetField("Context", field).SetValue(state, context);
+			var target = new MapCoord(10, 10);
+			Type stepperType = typeof(TurnSetupState).Assembly.GetType("ZalteVan.Controllers.GameStates.ArtilleryStepper");
+			object strike = Activator.CreateInstance(stepperType, new object[] { null, null });
+			stepperType.GetProperty("Type").SetValue(strike, ArtilleryType.Smoke);
+			stepperType.GetProperty("Coord").SetValue(strike, target);
+			stepperType.GetProperty("PlayerName").SetValue(strike, PlayerName.Germans);
+
+			var result = (int)typeof(TurnSetupState).GetMethod("DoStrike", field).Invoke(state, new[] { strike, new GameTime() });
+
+			Assert.Equal(2, result);
+			var blast = map.GetNeighborList(target, 1).ToList();
+			Assert.True(blast.Count > 1);
+			Assert.All(blast, c => Assert.NotEqual(0, map.GetPropNumber(c, HexProperty.Types.Smoke2)));
 		}
 	}
 }

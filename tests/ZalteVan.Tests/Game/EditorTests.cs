@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using ZalteVan.Application;
 using ZalteVan.Controllers.GameScene;
@@ -14,7 +12,6 @@ using ZalteVan.Controllers.GameStates.Machine;
 using ZalteVan.Controllers.GameStates.Reinforcements;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Command;
-using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Map.TerrainStuff;
@@ -24,7 +21,7 @@ using Xunit;
 
 namespace ZalteVan.Tests
 {
-	public class MendTests
+	public class EditorTests
 	{
 		[Fact]
 		public void EditorHeightChangeRaisesTheHexByThatManyHeightMapLevels()
@@ -75,35 +72,6 @@ namespace ZalteVan.Tests
 			}
 			var plan = Assert.Single(plans);
 			Assert.Equal(new[] { "Rifle Squad", "3", "7" }, new[] { plan.PieceName, plan.X.ToString(), plan.Y.ToString() });
-		}
-
-		[Fact]
-		public void SmokeStrikeLaysSmokeOnTheTargetHexAndEveryNeighbour()
-		{
-			const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
-			var map = MapTests.NewMap();
-			var context = MapTests.ContextOn(map);
-			// The strike looks the camera up in the game's services and asks the player manager who fires.
-			var game = (Application.ZalteVan)FormatterServices.GetUninitializedObject(typeof(Application.ZalteVan));
-			typeof(Game).GetField("<Services>k__BackingField", field).SetValue(game, new GameServiceContainer());
-			typeof(GameScene).GetField("ZalteVan").SetValue(context.GameScene, game);
-			typeof(GameScene).GetField("m_PlayerManager", field).SetValue(context.GameScene, new PlayerManager(new ContentManager(null)));
-			var state = (TurnSetupState)FormatterServices.GetUninitializedObject(typeof(TurnSetupState));
-			typeof(GameSceneState).GetField("GameScene", field).SetValue(state, context.GameScene);
-			typeof(GameSceneState).GetField("Context", field).SetValue(state, context);
-			var target = new MapCoord(10, 10);
-			Type stepperType = typeof(TurnSetupState).Assembly.GetType("ZalteVan.Controllers.GameStates.ArtilleryStepper");
-			object strike = Activator.CreateInstance(stepperType, new object[] { null, null });
-			stepperType.GetProperty("Type").SetValue(strike, ArtilleryType.Smoke);
-			stepperType.GetProperty("Coord").SetValue(strike, target);
-			stepperType.GetProperty("PlayerName").SetValue(strike, PlayerName.Germans);
-
-			var result = (int)typeof(TurnSetupState).GetMethod("DoStrike", field).Invoke(state, new[] { strike, new GameTime() });
-
-			Assert.Equal(2, result);
-			var blast = map.GetNeighborList(target, 1).ToList();
-			Assert.True(blast.Count > 1);
-			Assert.All(blast, c => Assert.NotEqual(0, map.GetPropNumber(c, HexProperty.Types.Smoke2)));
 		}
 	}
 }
