@@ -58,6 +58,17 @@ namespace ZalteVan.Tests
 		}
 
 		[Fact]
+		public void FootPaysTwoMoreActionPointsToEnterAMarshThanOpenGround()
+		{
+			var map = MapTests.NewMap();
+			MapCoord from = new MapCoord(12, 10), open = from + Directions.s, marsh = from + Directions.n;
+			map.SetTile(marsh, new SwampTile());
+			var squad = new CohSquad();
+			int toOpen = squad.Mover.CalcMoveCost(map, from, open, false, false);
+			Assert.Equal(toOpen + 2, squad.Mover.CalcMoveCost(map, from, marsh, false, false));
+		}
+
+		[Fact]
 		public void HexHeldByOneTeamScoresItsValueForThatTeamOnly()
 		{
 			var players = new PlayerManager(new ContentManager(null));
