@@ -55,7 +55,7 @@ namespace ZalteVan.ModelSpace.Map
     {
       number = 30;
       scale = (.5f + FluffyRandGen.NextFloat() * .16f + FluffyRandGen.NextFloat() * .16f + FluffyRandGen.NextFloat() * .16f) * .05f;
-      tint = new Color(FluffyRandGen.Next(155) + 100, FluffyRandGen.Next(155) + 100, FluffyRandGen.Next(25) + 230);
+      tint = new Color((byte)(FluffyRandGen.Next(155) + 100), (byte)(FluffyRandGen.Next(155) + 100), (byte)(FluffyRandGen.Next(25) + 230));
     }
 
     IEnumerable<WorldCoord> IMapTile.GetInstancedSceneryCoordinates(IHexMap map, WorldCoord center)

@@ -48,7 +48,7 @@ namespace ZalteVan.ModelSpace.Map {
             scale = 0.05f*(FluffyRandGen.NextFloat()*0.33f + 
                            FluffyRandGen.NextFloat()*0.33f + 
                            FluffyRandGen.NextFloat()*0.33f);
-            tint = new Color(FluffyRandGen.Next(155) + 100, FluffyRandGen.Next(155) + 100, FluffyRandGen.Next(25) + 230);
+            tint = new Color((byte)(FluffyRandGen.Next(155) + 100), (byte)(FluffyRandGen.Next(155) + 100), (byte)(FluffyRandGen.Next(25) + 230));
         }
 
         bool IMapTile.SetInParser() { return true; }
