@@ -324,7 +324,7 @@ namespace ZalteVan.ModelSpace.Map
             List<Texture2D> all;
             if (NatoSymbols.TryGetValue(tileName, out all))
             {
-                return all[Math.Abs(coord.GetHashCode())%all.Count];
+                return all[Math.Abs(coord.GetHashCode()%all.Count)];
             }
             else
             {
