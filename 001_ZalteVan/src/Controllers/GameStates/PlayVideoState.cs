@@ -148,7 +148,6 @@ namespace ZalteVan.Controllers.GameStates {
 		
 
 		static int BreakLine(string input, int maxWidth, List<int> breakPoints, IFontMeasurer m) {
-			int boop = 0;
 			int beginIndex = 0;
 			int length = input.Length;
 			while (beginIndex < length) {
@@ -188,7 +187,7 @@ namespace ZalteVan.Controllers.GameStates {
 				breakPoints.Add(predictIndex);
 				beginIndex = predictIndex;
 			}
-			return boop;
+			return 0;
 		}
 	}
 }

@@ -25,8 +25,7 @@ namespace ZalteVan.ViewSpace.Trees
 			TreeProfile treeProfile = content.Load<TreeProfile>("Trees/SmallGraywood");
 			SimpleTree simpleTree = treeProfile.GenerateSimpleTree();
 
-			float doo = 1.0f;
-			Matrix worldMatrix = Matrix.CreateScale(doo) * Matrix.CreateTranslation(worldCoord.x, worldCoord.y, worldCoord.z);
+			Matrix worldMatrix = Matrix.CreateScale(1.0f) * Matrix.CreateTranslation(worldCoord.x, worldCoord.y, worldCoord.z);
 			SimpleTreeInstance sti = new SimpleTreeInstance(simpleTree, worldMatrix, null);
 			TreeList.Add(sti);
 		}
