@@ -36,7 +36,7 @@ namespace ZalteVan.GameRecorder
 
         public void Open(string filename)
         {
-            var formatter = new BinaryFormatter();
+            var formatter = new BinaryFormatter { Binder = new DORVADEX.Serializers.GameFileBinder() };
             try
             {
                 using (Stream fs = File.OpenRead(filename))

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Graphics;
 using ZalteVan.Application.SaveGame;
 using ZalteVan.Controllers.EditorForms;
 using ZalteVan.Controllers.GameScene;
+using ZalteVan.DORVADEX.Serializers;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Conflict_of_Heroes;
 using ZalteVan.ModelSpace.Map;
@@ -69,7 +70,7 @@ namespace ZalteVan.Tests
 			PieceManager pieces = new PieceManager(), dead = new PieceManager();
 			Scenario scenario = null;
 			using (Stream stream = File.OpenRead(file))
-				((SaveScenarioData)new BinaryFormatter().Deserialize(stream)).Restore(ref pieces, ref dead, ref scenario);
+				((SaveScenarioData)new BinaryFormatter { Binder = new GameFileBinder() }.Deserialize(stream)).Restore(ref pieces, ref dead, ref scenario);
 			using (Stream stream = File.OpenRead(file.Replace(".scenario", ".xml")))
 				scenario = (Scenario)new XmlSerializer(scenario.GetType()).Deserialize(stream);
 			Assert.Equal(new[] { PlayerName.Germans, PlayerName.Russians }, scenario.ReinforcementList.Select(r => r.PlayerName).ToArray());
@@ -94,6 +95,12 @@ namespace ZalteVan.Tests
 			los.Build(context, false, north, null, true, false, null);
 			Assert.True(los.FireHexes.ContainsKey(north + Directions.se + Directions.se + Directions.se + Directions.se + Directions.s + Directions.s));
 			Assert.False(los.FireHexes.ContainsKey(south));
+
+			// a game file that names a type the game never writes is refused before that type is made
+			var foreign = new MemoryStream();
+			new BinaryFormatter().Serialize(foreign, new List<Uri> { new Uri("http://localhost/") });
+			foreign.Position = 0;
+			Assert.Throws<SerializationException>(() => new BinaryFormatter { Binder = new GameFileBinder() }.Deserialize(foreign));
 		}
 
 		[Fact]
@@ -129,7 +136,7 @@ namespace ZalteVan.Tests
 			HexProperty.InitTypeDictionary(new ContentManager(null), new ModelManager()); // as GameScene.LoadContent does
 			var map = MapTests.NewMap();
 			using (Stream stream = File.OpenRead(file))
-				((SaveMapData)new BinaryFormatter().Deserialize(stream)).Restore(map, null, null, null, true);
+				((SaveMapData)new BinaryFormatter { Binder = new GameFileBinder() }.Deserialize(stream)).Restore(map, null, null, null, true);
 			return map;
 		}
 	}

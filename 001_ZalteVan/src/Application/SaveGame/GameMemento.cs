@@ -143,7 +143,7 @@ namespace ZalteVan.Application.SaveGame
             {
                 try
                 {
-                    var formatter = new BinaryFormatter();
+                    var formatter = new BinaryFormatter { Binder = new DORVADEX.Serializers.GameFileBinder() };
                     SaveGameData data;
                     using (Stream stream = File.OpenRead(filename))
                     {

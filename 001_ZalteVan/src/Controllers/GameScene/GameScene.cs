@@ -443,7 +443,7 @@ namespace ZalteVan.Controllers.GameScene
 
 			try
 			{
-				IFormatter formatter = new BinaryFormatter();
+				IFormatter formatter = new BinaryFormatter { Binder = new DORVADEX.Serializers.GameFileBinder() };
 
 				SaveScenarioData data;
 				using ( Stream file = File.OpenRead(filename) )

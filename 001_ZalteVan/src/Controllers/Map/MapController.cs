@@ -126,7 +126,7 @@ namespace ZalteVan.Controllers.Map
                 return false;
             }
 
-            var bFormat = new BinaryFormatter();
+            var bFormat = new BinaryFormatter { Binder = new DORVADEX.Serializers.GameFileBinder() };
             try
             {
                 using (Stream fStream = File.OpenRead(MapLongFilename))

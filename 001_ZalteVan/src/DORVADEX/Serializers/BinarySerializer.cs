@@ -21,7 +21,7 @@ namespace ZalteVan.DORVADEX.Serializers
             {
                 using (Stream stream = File.Open(filename, FileMode.Open))
                 {
-                    var formatter = new BinaryFormatter();
+                    var formatter = new BinaryFormatter { Binder = new GameFileBinder() };
                     var container = formatter.Deserialize(stream) as T;
                     stream.Close();
                     return container;
