@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.Input;
 using ZalteVan.Controllers;
 using ZalteVan.DORVADEX._3DConstruction;
 using ZalteVan.DORVADEX.XNA.Console;
+using ZalteVan.ModelSpace.GameOptions;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ViewSpace.Billboards;
@@ -84,6 +85,22 @@ namespace ZalteVan.Tests
 			Assert.Same(chit.BlkNumbers[PieceChit.DoubleDashIndex], chit.GetNumber(PieceChit.Colors.Black, 40));
 			Assert.Same(chit.BlkNumbers[PieceChit.DoubleDashIndex], chit.GetNumber(PieceChit.Colors.Black, 41));
 			Assert.NotNull(chit.BlkNumbers[PieceChit.DoubleDashIndex]);
+		}
+
+		[Fact]
+		public void SceneryDensityChosenAsPointNineIsReadAsNinetyPercentWhereTheDecimalMarkIsAComma()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				OptionManager.Instance.Set(OptionManager.PrefTypes.SceneryDensity, ".9");
+				Assert.Equal(0.9, OptionManager.Instance.SceneryDensity);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -594,11 +594,11 @@ new Option(Resources.OptionManager_InitPrefs_Smaller_Unit_Info_Bar, 0, new[] { R
         }
 
         /// <summary>
-        /// Parses the chosen text; for example, ".9" gives 0.9.
+        /// Parses the chosen text, which is always written with a dot; for example, ".9" gives 0.9.
         /// </summary>
         public double SceneryDensity
         {
-            get { return Convert.ToDouble(PrefList[PrefTypes.SceneryDensity].Value); }
+            get { return Convert.ToDouble(PrefList[PrefTypes.SceneryDensity].Value, System.Globalization.CultureInfo.InvariantCulture); }
         }
 
         /// <summary>
