@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using Microsoft.Xna.Framework.Content;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Players;
+using ZalteVan.ViewSpace.Models3d;
 using Xunit;
 
 namespace ZalteVan.Tests
@@ -128,6 +130,35 @@ namespace ZalteVan.Tests
 			build.Invoke(los, new object[] { context, a });
 			Assert.False(los.VisibleHexes.ContainsKey(far));
 			Assert.True(los.VisibleHexes.ContainsKey(between));
+		}
+
+		[Fact]
+		public void SmokeBlocksASightLineOnlyWhereItLiesBetweenTheTwoHexes()
+		{
+			var map = NewMap();
+			map.Save.SetMapLimitUpperRight(new MapCoord(10, 9), map);
+			map.Save.SetMapLimitBottomLeft(new MapCoord(16, 14), map);
+			HexProperty.InitTypeDictionary(new ContentManager(null), new ModelManager()); // as GameScene.LoadContent does
+			MapCoord viewer = new MapCoord(12, 11), target = viewer + Directions.s + Directions.s;
+			var context = ContextOn(map);
+			var los = new LineOfSight();
+			// CanSee asks the table only once one is read; an empty one lets every pair through
+			FieldInfo table = typeof(LineOfSight).GetField("_coordSightTable", BindingFlags.NonPublic | BindingFlags.Static);
+			table.SetValue(null, new byte[0]);
+			try
+			{
+				map.SetProp(viewer + Directions.n, HexProperty.Types.Smoke2); // behind the viewer
+				Assert.True(los.CanSee(context, viewer, target));
+				Assert.Empty(los.GetCombatAlongModifiersBetweenCoordinates(context, viewer, target)); // nor does it count against a shot
+				map.SetProp(viewer, HexProperty.Types.Smoke2); // in the viewer's own hex, which Build leaves out too
+				Assert.True(los.CanSee(context, viewer, target));
+				map.SetProp(viewer + Directions.s, HexProperty.Types.Smoke2);
+				Assert.False(los.CanSee(context, viewer, target));
+			}
+			finally
+			{
+				table.SetValue(null, null);
+			}
 		}
 	}
 }

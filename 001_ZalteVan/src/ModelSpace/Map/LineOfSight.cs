@@ -545,6 +545,7 @@ namespace ZalteVan.ModelSpace.Map
             }
 
             List<MapCoord> visList = context.HexMap.BlockList.Get();
+            visList.Remove(start);
             bool anyBlocked = visList.Count > 0;
 
             WorldCoord loc = ((WorldCoord)start) + (context.HexMap.Measure.HexSizeOffsetInWorldCoord * 0.5f);
@@ -563,6 +564,8 @@ namespace ZalteVan.ModelSpace.Map
                 {
                     WorldCoord cCenter = ((WorldCoord)cLoc) + (context.HexMap.Measure.HexSizeOffsetInWorldCoord * 0.5f);
 
+                    WorldCoord rayTest = cCenter - loc;
+
                     foreach (MapCoord blockingCoord in visList)
                     {
                         WorldCoord blockingCenter = ((WorldCoord)blockingCoord) + (context.HexMap.Measure.HexSizeOffsetInWorldCoord * 0.5f);
@@ -572,7 +575,7 @@ namespace ZalteVan.ModelSpace.Map
                         if (relativeCLocDistanceSq > relativeBlockDistanceSq)
                         {
                             float dist = DistPointToLine(blockingCenter.x, blockingCenter.z, cCenter.x, cCenter.z, loc.x, loc.z);
-                            if (dist < tileSize)
+                            if (dist < tileSize && Vector3.Dot((Vector3)rayTest, (Vector3)(blockingCenter - loc)) >= 0)
                             {
                                 return false;
                             }
@@ -604,6 +607,8 @@ namespace ZalteVan.ModelSpace.Map
                 {
                     WorldCoord cCenter = ((WorldCoord)cLoc) + (context.HexMap.Measure.HexSizeOffsetInWorldCoord * 0.5f);
 
+                    WorldCoord rayTest = cCenter - loc;
+
                     foreach (MapCoord blockingCoord in visList)
                     {
                         WorldCoord blockingCenter = ((WorldCoord)blockingCoord) + (context.HexMap.Measure.HexSizeOffsetInWorldCoord * 0.5f);
@@ -613,7 +618,7 @@ namespace ZalteVan.ModelSpace.Map
                         if (relativeCLocDistanceSq >= relativeBlockDistanceSq)
                         {
                             float dist = DistPointToLine(blockingCenter.x, blockingCenter.z, cCenter.x, cCenter.z, loc.x, loc.z);
-                            if (dist < tileSize)
+                            if (dist < tileSize && Vector3.Dot((Vector3)rayTest, (Vector3)(blockingCenter - loc)) >= 0)
                             {
                                 results.Add(blockingCoord);
                             }
