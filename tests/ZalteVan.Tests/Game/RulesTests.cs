@@ -13,6 +13,7 @@ using ZalteVan.ModelSpace.Map;
 using ZalteVan.ModelSpace.Map.Coordinates;
 using ZalteVan.ModelSpace.Pieces;
 using ZalteVan.ModelSpace.Players;
+using ZalteVan.ModelSpace.Scenarios;
 using System.Runtime.Serialization;
 using Microsoft.Xna.Framework;
 using ZalteVan.Controllers.GameStates;
@@ -153,6 +154,13 @@ namespace ZalteVan.Tests
 			protected override void MoveTowardBest(Piece piece, ref bool isDone) { Target = BestCoord; }
 		}
 
+		private class ClosestFreeVictoryHex : MoveTowardClosestUnclaimedOurVictoryHexIfSeeNoEnemies_Script
+		{
+			public MapCoord Target;
+			public static GameScene Scene { get { return Context.GameScene; } }
+			protected override void MoveTowardBest(Piece piece, ref bool isDone) { Target = BestCoord; }
+		}
+
 		private static PieceManager ScriptsOnNewMap(out HexMap map)
 		{
 			map = MapTests.NewMap();
@@ -204,6 +212,24 @@ namespace ZalteVan.Tests
 			var script = new FallBack();
 			script.Execute(squad, ref isDone, ref happyHere);
 			Assert.Equal(new MapCoord(14, 5), script.Target);
+		}
+
+		[Fact]
+		public void UnseenSquadHeadsForTheClosestOfItsTeamsFreeVictoryHexes()
+		{
+			var pieces = ScriptsOnNewMap(out HexMap map);
+			var scenario = new Scenario();
+			MapCoord at = new MapCoord(14, 10), near = at + Directions.n + Directions.n, far = near + Directions.n + Directions.n;
+			foreach (var hex in new[] { far, near })
+				scenario.VictoryData.HexList.Add(new VictoryHex(hex, new List<TeamAndValue> { new TeamAndValue(TeamName.Axis, 1) }, TeamName.Allies));
+			typeof(GameScene).GetField("m_Scenario", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ClosestFreeVictoryHex.Scene, scenario);
+			var squad = new CohSquad { TeamName = TeamName.Axis, FireCost = 2 };
+			Place(pieces, squad, at);
+
+			bool isDone = false, happyHere = false;
+			var script = new ClosestFreeVictoryHex();
+			script.Execute(squad, ref isDone, ref happyHere);
+			Assert.Equal(near, script.Target);
 		}
 
 		[Fact]

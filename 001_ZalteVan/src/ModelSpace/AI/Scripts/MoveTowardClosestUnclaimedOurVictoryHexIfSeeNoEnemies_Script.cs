@@ -1,7 +1,7 @@
 using ZalteVan.ModelSpace.Pieces;
 
 namespace ZalteVan.ModelSpace.AI.Scripts {
-	public class MoveTowardClosestUnclaimedOurVictoryHexIfSeeNoEnemies_Script : MoveTowardFarthestUnclaimedOurVictoryHex_Script {
+	public class MoveTowardClosestUnclaimedOurVictoryHexIfSeeNoEnemies_Script : MoveTowardClosestUnclaimedOurVictoryHex_Script {
 		#region Overrides of ScriptBase
 
 		public override void Execute(Piece piece, ref bool isDone, ref bool happyHere) {
