@@ -25,7 +25,7 @@ namespace ZalteVan.ModelSpace.AI.Scripts
                            where Context.HexMap.GetViewHeight_NoTileHeight(c) > ourHeight
                            select c;
 
-            potDests = potDests.Except(avoidlist);
+            potDests = potDests.Except(avoidlist).Except(GetPieceCoordListExcept(Context.PieceManager, piece));
             FindClosestCoordToPiece(potDests, piece);
 
             MoveTowardBest(piece, ref isDone);
