@@ -15,7 +15,7 @@ namespace ZalteVan.ModelSpace.Command
                                            if (fromPiece != null)
                                            {
                                                int count = 0;
-                                               foreach (Piece piece in Context.PieceManager)
+                                               foreach (Piece piece in Context.PieceManager.GetEnemyPieces(fromPiece.TeamName))
                                                {
                                                    if (MapCoord.Dist(piece.MapPos, fromPiece.MapPos) <= 2 && piece.Hider.Hidden)
                                                    {
