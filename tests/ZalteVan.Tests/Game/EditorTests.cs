@@ -9,6 +9,7 @@ using ZalteVan.Application;
 using ZalteVan.Controllers.GameScene;
 using ZalteVan.Controllers.GameStates;
 using ZalteVan.Controllers.GameStates.Machine;
+using ZalteVan.Controllers.GameStates.Placement;
 using ZalteVan.Controllers.GameStates.Reinforcements;
 using ZalteVan.ModelSpace.ContextSpace;
 using ZalteVan.ModelSpace.Command;
@@ -72,6 +73,30 @@ namespace ZalteVan.Tests
 			}
 			var plan = Assert.Single(plans);
 			Assert.Equal(new[] { "Rifle Squad", "3", "7" }, new[] { plan.PieceName, plan.X.ToString(), plan.Y.ToString() });
+		}
+
+		[Fact]
+		public void APlacementUndoneInTheEditorIsLeftOutOfThePlanWritten()
+		{
+			// as PlaceSomethingState's place and undo handlers record them; the placer's name picks the file
+			var scenarioFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".scenario");
+			var plan = new PlaceSomethingAIFile(scenarioFile);
+			typeof(PlaceSomethingAIFile).GetField("TileNameToPlace", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plan, "Mines");
+			plan.AddToPlan(3, 7);
+			plan.AddToPlan(4, 7);
+			plan.RemoveFromPlan(4, 7);
+			string planFile = scenarioFile.Replace(".scenario", "_" + default(PlayerName) + "Mines.txt");
+			GodMode.Editor = true;
+			try
+			{
+				plan.WritePlan(new PlayerManager(new ContentManager(null)));
+				Assert.Equal("3\t7" + Environment.NewLine + "ENDPLAN" + Environment.NewLine, File.ReadAllText(planFile));
+			}
+			finally
+			{
+				GodMode.Editor = false;
+				File.Delete(planFile);
+			}
 		}
 	}
 }

@@ -303,6 +303,7 @@ namespace ZalteVan.Controllers.GameStates
         void UserInterface_UnPlaceSomething(MapCoord coord)
         {
             PlacedStack.Pop();
+            PlaceSomethingAIFile.RemoveFromPlan((int)coord.U, (int)coord.V);
             MapPlacer.Unplace(coord);
             RefreshButtons();
         }

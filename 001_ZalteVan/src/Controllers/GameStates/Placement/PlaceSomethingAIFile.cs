@@ -46,6 +46,13 @@ namespace ZalteVan.Controllers.GameStates.Placement
             PlacementLog.AppendLine(x + "\t" + y);
         }
 
+        public void RemoveFromPlan(int x, int y)
+        {
+            string line = x + "\t" + y + Environment.NewLine;
+            if (PlacementLog.ToString().EndsWith(line))
+                PlacementLog.Length -= line.Length;
+        }
+
         public void InitForNewPlayer(PlayerName playerName, IMapPlacer placing)
         {
             PlayerName = playerName;
