@@ -1,6 +1,7 @@
 namespace ZalteVan.Editor
 {
     using System;
+    using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
     using System.Windows;
@@ -47,6 +48,8 @@ namespace ZalteVan.Editor
 
         private void ConfirmButton_Click(object sender, RoutedEventArgs e)
         {
+            if (this.Scenario.MapTagList == null)
+                this.Scenario.MapTagList = new List<MapTag>();
             this.Scenario.MapTagList.Clear();
             foreach (var mapTag in MapTagCollection)
                 this.Scenario.MapTagList.Add(mapTag);
