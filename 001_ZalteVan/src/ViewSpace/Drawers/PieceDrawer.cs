@@ -275,7 +275,7 @@ namespace ZalteVan.ViewSpace.Drawers
 						var asSkinnedModel = flavor.SuperModel.AsSkinnedModel();
 						if (asSkinnedModel != null)
 						{
-							DrawSkinnedModelShadows(shadowCaster, asSkinnedModel, fpsCam.ProjectionMatrix, fpsCam.ViewMatrix, useWorldMatrix, scaleMatrix, flavorMatrix);
+							DrawSkinnedModelShadows(shadowCaster, asSkinnedModel, flavor.SuperModel.ModelAnimator, fpsCam.ProjectionMatrix, fpsCam.ViewMatrix, useWorldMatrix, scaleMatrix, flavorMatrix);
 						}
 						else
 						{
@@ -511,7 +511,7 @@ namespace ZalteVan.ViewSpace.Drawers
 			}
 		}
 
-		private void DrawSkinnedModelShadows(ModelSpace.Map.TerrainStuff.Terrain.ShadowCaster shadowCaster, SkinnedModel skinnedModel, Matrix projection, Matrix view, Matrix worldMatrix, Matrix smallerWorldMatrix, Matrix flavMatrix)
+		private void DrawSkinnedModelShadows(ModelSpace.Map.TerrainStuff.Terrain.ShadowCaster shadowCaster, SkinnedModel skinnedModel, ViewSpace.Models3d.Animators.SuperModelAnimatorBase animator, Matrix projection, Matrix view, Matrix worldMatrix, Matrix smallerWorldMatrix, Matrix flavMatrix)
 		{
 			var matrix = smallerWorldMatrix * flavMatrix * worldMatrix;
 			Plane plane = new Plane(-Vector3.Up, matrix.Translation.Y);
@@ -532,7 +532,7 @@ namespace ZalteVan.ViewSpace.Drawers
 					var floor = Context.GameScene.Terrain.GetExactHeightAtOrJustUnderWater(e.World.Translation.X, e.World.Translation.Z) + 0.01f;
 					var translation = floor - e.World.Translation.Y;
 					e.World *= Matrix.CreateTranslation(0, translation, 0);
-					e.Bones = Controllers.Marine.animationController.SkinnedBoneTransforms;
+					e.Bones = animator.AnimationController.SkinnedBoneTransforms;
 					e.Material.DiffuseColor = Vector3.Zero;
 					e.Material.SpecularColor = Vector3.Zero;
 					e.Material.SpecularPower = 0;
