@@ -513,9 +513,9 @@ namespace NetworkGame.LobbyAndForum
             String parsStr = String.Format("{0}register.php?serial_num={1}&login={2}&password={3}&email={4}",
                                            LobbyUrlBase,
                                            serial,
-                                           login,
-                                           password,
-                                           email);
+                                           WebUtility.UrlEncode(login),
+                                           WebUtility.UrlEncode(password),
+                                           WebUtility.UrlEncode(email));
             String[] result = Fetch(parsStr);
             var errNo = Convert.ToInt32(result[0].Replace("/r", ""));
             if (errNo == 0)
@@ -532,8 +532,8 @@ namespace NetworkGame.LobbyAndForum
             String parsStr = String.Format("{0}auth.php?serial_num={1}&login={2}&password={3}&AccessPort={4}",
                                            LobbyUrlBase,
                                            serial,
-                                           login,
-                                           password,
+                                           WebUtility.UrlEncode(login),
+                                           WebUtility.UrlEncode(password),
                                            lobbyPort);
             String[] result = Fetch(parsStr);
             if (result == null)
@@ -568,8 +568,8 @@ namespace NetworkGame.LobbyAndForum
             String parsStr = String.Format("{0}auth.php?serial_num={1}&login={2}&password={3}",
                                            ForumUrlBase,
                                            serial,
-                                           login,
-                                           password);
+                                           WebUtility.UrlEncode(login),
+                                           WebUtility.UrlEncode(password));
             String[] result = Fetch(parsStr);
             if (result == null)
             {
