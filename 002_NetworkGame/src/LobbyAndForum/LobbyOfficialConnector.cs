@@ -274,6 +274,7 @@ namespace NetworkGame.LobbyAndForum
             String parsStr = String.Format("{0}post_message.php", ForumUrlBase);
             var result = Fetch(parsStr, postString);
             DisplayError(result[0], "Error Replying to Forum");
+            if (result[0].Trim() != "0") return false;
             if (ForumReplying != null)
             {
                 ForumReplying(post);
@@ -291,7 +292,7 @@ namespace NetworkGame.LobbyAndForum
             String parsStr = String.Format("{0}post_message.php", ForumUrlBase);
             var result = Fetch(parsStr, postString);
             DisplayError(result[0], "Error Posting Message");
-            return true;
+            return result[0].Trim() == "0";
         }
 
         public Boolean ViewTopicForum(String topicId)
