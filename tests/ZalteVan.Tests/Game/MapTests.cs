@@ -144,7 +144,9 @@ namespace ZalteVan.Tests
 			var los = new LineOfSight();
 			// CanSee asks the table only once one is read; an empty one lets every pair through
 			FieldInfo table = typeof(LineOfSight).GetField("_coordSightTable", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo width = typeof(LineOfSight).GetField("_coordSightTableWidth", BindingFlags.NonPublic | BindingFlags.Static);
 			table.SetValue(null, new byte[0]);
+			width.SetValue(null, 0); // another test may have read a table
 			try
 			{
 				map.SetProp(viewer + Directions.n, HexProperty.Types.Smoke2); // behind the viewer
@@ -158,6 +160,7 @@ namespace ZalteVan.Tests
 			finally
 			{
 				table.SetValue(null, null);
+				width.SetValue(null, 0);
 			}
 		}
 	}
