@@ -102,13 +102,13 @@ namespace Portal
 				lock (Topics) reply = Answer(target, Encoding.UTF8.GetString(body));
 				Write(stream, reply == null
 					? "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"
-					: "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + reply.Length + "\r\nConnection: close\r\n\r\n" + reply);
+					: "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + Encoding.UTF8.GetByteCount(reply) + "\r\nConnection: close\r\n\r\n" + reply);
 			}
 		}
 
 		private static void Write(NetworkStream stream, string text)
 		{
-			var bytes = Encoding.ASCII.GetBytes(text);
+			var bytes = Encoding.UTF8.GetBytes(text);
 			stream.Write(bytes, 0, bytes.Length);
 		}
 

@@ -231,11 +231,11 @@ namespace ZalteVan.Tests
 				Assert.Equal("0", Fetch("ForumUrlBase", "post_message.php", newTopic)[0]);
 				var topic = forums.Deserialize(Fetch("ForumUrlBase", "view_forum.php?forumID=" + forum.ID)[1], out ok).Values.Single(f => f.Topic != null).Topic;
 				Assert.Equal("Tonight", topic.Name);
-				var reply = new JsonMaker<PostMessageForumJson>().Serialize(new PostMessageForumJson(topic.ID, "see you on the map"));
+				var reply = new JsonMaker<PostMessageForumJson>().Serialize(new PostMessageForumJson(topic.ID, "see you on the map, José"));
 				Assert.Equal("0", Fetch("ForumUrlBase", "post_message.php", reply)[0]);
 				var posts = Fetch("ForumUrlBase", "view_topic.php?topicID=" + topic.ID);
 				var book = new JsonMaker<Dictionary<string, ViewTopicJson>>().Deserialize(posts[1], out ok).Values;
-				Assert.Equal(new[] { "who plays tonight?", "see you on the map" }, book.Where(t => t.Post != null).Select(t => t.Post.Text));
+				Assert.Equal(new[] { "who plays tonight?", "see you on the map, José" }, book.Where(t => t.Post != null).Select(t => t.Post.Text));
 			}
 			finally
 			{

@@ -67,6 +67,8 @@ namespace NetworkGame.LobbyAndForum
         {
             var sb = new StringBuilder();
             var buffer = new byte[8192];
+            var decoder = Encoding.UTF8.GetDecoder();
+            var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
             var portal = Environment.GetEnvironmentVariable(PortalSetting);
             if (!String.IsNullOrEmpty(portal)) address = address.Replace(PortalHost, portal.TrimEnd('/'));
             // ReSharper disable once PossibleNullReferenceException
@@ -124,7 +126,7 @@ namespace NetworkGame.LobbyAndForum
                 }
                 if (nBytesRead != 0)
                 {
-                    String text = Encoding.ASCII.GetString(buffer, 0, nBytesRead);
+                    String text = new String(chars, 0, decoder.GetChars(buffer, 0, nBytesRead, chars, 0));
                     sb.Append(text);
                 }
             } while (nBytesRead > 0);
