@@ -385,6 +385,7 @@ namespace NetworkGame.LobbyAndForum
                     {
                         return verifySerialNumber;
                     }
+                    return false;
                 }
                 return true;
             }
