@@ -68,6 +68,7 @@ namespace NetworkGame.DataObjects
 			}
 			catch(SocketException)
 			{
+				Sending = false;
 				if(UpdateNetworkMessageHandler != null)
 				{
 					UpdateNetworkMessageHandler($"ON SEND TEXT ERROR: CONNECTION CLOSED{System.Environment.NewLine}");
@@ -76,6 +77,7 @@ namespace NetworkGame.DataObjects
 			}
 			catch(System.ObjectDisposedException)
 			{
+				Sending = false;
 				cs.ClientSocket.Close();
 			}
 		}
